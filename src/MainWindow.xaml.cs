@@ -18,7 +18,6 @@ using System.Data;
 using valrarex.Controls;
 using valrarex.View;
 using valrarex.ViewModels;
-using valrarex.Controls.PopupWindow;
 using System.Threading;
 using System.Diagnostics;
 using System.Net;

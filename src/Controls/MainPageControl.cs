@@ -155,7 +155,7 @@ namespace valrarex.Controls
                     f.Local_Address = f.Local_Address + "(" + (++i) + ")";
                 Directory.CreateDirectory(f.Local_Address);
 
-                ServeRespone sr = ServeCloud.Get_File_Info(f, null, "true", Disk_Type);
+                ServeRespone sr = ServeCloud.Get_File_Info(f, null, "true", Disk_Type, "all");
                 if (sr.Status_Code == "200")
                 {
                     List<File_Info_Model> Infos = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;

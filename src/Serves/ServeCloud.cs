@@ -250,7 +250,7 @@ namespace valrarex.Serves
         /// <param name="FIM"></param>
         /// <param name="is_edit"></param>
         /// <returns></returns>
-        public static PreViewModel Get_PreView_Uril(File_Info_Model FIM,string is_edit)
+        public static PreViewModel Get_PreView_Uril(File_Info_Model FIM,string is_edit = "false")
         {
             PreViewModel PVM = new PreViewModel(); 
             switch (FIM.Type)
@@ -1519,7 +1519,7 @@ namespace valrarex.Serves
         /// <param name="share_constraint"></param>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static ServeRespone Get_SFI(string Share_Number, string Share_Resource_Number,bool is_rec, share_constraint share_constraint, string path)
+        public static ServeRespone Get_SFI(string Share_Number, string Share_Resource_Number,bool is_rec, share_constraint share_constraint, string path = null)
         {
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
@@ -1609,7 +1609,7 @@ namespace valrarex.Serves
         /// 获取分享到我的指定的文件集
         /// </summary>
         /// <returns></returns>
-        public static ServeRespone Get_SFI_FM(string Share_Number, string Share_Resource_Number, bool is_rec, share_constraint share_constraint, string path)
+        public static ServeRespone Get_SFI_FM(string Share_Number, string Share_Resource_Number, bool is_rec, share_constraint share_constraint, string path = null)
         {
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);

@@ -12,7 +12,6 @@ using valrarex.Models;
 using valrarex.ViewModels;
 using valrarex.Serves;
 using valrarex.Controls;
-using valrarex.Resources;
 using System.IO;
 using System.ComponentModel;
 using System.Timers;

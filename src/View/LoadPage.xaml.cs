@@ -10,16 +10,10 @@ using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using valrarex.Commons;
 using valrarex.Controls;
 using valrarex.Models;
 using valrarex.Serves;
 using valrarex.ViewModels;
-using static valrarex.Commons.Enums;
-using static valrarex.Commons.Helper;
-using static valrarex.Enums;
-using static valrarex.Models.NetDisk;
-using static valrarex.MyStyle.CloudFileFrame;
 
 namespace valrarex.View
 {

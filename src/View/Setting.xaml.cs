@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using valrarex.Models;
 using valrarex.Serves;
-using valrarex.Serves.EventHandlers;
 using valrarex.ViewModels;
 using IWshRuntimeLibrary;
 using System.IO;

@@ -73,7 +73,7 @@ namespace valrarex.View
                 case "Search":
                     MainWindow.MP.SearchText.Text = string.Empty;
                     MainWindow.MP.SearchText.Text = handle.FileID;
-                    ServeRespone res1 = MainWindow.MP.MpVM.SearchFile(handle.FileID);
+                    ServeRespone res1 = MainWindow.MP.MpVM.SearchFile(handle.FileID, false);
                     if (res1.Status_Code !="200")
                     {
                         valrarex.Serves.ServeCloud.ExceptionMessage(res1);
@@ -595,7 +595,7 @@ namespace valrarex.View
             SearchText.Focus();
             if (SearchText.Text.ToString() != "")
             {
-                res = MpVM.SearchFile(SearchText.Text.ToString());
+                res = MpVM.SearchFile(SearchText.Text.ToString(), true);
             }
             else
             {
