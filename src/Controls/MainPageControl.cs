@@ -449,7 +449,7 @@ namespace valrarex.Controls
         public static ServeRespone FileDetails(File_Info_Model FIM)
         {
             // Any type other than "folder" is queried as a file.
-            ServeRespone SR = ServeCloud.GetResourceInfo(FIM.File_ID, FIM.Type == "folder" ? "folder" : "file", false);
+            ServeRespone SR = ServeCloud.GetResourceInfo(FIM.File_ID, FIM.Type == "folder" ? "folder" : "file", true);
             return SR;
         }
     }

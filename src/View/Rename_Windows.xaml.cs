@@ -17,9 +17,8 @@ namespace valrarex.View
         public string file_ex = "";
 
         /// <summary>
-        /// New_Name starts as the passed name, changes only when ServeCloud.NameText accepts the
-        /// text, and is cleared by the close button, so an empty New_Name after closing marks a
-        /// cancel.
+        /// The text box starts with the passed name. New_Name stays empty until ServeCloud.NameText
+        /// accepts the text, so an empty New_Name after closing, whichever way, marks a cancel.
         /// </summary>
         public Rename_Windows(string Name, string file_ex,string TOPLAB,Window window=null)
         {
@@ -31,14 +30,12 @@ namespace valrarex.View
             {
                 Owner = window;
             }
-            //传入文件名称 
-            New_Name = Name;
             //传入文件类型
             this.file_ex = file_ex;
             Title = TOPLAB;
             InitializeComponent();
             //设置文本框名称
-            Name_Text.Text = New_Name;
+            Name_Text.Text = Name;
             // Named controls exist only after InitializeComponent, so the text box and label are
             // filled after it while Title can be set before.
             TOP_Lab.Content = TOPLAB;

@@ -564,9 +564,13 @@ namespace valrarex.View
             MainExplorer_ListBox.SelectedIndex = -1;
         }
 
+        /// <summary>
+        /// 缩略图中选中或取消选中一项时同步勾选
+        /// </summary>
         private void ListBoxItem_Selected(object sender, RoutedEventArgs e)
         {
-
+            ListBoxItem lbi = sender as ListBoxItem;
+            (lbi.DataContext as File_Info_Model).IsChecked = lbi.IsSelected;
         }
         /// <summary>
         /// 搜索按钮
@@ -829,6 +833,15 @@ namespace valrarex.View
         /// </summary>
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
+            // 右键的项未勾选时，只勾选这一项
+            File_Info_Model target = ((sender as ContextMenu).PlacementTarget as FrameworkElement)?.DataContext as File_Info_Model;
+            if (target != null && !target.IsChecked)
+            {
+                foreach (File_Info_Model item in MpVM.ExplorerList)
+                {
+                    item.IsChecked = item == target;
+                }
+            }
             foreach (File_Info_Model item in MainPageVM.IsChecks)
             {
                 if (item.File_ID=="B_0")
@@ -1425,7 +1438,7 @@ namespace valrarex.View
                     MessageBox.Show("网络链接出错");
                     return;
                 }
-                else if (fim.File_Name != re.New_Name)
+                else if (fim.File_T_Name != re.New_Name)
                 {
                     ServeRespone res = valrarex.Serves.ServeCloud.Rename(re.New_Name, fim.File_ID, (fim.DisplayIco == @"pack://application:,,,/valrarex;component/Resources/Main文件夹.png") ? "folder" : "file");
                     if (res.Status_Code == "200")
@@ -2360,8 +2373,10 @@ namespace valrarex.View
         /// <summary>
         /// 排序
         /// </summary>
-        private void ListViewHeader_MouseDown(object sender, MouseButtonEventArgs e)
+        private void ListViewHeader_MouseDown(object sender, RoutedEventArgs e)
         {
+            // 表头里的全选框的点击不排序
+            if (e.OriginalSource != sender) return;
             GridViewColumnHeader gvh = sender as GridViewColumnHeader;
             MpVM.SortEx(gvh.Name);
         }
@@ -2570,7 +2585,7 @@ namespace valrarex.View
         {
             if (MorePath.Visibility == Visibility.Visible)
             {
-                MorePath.Visibility = Visibility.Collapsed;
+                MpVM.MorePVis = Visibility.Collapsed;
             }
             if (!WindowAPIServe.PingIp())
             {

@@ -1116,6 +1116,7 @@ namespace valrarex.ViewModels
             btnCreate = new MainTopBtnModel(Geometry.Parse(Resources.MainTopBtn_新建文件夹), "新建文件夹", true, 15, 18);
             btnBackups = new MainTopBtnModel(Geometry.Parse(Resources.MainTopBtn_备份设置), "备份设置", true, 10, 10);
             btnMore = new MainTopBtnModel(Geometry.Parse(Resources.MainTopBtn_更多), "更多操作", true, 13, 13);
+            topBtnRrestore = new MainTopBtnModel(null, "还原", false, 15, 15);
             topBtnDeleteRecycle = new MainTopBtnModel(Geometry.Parse(Resources.MainTopBtn_彻底删除), "彻底删除", false, 15, 15);
 
 
