@@ -392,6 +392,7 @@ namespace valrarex.Serves
                     Dictionary<string, string> paramsList = new Dictionary<string, string>();
                     paramsList.Add("share_number", SPM.Share_Number);
                     paramsList.Add("share_resource_number", sfi.File_ID);
+                    paramsList.Add("share_constraint", JsonConvert.SerializeObject(SPM.share_constraint));
                     SR = MainWindow.ServeHttp.Post(Properties.Resources.Url1 + "share/preview", paramsHttpHead, paramsList);
                 }
                 else
@@ -1506,6 +1507,7 @@ namespace valrarex.Serves
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("share_number", share_number);
+            paramsList.Add("share_constraint", JsonConvert.SerializeObject(share_constraint));
             response = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/target/info/", paramsHttpHead, paramsList);
             return response;
         }
@@ -1527,6 +1529,7 @@ namespace valrarex.Serves
             paramsList.Add("share_number", Share_Number);
             paramsList.Add("share_resource_number", Share_Resource_Number);
             paramsList.Add("is_rec", is_rec?"true":"false");
+            paramsList.Add("share_constraint", HttpUtility.UrlEncode(JsonConvert.SerializeObject(share_constraint)));
             ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "share/resource/list", paramsHttpHead, paramsList);
             List<File_Info_Model> list = new List<File_Info_Model>();
             if (SR.Status_Code == "200")
@@ -1617,6 +1620,7 @@ namespace valrarex.Serves
             paramsList.Add("share_number", Share_Number);
             paramsList.Add("share_resource_number", Share_Resource_Number);
             paramsList.Add("is_rec", is_rec ? "true" : "false");
+            paramsList.Add("share_constraint", JsonConvert.SerializeObject(share_constraint));
             ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/target/resource/list", paramsHttpHead, paramsList);
             List<File_Info_Model> list = new List<File_Info_Model>();
             if (SR.Status_Code == "200")
