@@ -92,8 +92,8 @@ namespace valrarex.View
                     UserName = LUM.UserName,
                     UserPassword = LUM.UserPassWord,
                     User_Name_List = User_Name_List,
-                    CheckBox_1 = LUM.Last,
-                    CheckBox_2 = LUM.LastPas,
+                    CheckBox_1 = LUM.LastPas,
+                    CheckBox_2 = LUM.AutoLogin,
                     logintype = true
                 });
             }
@@ -444,7 +444,6 @@ namespace valrarex.View
                             throw;
                         }
                         tim.Close();
-                        time.Dispose();
                     }
                     else
                     {
