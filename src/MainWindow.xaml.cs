@@ -86,6 +86,7 @@ namespace valrarex
                 Content = LP
             };
             UserGrid.DataContext = User;
+            MainTopUName.Content = User.Name;
             UserBorder.DataContext = User;
             RECnotifyIcon notifyIcon = new RECnotifyIcon();
             // The token refresh period comes from User.Expires. The timer runs on a worker thread,
