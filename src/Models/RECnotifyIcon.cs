@@ -25,6 +25,7 @@ namespace valrarex.Models
             // then activate it.
             notifyIcon.Click += new EventHandler(NotifyIcon_Click1);
             notifyIcon.Click += new EventHandler(NotifyIcon_Click);
+            notifyIcon.DoubleClick += new EventHandler(NotifyIcon_DoubleClick);
 
             MenuItem mi1 = new MenuItem("打开");
             mi1.Click += new EventHandler(Mi1_Click);
