@@ -144,8 +144,8 @@ namespace valrarex.View
                     dynamic shell = Activator.CreateInstance(shellType);
                     //添加一个快捷方式
                     IWshShortcut shor = (IWshShortcut)shell.CreateShortcut(startupPath);
-                    shor.TargetPath = System.IO.Directory.GetCurrentDirectory() + "\\" + "valrarex.exe";
-                    shor.WorkingDirectory = System.IO.Path.GetDirectoryName(System.IO.Directory.GetCurrentDirectory() + "\\" + "valrarex.exe");
+                    shor.TargetPath = System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe";
+                    shor.WorkingDirectory = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe");
                     shor.WindowStyle = 1;
                     shor.Save();
 
