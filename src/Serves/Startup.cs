@@ -67,7 +67,7 @@ namespace valrarex.Serves
                     logFile,
                     System.IO.FileMode.Append,
                     System.IO.FileAccess.Write);
-                byte[] array = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + e.Exception.HResult.ToString() + "\r\n" + e.Exception.Message + "\r\n" + e.Exception.Source + "\r\n" + e.Exception.TargetSite?.ToString() + "\r\n" +e.Exception.HelpLink + "\r\n" + e.ToString());
+                byte[] array = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + e.Exception.HResult.ToString() + "\r\n" + e.Exception.Message + "\r\n" + e.Exception.Source + "\r\n" + e.Exception.TargetSite?.ToString() + "\r\n" +e.Exception.HelpLink + "\r\n" + e.Exception.ToString());
                 fs.Write(array, 0, array.Length);
                 fs.Close();
                 fs.Dispose();
