@@ -197,8 +197,7 @@ namespace valrarex.Models
             set
             {
                 _isForMeShare = value;
-                // The event carries the name "IsMyShare" rather than the property's own name.
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsMyShare"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsForMeShare"));
             }
         }
 

@@ -136,11 +136,11 @@ namespace valrarex.View
         }
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            bool state = false;
+            bool state = true;
             try
             {
                 Clipboard.SetText(Share_Url_1.Text);
-                state = Clipboard.IsCurrent(null);
+                state = Clipboard.GetText() != Share_Url_1.Text;
                 if (!state)
                 {
                     CopyUrl.IsOpen = true;
@@ -193,11 +193,11 @@ namespace valrarex.View
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
-            bool state = false;
+            bool state = true;
             try
             {
                 Clipboard.SetText(Password_1.Text);
-                state = Clipboard.IsCurrent(null);
+                state = Clipboard.GetText() != Password_1.Text;
                 if (!state)
                 {
                     CopyPassWord.IsOpen = true;

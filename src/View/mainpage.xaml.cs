@@ -1722,6 +1722,7 @@ namespace valrarex.View
                     ServeCloud.ExceptionMessage(res);
                     return;
                 }
+                sm.SFI.Clear();
                 foreach (var item in res.Entity as List<File_Info_Model>)
                 {
                     sm.SFI.Add(item);
@@ -1777,6 +1778,7 @@ namespace valrarex.View
             if (res_1.Status_Code != "200")
             {
                 ServeCloud.ExceptionMessage(res_1);
+                return;
             }
 
             Create_Share cs = new Create_Share(res_1.Entity as List<File_Info_Model>, sm.Share_Type, sm);
@@ -1866,7 +1868,7 @@ namespace valrarex.View
             else
             {
                 MpVM.shareCheckCount = MpVM.ShareList.Count;
-                if (MpVM.shareCheckCount > 0)
+                if (MpVM.shareCheckCount > 1)
                 {
                     DeleteShare.IsEnabled = true;
                     DeleteShare_1.IsEnabled = true;
