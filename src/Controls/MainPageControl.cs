@@ -36,8 +36,8 @@ namespace valrarex.Controls
 
                 fim.File_ID = FIM["number"].ToString();
                 fim.DisplayIco = ServeCloud.Get_Image(FIM["type"].ToString(), FIM["file_ext"].ToString());
-                fim.File_Name = fim.Type == "folder" ? FIM["name"].ToString() : FIM["name"].ToString() + "." + FIM["file_ext"];
                 fim.Type = FIM["type"].ToString() == "folder" ? "folder" : FIM["file_type"].ToString();
+                fim.File_Name = fim.Type == "folder" ? FIM["name"].ToString() : FIM["name"].ToString() + "." + FIM["file_ext"];
                 if (fim.Type != "folder")
                     fim.File_Size = Convert.ToInt64(FIM["bytes"]);
                 fim.IsLock = Convert.ToBoolean(FIM["is_lock"]);

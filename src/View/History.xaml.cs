@@ -244,7 +244,7 @@ namespace valrarex.View
 
         /// <summary>
         /// When any selected entry is locked, only delete stays enabled and the method returns.
-        /// Otherwise only the open item is recalculated, and the other items are left as they are.
+        /// Otherwise every item is enabled again and only the open item is recalculated.
         /// </summary>
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
@@ -268,6 +268,7 @@ namespace valrarex.View
                     return;
                 }
             }
+            foreach (MenuItem mm in cm.Items) mm.IsEnabled = true;
             foreach (MenuItem mm in cm.Items)
             {
                 if (mm.Name == "打开")
