@@ -121,7 +121,6 @@ namespace valrarex.View
                 // Single quotes are doubled so the user number stays inside its SQL string
                 // literal.
                 string userNumber = Convert.ToString(MainWindow.User.User_Number).Replace("'", "''");
-                //开机启动选项无法保存
                 sql.Add("UPDATE User SET UpLoadCount = '" + upCount + "' , DownLoadCount = '" + downCount + "',BackupsCount = '3' WHERE User_Number = '" + userNumber + "'");
                 // The row is written before the in-memory counts change, so a failing write leaves
                 // MainWindow.User as it was.
