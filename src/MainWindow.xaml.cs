@@ -758,6 +758,7 @@ namespace valrarex
         {
             this.Visibility = Visibility.Hidden;
             this.WindowState = WindowState.Normal;
+            i = 0;
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
