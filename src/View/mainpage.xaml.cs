@@ -570,7 +570,11 @@ namespace valrarex.View
         private void ListBoxItem_Selected(object sender, RoutedEventArgs e)
         {
             ListBoxItem lbi = sender as ListBoxItem;
-            (lbi.DataContext as File_Info_Model).IsChecked = lbi.IsSelected;
+            // 列表重新加载时，移除的项不再带有 File_Info_Model
+            if (lbi.DataContext is File_Info_Model fim)
+            {
+                fim.IsChecked = lbi.IsSelected;
+            }
         }
         /// <summary>
         /// 搜索按钮
