@@ -286,6 +286,28 @@ namespace valrarex
                     MainTab.SelectedIndex = 0;
             }
         }
+        /// <summary>
+        /// 切换显示备份文件夹；MWTopSel 已置位时（所在文件夹已打开）只清除它
+        /// </summary>
+        private void MWTopBackups_Selected(object sender, RoutedEventArgs e)
+        {
+            if (MP != null)
+            {
+                if (MWTopSel)
+                {
+                    MWTopSel = false;
+                }
+                else
+                {
+                    MainTab.SelectedIndex = 0;
+                    ServeRespone res = MP.MpVM.OpenFolder("B_0", "备份文件夹", "false", "all", true, "Open", "backup");
+                    if (res.Status_Code != "200")
+                    {
+                        ServeCloud.ExceptionMessage(res);
+                    }
+                }
+            }
+        }
         #endregion
         #region 传输列表
 
