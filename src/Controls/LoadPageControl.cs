@@ -1352,11 +1352,11 @@ namespace valrarex.Controls
                 }
               }
               stream.Write(data, LI, data.Length - LI >= 1048576 ? 1048576 : data.Length - LI);
-              LI += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
               if (LFM != null)
               {
                 LFM.File_Size_Now += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
               }
+              LI += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
             }
             stream.Close();
             stream.Dispose();

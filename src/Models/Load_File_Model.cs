@@ -24,24 +24,24 @@ namespace valrarex.Models
         public string Load_Time
         {
             get { return load_Time; }
-            set { this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Load_Time")); load_Time = value; }
+            set { load_Time = value; this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Load_Time")); }
         }
 
         public string Load_Speed
         {
             get { return load_Speed; }
-            set { this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Load_Speed")); load_Speed = value; }
+            set { load_Speed = value; this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Load_Speed")); }
         }
         public string File_Size_Display
         {
             get { return file_Size_Display; }
-            set { this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("File_Size_Display")); file_Size_Display = value; }
+            set { file_Size_Display = value; this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("File_Size_Display")); }
         }
 
         public decimal File_Size_Now
         {
             get { return file_Size_Now; }
-            set { this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("File_Size_Now")); file_Size_Now = value; }
+            set { file_Size_Now = value; this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("File_Size_Now")); }
         }
 
         public string OverTime { get; set; }
