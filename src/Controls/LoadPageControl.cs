@@ -186,11 +186,6 @@ namespace valrarex.Controls
     public static void Down_L_Run(Load_File_Model LFM)
     {
       LFM.State = "执行中";        //等待，执行中, 完成, 传输错误, 网络错误, 暂停
-      if (!LFM.resume)
-      {
-        //获取上载信息
-        GetDownLoadUrl(LFM);
-      }
       System.Timers.Timer Timer = new System.Timers.Timer(1000);
       Timer.Elapsed += (object o, ElapsedEventArgs e) =>
       {
@@ -240,9 +235,14 @@ namespace valrarex.Controls
 
       try
       {
-        // resume is set and saved before data flows, so a restarted task skips fetching the URL
-        // and continues the partial file.
+        // resume is set and saved before data flows, so a restarted or retried task keeps its
+        // local path and continues the partial file. The URL is fetched while the task has none.
         LFM.resume = true;
+        if (string.IsNullOrEmpty(LFM.File_Url))
+        {
+          //获取上载信息
+          GetDownLoadUrl(LFM);
+        }
         LoadDataBase("修改", new List<Load_File_Model>() { LFM });
         FileDownLoad(LFM);
       }
