@@ -384,8 +384,8 @@ namespace valrarex.View
         {
             Button bt = sender as Button;
             Load_File_Model lf = bt.DataContext as Load_File_Model;
-            // The button Tag is set to "取消" before the task leaves its list.
-            bt.Tag = "取消";
+            // The task is set to "取消" before it leaves its list, so a running transfer stops.
+            lf.State = "取消";
 
             // The record is deleted on a background task, so the list below changes without
             // waiting for the database.
