@@ -356,6 +356,8 @@ namespace valrarex.View
                     if (lf.ExState == "上传地址已失效，请重试")
                     {
                         lf.Progress_Chunk_List.Clear();
+                        lf.resume = false;
+                        LoadPageControl.LoadDataBase("传输完成", new List<Load_File_Model>() { lf });
                     }
                     lf.State = "等待";
                     lf.Display_State = "等待";
