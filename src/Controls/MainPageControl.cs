@@ -194,15 +194,6 @@ namespace valrarex.Controls
                         LFM.Local_Address = f.Local_Address;
                         LFM.State = "完成";
                         LFM.Progress_Type = "Down_Load";
-                        string a = LFM.Local_Address;
-                        int i2 = 0;
-                        while (Directory.Exists(a))
-                        {
-                            i2++;
-                            a = LFM.Local_Address + "（" + i2 + "）";
-                        }
-                        LFM.Local_Address = a;
-                        Directory.CreateDirectory(LFM.Local_Address);
 
                         // Saved to the database before the queue event is raised.
                         LoadPageControl.LoadDataBase("添加", new List<Load_File_Model> { LFM });
