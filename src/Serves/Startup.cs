@@ -99,6 +99,8 @@ namespace valrarex.Serves
         /// <returns></returns>
         protected override bool OnStartup(Microsoft.VisualBasic.ApplicationServices.StartupEventArgs eventArgs)
         {
+            if (eventArgs.CommandLine.Count > 0)
+                MainWindow.WebUri = eventArgs.CommandLine[0];
             App app = new App();
             app.InitializeComponent();
             app.Run();
@@ -120,6 +122,8 @@ namespace valrarex.Serves
                 // it pinned above other windows.
                 Application.Current.MainWindow.Topmost = true;
                 Application.Current.MainWindow.Topmost = false;
+                if (eventArgs.CommandLine.Count > 0)
+                    MainWindow.LP.SL.WebDownLoadEH_Run(new object(), new valrarex.View.StartLoad.LoadEventArgs(eventArgs.CommandLine[0]));
             }
         }
     }

@@ -23,8 +23,8 @@ namespace valrarex.View
     public partial class LoadPage : Page
     {
         /// <summary>
-        /// Subscribers to its web-download and program-upload events are attached in Page_Loaded,
-        /// not here.
+        /// Subscribers to its web-download and program-upload events are attached once, in the
+        /// constructor, so they exist before the page is first shown.
         /// </summary>
         public StartLoad SL = new StartLoad();   //初始化触发类对象
 
@@ -80,6 +80,8 @@ namespace valrarex.View
             WorkTimer.Interval = TimeSpan.FromSeconds(1);   //1秒检测一次
             WorkTimer.Tick += WorkTimer_Tick;
             WorkTimer.Start();
+            SL.WebDownLoadEH += SL_WebDownLoadEH;                  //订阅WebDownLoad.js脚本，触发的自定义委派
+            SL.ProgramUpLoadEH += SL_ProgramUpLoadEH;              //订阅 ProgramUpLoad.js脚本，触发的自定义委派
         }
 
         /// <summary>
@@ -671,9 +673,6 @@ namespace valrarex.View
         #region 项目自定义的委派和相关实践源
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            // Both handlers are added whenever the page raises Loaded.
-            SL.WebDownLoadEH += SL_WebDownLoadEH;                  //订阅WebDownLoad.js脚本，触发的自定义委派
-            SL.ProgramUpLoadEH += SL_ProgramUpLoadEH;              //订阅 ProgramUpLoad.js脚本，触发的自定义委派
         }
 
         private void SL_ProgramUpLoadEH(object sender, StartLoad.LoadEventArgs e)
@@ -687,8 +686,8 @@ namespace valrarex.View
             // The payload is the part of Uri after the first comma, so "x,{...}" yields "{...}".
             // The length limit is set to that text's length so the serializer accepts it whatever
             // its size.
-            javaScriptSerializer.MaxJsonLength = e.Uri.Split(',')[1].Length;
-            Dictionary<string, object> dic = javaScriptSerializer.Deserialize<Dictionary<string, object>>(e.Uri.Split(',')[1]);
+            javaScriptSerializer.MaxJsonLength = e.Uri.Substring(e.Uri.IndexOf(',') + 1).Length;
+            Dictionary<string, object> dic = javaScriptSerializer.Deserialize<Dictionary<string, object>>(e.Uri.Substring(e.Uri.IndexOf(',') + 1));
 
             #region 解析json串
             File_Info_Model file_Info = new File_Info_Model();
