@@ -379,7 +379,7 @@ namespace valrarex.Controls
                         // A file's parent is the entry whose path equals its own path without
                         // "/name". "/trip/a.jpg" maps to "/trip". Folders get no Father_ID.
                         foreach (File_Info_Model fims in FIM_List)
-                            if (fim.Local_Address.Replace("/" + fim.File_Name, "") == fims.Local_Address)
+                            if (fim.Local_Address.Remove(fim.Local_Address.Length - fim.File_Name.Length - 1) == fims.Local_Address)
                                 fim.Father_ID = fims.File_ID;
                     }
                 }
