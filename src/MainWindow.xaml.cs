@@ -614,7 +614,7 @@ namespace valrarex
                 // Transfers that were in flight, waiting, new, failed or hit a network error when
                 // the program last stopped all come back as paused, so nothing restarts on its
                 // own. Finished and cancelled states are kept as they were.
-                if (dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
+                if (dr["State"].ToString() == "执行中" || dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
                 {
                     lfm.State = "暂停";
                 }
@@ -622,7 +622,7 @@ namespace valrarex
                 {
                     lfm.State = dr["State"].ToString();
                 }
-                if (dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
+                if (dr["State"].ToString() == "执行中" || dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
                 {
                     lfm.Display_State = "暂停";
                 }

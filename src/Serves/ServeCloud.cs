@@ -528,12 +528,12 @@ namespace valrarex.Serves
             }
             ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "folder/content/" + (Fim.File_ID== "B_0" || Fim.File_ID == "R_0"?"0":Fim.File_ID), paramsHttpHead, paramsList);
 
-            long total = Convert.ToInt64((SR.Entity as Dictionary<string, object>)["total"]);
-            List<File_Info_Model> list = new List<File_Info_Model>();
             if (SR.Status_Code != "200")
             {
                 return SR;
             }
+            long total = Convert.ToInt64((SR.Entity as Dictionary<string, object>)["total"]);
+            List<File_Info_Model> list = new List<File_Info_Model>();
             foreach (Dictionary<string, object> item in (SR.Entity as Dictionary<string, object>)["datas"] as ArrayList)
             {
                 File_Info_Model FIM = new File_Info_Model();
