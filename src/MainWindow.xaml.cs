@@ -446,8 +446,8 @@ namespace valrarex
                 }
 
                 // This spins until every download slot is empty. A slot is released only once its
-                // worker reports IsRunNow == 0 and its state is terminal or paused, so a worker
-                // that never stops keeps this loop running.
+                // worker reports IsRunNow == 0 and its state is terminal, paused or a network error
+                // (which cannot be paused), so a worker that never stops keeps this loop running.
                 while (!LoadPage.DownLoadRun_List.All(x => x == null))
                 {
                     for (int i = 0; i < LoadPage.DownLoadRun_List.Length; i++)
@@ -456,7 +456,7 @@ namespace valrarex
                             if (LoadPage.DownLoadRun_List[i].IsRunNow == 0)
                             {
                                 Load_File_Model lfm = LoadPage.DownLoadRun_List[i];
-                                if (lfm.State == "暂停" || lfm.State == "取消" || lfm.State == "传输错误" || lfm.State == "完成")
+                                if (lfm.State == "暂停" || lfm.State == "取消" || lfm.State == "传输错误" || lfm.State == "网络异常" || lfm.State == "完成")
                                 {
                                     //执行后台任务
                                     LoadPage.LoadPage_LoadQueEvent(lfm);
@@ -476,7 +476,7 @@ namespace valrarex
                             if (LoadPage.UpLoadRun_List[i].IsRunNow == 0)
                             {
                                 Load_File_Model lfm = LoadPage.UpLoadRun_List[i];
-                                if (lfm.State == "暂停" || lfm.State == "取消" || lfm.State == "传输错误" || lfm.State == "完成")
+                                if (lfm.State == "暂停" || lfm.State == "取消" || lfm.State == "传输错误" || lfm.State == "网络异常" || lfm.State == "完成")
                                 {
                                     //执行后台任务
                                     LoadPage.LoadPage_LoadQueEvent(lfm);
