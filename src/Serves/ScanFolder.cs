@@ -7,7 +7,7 @@ using valrarex.Serves;
 
 namespace valrarex.Serves
 {
-    class ScanFolder
+    public class ScanFolder
     {
         //获取给定目录下所有文件与文件夹信息，并存入File_Info Model
         public void Get_All_File_Info_Model(List<DirectoryInfo> ExpList, ref List<File_Info_Model> L_Fim)
