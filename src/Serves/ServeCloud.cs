@@ -651,7 +651,7 @@ namespace valrarex.Serves
             }
             if (searchName != null)
             {
-                paramsList.Add("searchName", searchName);
+                paramsList.Add("searchName", HttpUtility.UrlEncode(searchName));
             }
             if (Offset != null)
             {

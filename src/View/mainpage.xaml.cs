@@ -294,7 +294,7 @@ namespace valrarex.View
             if (Copy_List.Count > 0)
             {
                 string OBJ = MpVM.AddressList[MpVM.AddressList.Count - 1].AddressBtnName;
-                if (OBJ == "搜索" || OBJ == "文档" || OBJ == "音乐" || OBJ == "图片" || OBJ == "视频")
+                if (OBJ.EndsWith("”搜索结果") || OBJ == "文档" || OBJ == "音乐" || OBJ == "图片" || OBJ == "视频" || OBJ == "其他")
                 {
                     粘贴到当前.IsEnabled = false;
                 }
@@ -524,20 +524,15 @@ namespace valrarex.View
         /// </summary>
         private void BtnMenu_RenameClick(object sender, RoutedEventArgs e)
         {
+            // The checked item, in both views: a thumbnail's selection checks it too, and checks
+            // made in the list view stay when switching to thumbnails.
             File_Info_Model fim = null;
-            if (MainExplorer_ListBox.Visibility == Visibility.Visible)
+            foreach (File_Info_Model item in MpVM.ExplorerList)
             {
-                fim = MainExplorer_ListBox.SelectedItem as File_Info_Model;
-            }
-            else
-            {
-                foreach (File_Info_Model item in MpVM.ExplorerList)
+                if (item.IsChecked)
                 {
-                    if (item.IsChecked)
-                    {
-                        fim = item;
-                        break;
-                    }
+                    fim = item;
+                    break;
                 }
             }
             renameMP(fim);
@@ -1545,7 +1540,7 @@ namespace valrarex.View
             }
             else
             {
-                res = MpVM.OpenFolder(fim.Father_ID, MainPageVM.DiskType == "cloud" ? "我的云盘" : "备份文件夹", "false", "all", true, "Open", fim.Disk_Type);
+                res = MpVM.OpenFolder(fim.Disk_Type == "cloud" ? "0" : "B_0", fim.Disk_Type == "cloud" ? "我的云盘" : "备份文件夹", "false", "all", true, "Open", fim.Disk_Type);
             }
 
             if (res.Status_Code == "200")
