@@ -283,7 +283,18 @@ namespace valrarex
                     MWTopSel = false;
                 }
                 else
+                {
                     MainTab.SelectedIndex = 0;
+                    // Coming back from 备份, the explorer is pointed at the cloud root again.
+                    if (MainPageVM.DiskType == "backup")
+                    {
+                        ServeRespone res = MP.MpVM.OpenFolder("0", "我的云盘", "false", "all", true, "Open", "cloud");
+                        if (res.Status_Code != "200")
+                        {
+                            ServeCloud.ExceptionMessage(res);
+                        }
+                    }
+                }
             }
         }
         /// <summary>
@@ -300,6 +311,13 @@ namespace valrarex
                 else
                 {
                     MainTab.SelectedIndex = 0;
+                    // The explorer is shown in front of 回收站 and the share lists; 全部 is
+                    // selected without opening the cloud drive (b cleared, as LeftBtnSelected reads it).
+                    if (MP.MPLeftBtnL.SelectedIndex != 0)
+                    {
+                        MainPage.b = false;
+                        MP.MPLeftBtnL.SelectedIndex = 0;
+                    }
                     ServeRespone res = MP.MpVM.OpenFolder("B_0", "备份文件夹", "false", "all", true, "Open", "backup");
                     if (res.Status_Code != "200")
                     {
