@@ -36,7 +36,6 @@ namespace valrarex.Models
         public bool IsChecked
         {
             get => isChecked;
-            // Always notifies, so CheckListDelete clearing it updates any bound checkbox.
             set
             {
                 isChecked = value;
@@ -258,14 +257,14 @@ namespace valrarex.Models
         }
 
         /// <summary>
-        /// Removing one file always clears IsChecked, even if the file was not in the list.
+        /// Removing one file always clears ResourceChecked (the browser's 全选 box), even if the file was not in the list.
         /// </summary>
         public void CheckListDelete(File_Info_Model FIM)
         {
             IsCheckFIM.Remove(FIM);
-            if (this.IsChecked)
+            if (this.ResourceChecked)
             {
-                this.IsChecked = false;
+                this.ResourceChecked = false;
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsChenkListNull"));
         }

@@ -269,8 +269,8 @@ namespace valrarex.View
         }
 
         /// <summary>
-        /// Keeps SPM's check list in step with one row's checkbox. The header box is not updated
-        /// here.
+        /// Keeps SPM's check list in step with one row's checkbox; unticking a row also clears the
+        /// header box (CheckListDelete).
         /// </summary>
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
