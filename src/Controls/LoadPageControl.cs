@@ -1018,6 +1018,7 @@ namespace valrarex.Controls
             {
               case ("openstack"):
                 OpenStack_Chunk_Up_Load(LByte, PC);
+                LFM.File_Size_Now += LByte.Length;
                 break;
               default:
                 Moss_Chunk_Up_Load(LByte, PC, LFM);
