@@ -18,6 +18,7 @@ public static class SessionEndpoints
     {
         api.MapPost("/client/info", VersionCheck);
         api.MapPost("/test/client/info", VersionCheck);
+        app.MapMethods("/update/{**path}", new[] { "GET", "HEAD" }, UpdateFile);
         api.MapGet("/client/tempticket", TempTicket);
         api.MapPost("/user/login", Login);
         api.MapPost("/user/refresh/token", Refresh);
@@ -75,10 +76,60 @@ public static class SessionEndpoints
 
     // ---- version check ---------------------------------------------------------------------
 
-    /// <summary>A valid, empty update package (base64 applied three times, contract §1.1).</summary>
-    static readonly string EmptyPackage = Enumerable.Range(0, 3).Aggregate(
-        "{\"client_package\":[],\"client_sqls\":{}}",
-        (s, _) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)));
+    /// <summary>The files under UpdateDir (none when it is not set or missing).</summary>
+    static List<string> UpdateFiles(ServerSettings cfg) =>
+        cfg.UpdateDir != "" && Directory.Exists(cfg.UpdateDir)
+            ? Directory.EnumerateFiles(cfg.UpdateDir, "*", SearchOption.AllDirectories).Order(StringComparer.Ordinal).ToList()
+            : new();
+
+    /// <summary>A path under UpdateDir as the client appends it to %AppData%\Rec\RecUpDate\:
+    /// relative, '\'-separated, "" for UpdateDir itself.</summary>
+    static string PackagePath(ServerSettings cfg, string path) =>
+        string.Join('\\', Segments(cfg, path));
+
+    static string[] Segments(ServerSettings cfg, string path) =>
+        Path.GetRelativePath(cfg.UpdateDir, path) is var rel && rel == "." ? Array.Empty<string>() : rel.Split(Path.DirectorySeparatorChar);
+
+    /// <summary>update_package: base64 applied three times to {"client_package":[…],"client_sqls":{}}
+    /// (contract §1.1). Every folder under UpdateDir, the folder itself first (path ""), with an
+    /// empty file_md5, so that the client creates it; then every file with its MD5 (lower-case hex),
+    /// size and a URL of its raw bytes under /update/, which the client writes as it gets them.
+    /// No files: the empty package.</summary>
+    static string Package(HttpContext ctx, ServerSettings cfg, bool empty)
+    {
+        var entries = new List<object>();
+        var files = empty ? new() : UpdateFiles(cfg);
+        if (files.Count > 0)
+        {
+            var folders = Directory.EnumerateDirectories(cfg.UpdateDir, "*", SearchOption.AllDirectories).Append(cfg.UpdateDir);
+            foreach (var dir in folders.Order(StringComparer.Ordinal))
+                entries.Add(new { file_download = "", file_path = PackagePath(cfg, dir), file_md5 = "", file_size = 0L });
+            foreach (var file in files)
+            {
+                string md5;
+                long size;
+                using (var stream = File.OpenRead(file))
+                {
+                    size = stream.Length;
+                    md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(stream));
+                }
+                string url = TransferEndpoints.Host(ctx) + "/update/" + string.Join('/', Segments(cfg, file).Select(Uri.EscapeDataString));
+                entries.Add(new { file_download = url, file_path = PackagePath(cfg, file), file_md5 = md5, file_size = size });
+            }
+        }
+        string json = JsonSerializer.Serialize(new { client_package = entries, client_sqls = new Dictionary<string, object>() }, Api.Json);
+        return Enumerable.Range(0, 3).Aggregate(json, (s, _) => Convert.ToBase64String(Encoding.UTF8.GetBytes(s)));
+    }
+
+    /// <summary>GET /update/{path}: a package file's bytes as they are (no auth, like the blob URLs).</summary>
+    static IResult UpdateFile(string path, ServerSettings cfg)
+    {
+        if (cfg.UpdateDir == "") return Results.NotFound();
+        string full = Path.GetFullPath(Path.Combine(cfg.UpdateDir, path));
+        if (!full.StartsWith(Path.TrimEndingDirectorySeparator(cfg.UpdateDir) + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(full))
+            return Results.NotFound();
+        return Results.File(full, "application/octet-stream");
+    }
 
     static async Task<IResult> VersionCheck(HttpContext ctx, ServerSettings cfg)
     {
@@ -92,7 +143,7 @@ public static class SessionEndpoints
         {
             current_version = cfg.CurrentVersion,
             is_upgrade = !same && cfg.ForceUpgrade,
-            update_package = EmptyPackage,
+            update_package = Package(ctx, cfg, empty: same),   // the client reads it only when the versions differ
         }, same ? "当前已是最新版本" : "发现新版本 " + cfg.CurrentVersion);
     }
 
@@ -271,7 +322,8 @@ public static class SessionEndpoints
         web.MapGet("/windows_update", (HttpContext ctx, Accounts accounts, ServerSettings cfg) =>
         {
             if (AccountOf(ctx, accounts) is null) return Expired();
-            return Page("Windows 客户端", Table(("当前版本", cfg.CurrentVersion), ("更新包", "无")) +
+            int files = UpdateFiles(cfg).Count;
+            return Page("Windows 客户端", Table(("当前版本", cfg.CurrentVersion), ("更新包", files == 0 ? "无" : $"{files} 个文件")) +
                 "<p>客户端启动时会自动检查版本。</p>");
         });
 

@@ -148,11 +148,13 @@ public static class TransferEndpoints
 
     // ---- upload ------------------------------------------------------------------------------
 
-    /// <summary>upload_params: one inner array per chunk, each with the chunk's absolute URL.</summary>
+    /// <summary>upload_params: one inner array per chunk, each with the chunk's absolute URL. An
+    /// empty log has no chunk but still gets one array: the client's moss hash counts one chunk
+    /// and reads its array before it sees the log is empty (it then deletes it and sends nothing).</summary>
     static object Params(HttpContext ctx, Upload up) => new
     {
         upload_token = up.Token,
-        upload_params = Enumerable.Range(0, up.Count)
+        upload_params = Enumerable.Range(0, Math.Max(up.Count, 1))
             .Select(i => new[] { new { key = "url", request_type = "url", value = $"{Host(ctx)}/upload/{up.Token}/{i}" } }),
     };
 
@@ -161,7 +163,7 @@ public static class TransferEndpoints
     {
         string fileName = Api.Query(ctx, "file_name") ?? "";
         string fp = Api.Query(ctx, "fingerprint") ?? "";
-        if (!long.TryParse(Api.Query(ctx, "byte"), out long bytes) || bytes <= 0)
+        if (!long.TryParse(Api.Query(ctx, "byte"), out long bytes) || bytes < 0 || bytes == 0 && !log)
             return (null, Api.Fail("400", "文件大小无效"));
         if (fp == "")
             return (null, Api.Fail("400", "缺少文件指纹"));
@@ -206,7 +208,7 @@ public static class TransferEndpoints
     }
 
     /// <summary>GET logfile?storage&amp;file_name&amp;byte&amp;fingerprint: the client's error log.
-    /// 201 when this user sent that log before.</summary>
+    /// 201 when this user sent that log before. An empty log (byte 0) is taken like any other.</summary>
     static IResult StartLog(HttpContext ctx, Store store, ServerSettings cfg)
     {
         var (up, error) = NewUpload(ctx, cfg, log: true);
@@ -376,6 +378,7 @@ public static class TransferEndpoints
     /// <summary>The client's fingerprint of content made of these parts (contract §5.1).</summary>
     static string Fingerprint(Upload up, List<string> etags)
     {
+        if (etags.Count == 0) return Convert.ToHexStringLower(MD5.HashData(Array.Empty<byte>()));   // an empty log
         if (up.Storage != "moss")
             return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(string.Concat(etags))));
         if (up.Bytes <= up.ChunkSize) return etags[0];
