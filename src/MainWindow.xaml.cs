@@ -635,17 +635,11 @@ namespace valrarex
                 if (dr["State"].ToString() == "执行中" || dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
                 {
                     lfm.State = "暂停";
-                }
-                else
-                {
-                    lfm.State = dr["State"].ToString();
-                }
-                if (dr["State"].ToString() == "执行中" || dr["State"].ToString() == "网络异常" || dr["State"].ToString() == "传输错误" || dr["State"].ToString() == "暂停" || dr["State"].ToString() == "等待" || dr["State"].ToString() == "新建")
-                {
                     lfm.Display_State = "暂停";
                 }
                 else
                 {
+                    lfm.State = dr["State"].ToString();
                     lfm.Display_State = dr["Display_State"].ToString();
                 }
 

@@ -671,10 +671,6 @@ namespace valrarex.View
         }
 
         #region 项目自定义的委派和相关实践源
-        private void Page_Loaded(object sender, RoutedEventArgs e)
-        {
-        }
-
         private void SL_ProgramUpLoadEH(object sender, StartLoad.LoadEventArgs e)
         {
         }
@@ -686,8 +682,9 @@ namespace valrarex.View
             // The payload is the part of Uri after the first comma, so "x,{...}" yields "{...}".
             // The length limit is set to that text's length so the serializer accepts it whatever
             // its size.
-            javaScriptSerializer.MaxJsonLength = e.Uri.Substring(e.Uri.IndexOf(',') + 1).Length;
-            Dictionary<string, object> dic = javaScriptSerializer.Deserialize<Dictionary<string, object>>(e.Uri.Substring(e.Uri.IndexOf(',') + 1));
+            string json = e.Uri.Substring(e.Uri.IndexOf(',') + 1);
+            javaScriptSerializer.MaxJsonLength = json.Length;
+            Dictionary<string, object> dic = javaScriptSerializer.Deserialize<Dictionary<string, object>>(json);
 
             #region 解析json串
             File_Info_Model file_Info = new File_Info_Model();
