@@ -614,9 +614,7 @@ public static class ShareEndpoints
     {
         var who = ctx.Caller();
         var body = await Api.Body(ctx);
-        List<SaveEntry>? entries;
-        try { entries = JsonSerializer.Deserialize<List<SaveEntry>>(body.Get("paramslist") ?? ""); }
-        catch (JsonException) { entries = null; }
+        var entries = Api.ParseList<SaveEntry>(body.Get("paramslist"));
         if (entries == null || entries.Count == 0) return Api.Fail("400", "没有选择要保存的文件或文件夹");
         string dest = body.Get("target_number") ?? "0";
         lock (store.Sync)

@@ -352,9 +352,7 @@ public static class TransferEndpoints
     static async Task<IResult> DeleteParts(HttpContext ctx, Store store)
     {
         var body = await Api.Body(ctx);
-        List<Dictionary<string, string>>? list;
-        try { list = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(body.Get("paramslist") ?? ""); }
-        catch (JsonException) { list = null; }
+        var list = Api.ParseList<Dictionary<string, string>>(body.Get("paramslist"));
         if (list == null) return Api.Fail("400", "没有要删除的分片");
         lock (store.Sync)
         {
@@ -458,9 +456,7 @@ public static class TransferEndpoints
     static async Task<IResult> Download(HttpContext ctx, Store store)
     {
         var who = ctx.Caller();
-        List<string>? ids;
-        try { ids = JsonSerializer.Deserialize<List<string>>((await Api.Body(ctx)).Get("files_list") ?? ""); }
-        catch (JsonException) { ids = null; }
+        var ids = Api.ParseList<string>((await Api.Body(ctx)).Get("files_list"));
         var map = new Dictionary<string, string>();
         lock (store.Sync)
             foreach (var id in ids ?? new())

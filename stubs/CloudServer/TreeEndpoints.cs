@@ -181,7 +181,7 @@ public static class TreeEndpoints
         var who = ctx.Caller();
         var body = await Api.Body(ctx);
         string parent = body.Get("number") ?? "0";
-        var entries = ParseList<string>(body.Get("paramslist"));
+        var entries = Api.ParseList<string>(body.Get("paramslist"));
         if (entries == null || entries.Count == 0)
             return Api.Fail("400", "没有要创建的文件夹");
         lock (store.Sync)
@@ -274,7 +274,7 @@ public static class TreeEndpoints
         var who = ctx.Caller();
         var body = await Api.Body(ctx);
         string action = body.Get("action") ?? "";
-        var targets = ParseList<Target>(body.Get("files_list"));
+        var targets = Api.ParseList<Target>(body.Get("files_list"));
         if (targets == null || targets.Count == 0)
             return Api.Fail("400", "没有选择文件或文件夹");
         lock (store.Sync)
@@ -355,13 +355,5 @@ public static class TreeEndpoints
                     return Api.Fail("400", "不支持的操作：" + action);
             }
         }
-    }
-
-    /// <summary>A JSON array sent as text inside a string field (the client double-encodes lists).</summary>
-    static List<T>? ParseList<T>(string? json)
-    {
-        if (string.IsNullOrWhiteSpace(json)) return null;
-        try { return JsonSerializer.Deserialize<List<T>>(json); }
-        catch (JsonException) { return null; }
     }
 }
