@@ -62,7 +62,7 @@ namespace valrarex.Serves
             }
             catch (PathTooLongException)
             {
-                return true;
+                return false;
             }
             catch (Exception)
             {
