@@ -43,6 +43,23 @@ namespace valrarex.Serves
         }
 
         /// <summary>
+        /// 读取记住的密码：以当前Windows用户的DPAPI解密Base64文本，不能解密的值（如旧的明文密码）读作空密码
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        public static string UnprotectPassword(string value)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
         /// 判断本地路径是否位于指定目录之内
         /// </summary>
         /// <param name="basePath"></param>
@@ -201,7 +218,7 @@ namespace valrarex.Serves
                     sqlList.Add("UPDATE User SET Last = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
                     if (CheckBox_1)
                     {
-                        sqlList.Add("UPDATE User SET PassWord = '" + SqlText(UserPassword) + "' , LastPas = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
+                        sqlList.Add("UPDATE User SET PassWord = '" + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(UserPassword), null, DataProtectionScope.CurrentUser)) + "' , LastPas = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
                     }
                     if (CheckBox_2)
                     {

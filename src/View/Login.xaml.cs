@@ -172,7 +172,7 @@ namespace valrarex.View
                 LoginUserModel rrm = new LoginUserModel();//实例化用户信息
                 rrm.UserID = drd["User_Number"].ToString();
                 rrm.UserName = drd["UserName"].ToString();
-                rrm.UserPassWord = drd["PassWord"].ToString();
+                rrm.UserPassWord = ServeCloud.UnprotectPassword(drd["PassWord"].ToString());
                 rrm.Last = Convert.ToBoolean(drd["Last"]);
                 rrm.LastPas = Convert.ToBoolean(drd["LastPas"]);
                 rrm.IsRecUser = Convert.ToBoolean(drd["IsRecUser"]);
