@@ -1406,8 +1406,8 @@ namespace valrarex.Serves
                 SM.share_constraint = new share_constraint();
                 if(item.ContainsKey("share_constraint"))
                 {
-                    SM.share_constraint.ip = (item["share_constraint"] as Dictionary<string, object>)["ip"] as List<string>;
-                    SM.share_constraint.host = (item["share_constraint"] as Dictionary<string, object>)["host"] as List<string>;
+                    SM.share_constraint.ip = ((item["share_constraint"] as Dictionary<string, object>)["ip"] as ArrayList)?.OfType<string>().ToList();
+                    SM.share_constraint.host = ((item["share_constraint"] as Dictionary<string, object>)["host"] as ArrayList)?.OfType<string>().ToList();
                     SM.share_constraint.date = Convert.ToString((item["share_constraint"] as Dictionary<string, object>)["date"]);
                     SM.share_constraint.password = (item["share_constraint"] as Dictionary<string, object>)["password"].ToString();
                 }                
@@ -1487,8 +1487,8 @@ namespace valrarex.Serves
                 SM.share_constraint = new share_constraint();
                 if (item.ContainsKey("share_constraint"))
                 {
-                    SM.share_constraint.ip = (item["share_constraint"] as Dictionary<string, object>)["ip"] as List<string>;
-                    SM.share_constraint.host = (item["share_constraint"] as Dictionary<string, object>)["host"] as List<string>;
+                    SM.share_constraint.ip = ((item["share_constraint"] as Dictionary<string, object>)["ip"] as ArrayList)?.OfType<string>().ToList();
+                    SM.share_constraint.host = ((item["share_constraint"] as Dictionary<string, object>)["host"] as ArrayList)?.OfType<string>().ToList();
                     SM.share_constraint.date = Convert.ToString((item["share_constraint"] as Dictionary<string, object>)["date"]);
                     SM.share_constraint.password = (item["share_constraint"] as Dictionary<string, object>)["password"].ToString();
                 }                   
