@@ -55,9 +55,11 @@ namespace valrarex.Serves
                 }
                 catch (Exception)
                 {
-                    // The connection is closed before the delete, because SQLite keeps the file
-                    // open while connected.
-                    s.Close();
+                    // The connection is released before the delete, because SQLite keeps the file
+                    // open while connected. Dispose, unlike Close, may follow the Close in the try
+                    // (an empty table throws only after it).
+                    s.sqlitecn.Dispose();
+                    s.cmd.Dispose();
                     File.Delete(DBPath + "\\DB.db");
                     CreateDB();
                 }
@@ -79,7 +81,8 @@ namespace valrarex.Serves
                 }
                 catch (Exception)
                 {
-                    s.Close();
+                    s.sqlitecn.Dispose();
+                    s.cmd.Dispose();
                     File.Delete(DBPath + "\\DB.db");
                     CreateDB();
                 }
