@@ -84,7 +84,7 @@ namespace valrarex.Serves
         }
 
         [DllImport("kernel32.dll")]
-        public static extern IntPtr _lopen(string lpPathName, int iReadWrite);
+        public static extern int _lopen(string lpPathName, int iReadWrite);
         [DllImport("kernel32.dll")]
         public static extern bool CloseHandle(IntPtr hObject);
         public static readonly IntPtr HFILE_ERROR = new IntPtr(-1);
@@ -95,7 +95,8 @@ namespace valrarex.Serves
         public static bool IsOcc(string vFileName)
         {
             IntPtr vHandle;
-            vHandle = _lopen(vFileName, 0x00000042);
+            // _lopen returns a 32-bit HFILE; widening it keeps -1 (HFILE_ERROR) in a 64-bit process.
+            vHandle = new IntPtr(_lopen(vFileName, 0x00000042));
             if (vHandle == HFILE_ERROR)
             {
                 return true;
