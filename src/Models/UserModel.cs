@@ -189,11 +189,12 @@ namespace valrarex.Models
         public decimal total_Space
         {
             get => total_space;
-            // Also notifies Display_Space, which derives from this value.
+            // Also notifies Total_Space and Display_Space, which derive from this value.
             set
             {
                 total_space = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("total_Space"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Total_Space"));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Display_Space"));
             }
         }
@@ -203,11 +204,12 @@ namespace valrarex.Models
         public decimal used_Space
         {
             get => used_space;
-            // Also notifies Display_Space, whose text depends on the used amount.
+            // Also notifies Used_Space and Display_Space, whose text depends on the used amount.
             set
             {
                 used_space = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("used_Space"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Used_Space"));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Display_Space"));
             }
         }
