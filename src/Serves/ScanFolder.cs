@@ -57,9 +57,8 @@ namespace valrarex.Serves
                     FileInfo[] F_Info = List_DTF[0].GetFiles();
                     foreach (FileInfo Item3 in F_Info)
                     {
-                        // Skips only files whose attributes are exactly Hidden plus Archive;
-                        // hidden files with other flags are kept.
-                        if (Item3.Attributes == (FileAttributes.Hidden | FileAttributes.Archive))
+                        // Skips every file with the Hidden flag, whatever its other flags.
+                        if ((Item3.Attributes & FileAttributes.Hidden) != 0)
                             continue;
                         File_Info_Model Fim3 = new File_Info_Model();
                         Fim3.File_ID = Item3.FullName;
