@@ -1153,7 +1153,7 @@ namespace valrarex.Serves
             {
                 if (str.ToLower()==pls)
                 {
-                    edit = "play";
+                    play = "play";
                     break;
                 }
             }
