@@ -55,7 +55,7 @@ namespace valrarex.Serves
         {
             //生成一定长度的随机字符串
             byte[] b = new byte[4];
-            System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider();
+            using System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider();
             string s = null;
             string str = "";
             if (useNum == true) { str += "0123456789"; }

@@ -125,7 +125,8 @@ namespace valrarex.Serves
 
                 // A "?" is always appended, even when the argument list is empty.
                 string getPath = path + "?" + ServeCloud.Urlencod(argument);
-                HttpClient httpClient = new HttpClient();
+                // Disposed also when the request or the read throws.
+                using HttpClient httpClient = new HttpClient();
 
                 foreach (KeyValuePair<string, string> item in headerDic)
                 {
@@ -134,7 +135,7 @@ namespace valrarex.Serves
 
                 // HttpClient does not throw on error statuses, so unlike Post, a JSON error body
                 // is parsed and returned with its own status_code.
-                HttpResponseMessage responseMessage = httpClient.GetAsync(new Uri(getPath)).Result;
+                using HttpResponseMessage responseMessage = httpClient.GetAsync(new Uri(getPath)).Result;
 
 
                 strReturn = responseMessage.Content.ReadAsStringAsync().Result;
