@@ -85,8 +85,10 @@ namespace valrarex.View
         }
         private void TLogin()
         {
-            if (!bgMeet.IsBusy)
+            //网络检测与版本检测结束后只自动登录一次
+            if (!bgMeet.IsBusy && VLab.Visibility != Visibility.Visible)
             {
+                time.Stop();
                 bgMeet.RunWorkerAsync(new bgArgument
                 {
                     UserName = LUM.UserName,
