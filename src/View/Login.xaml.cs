@@ -6,6 +6,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -530,8 +531,9 @@ namespace valrarex.View
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("客户端更新失败：" + ex.Message, "提示", MessageBoxButton.OK);
             }
         }
 
@@ -591,23 +593,36 @@ namespace valrarex.View
             foreach (Load_File_Model Lmf in Lum2)
             {
 
-                FileStream fs = new FileStream(Lmf.Local_Address, FileMode.Create, FileAccess.Write);//创建写入文件 
-                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(Lmf.File_Url);
-                HttpWebResponse httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
-                Stream responseStream = httpWebResponse.GetResponseStream();
-                byte[] bArr = new byte[512];
-                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
-                while (size > 0)
+                MD5 md5 = new MD5CryptoServiceProvider();
+                using (FileStream fs = new FileStream(Lmf.Local_Address, FileMode.Create, FileAccess.Write))//创建写入文件 
                 {
-                    fs.Write(bArr, 0, size);
-                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                    HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(Lmf.File_Url);
+                    using (HttpWebResponse httpWebResponse = webRequest.GetResponse() as HttpWebResponse)
+                    {
+                        Stream responseStream = httpWebResponse.GetResponseStream();
+                        byte[] bArr = new byte[512];
+                        int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                        while (size > 0)
+                        {
+                            fs.Write(bArr, 0, size);
+                            md5.TransformBlock(bArr, 0, size, null, 0);
+                            size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                        }
+                        md5.TransformFinalBlock(bArr, 0, 0);
+                        fs.Close();
+                        fs.Dispose();
+                        responseStream.Close();
+                        responseStream.Dispose();
+                        httpWebResponse.Close();
+                        httpWebResponse.Dispose();
+                    }
                 }
-                fs.Close();
-                fs.Dispose();
-                responseStream.Close();
-                responseStream.Dispose();
-                httpWebResponse.Close();
-                httpWebResponse.Dispose();
+                //下载内容与更新包给出的md5不符时删除该文件，不启动升级程序
+                if (!string.Equals(BitConverter.ToString(md5.Hash).Replace("-", ""), Lmf.UpLoadHash, StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Delete(Lmf.Local_Address);
+                    throw new InvalidDataException("更新文件校验失败：" + Lmf.File_Url);
+                }
             }
             if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\MainPath"))
             {
