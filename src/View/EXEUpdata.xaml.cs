@@ -28,31 +28,35 @@ namespace valrarex.View
             {
                 System.IO.Directory.CreateDirectory(System.Windows.Forms.Application.StartupPath + "\\updata");
                 LFM.Local_Address = System.Windows.Forms.Application.StartupPath + "\\updata\\updata.exe";
-                System.IO.FileStream fs = new System.IO.FileStream(LFM.Local_Address, System.IO.FileMode.Create);
-                System.Net.HttpWebRequest r = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(LFM.File_Url);//获得更新程序内容
-                LFM.File_Size = r.GetResponse().ContentLength;
-                LFM.File_Size_Now = 0;
-                System.Net.HttpWebResponse res = r.GetResponse() as System.Net.HttpWebResponse;
-                System.IO.Stream s = res.GetResponseStream();
-                byte[] read = new byte[512];
-                int readNum = s.Read(read, 0, read.Length);
-                while (readNum > 0)
+                using (System.IO.FileStream fs = new System.IO.FileStream(LFM.Local_Address, System.IO.FileMode.Create))
                 {
-                    fs.Write(read, 0, readNum);
-                    readNum = s.Read(read, 0, read.Length);
-                    LFM.File_Size_Now = fs.Position;
+                    System.Net.HttpWebRequest r = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(LFM.File_Url);//获得更新程序内容
+                    LFM.File_Size = r.GetResponse().ContentLength;
+                    LFM.File_Size_Now = 0;
+                    using (System.Net.HttpWebResponse res = r.GetResponse() as System.Net.HttpWebResponse)
+                    {
+                        System.IO.Stream s = res.GetResponseStream();
+                        byte[] read = new byte[512];
+                        int readNum = s.Read(read, 0, read.Length);
+                        while (readNum > 0)
+                        {
+                            fs.Write(read, 0, readNum);
+                            readNum = s.Read(read, 0, read.Length);
+                            LFM.File_Size_Now = fs.Position;
+                        }
+                        fs.Close();
+                        s.Close();
+                    }
                 }
-                fs.Close();
-                s.Close();
                 System.Diagnostics.Process.Start(LFM.Local_Address);
                 Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
             }
             catch (Exception)
             {
                 if (MessageBox.Show("下载更新程序出错，是否重试？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
-                { }
+                { upfc(); }
                 else
-                { }
+                { Application.Current.Dispatcher.Invoke(() => Close()); }
             }
         }
     }
