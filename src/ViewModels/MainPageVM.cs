@@ -89,8 +89,8 @@ namespace valrarex.ViewModels
                 disktype = value;
                 if (value == "cloud")
                 {
-                    // A single entry leaves nothing to go back or forward to.
-                    if (MainWindow.MP.MpVM.cloudHandleList.Count - 1 == 0)
+                    // An empty or single-entry history leaves nothing to go back or forward to.
+                    if (MainWindow.MP.MpVM.cloudHandleList.Count <= 1)
                     {
                         MainWindow.MP.MpVM.AddressBtnLeft.TopBtnIsE = false;
                         MainWindow.MP.MpVM.AddressBtnRight.TopBtnIsE = false;
@@ -169,7 +169,7 @@ namespace valrarex.ViewModels
                 cloudHandleCount = value;
                 if (DiskType == "cloud")
                 {
-                    if (cloudHandleList.Count - 1 == 0)
+                    if (cloudHandleList.Count <= 1)
                     {
                         AddressBtnLeft.TopBtnIsE = false;
                         AddressBtnRight.TopBtnIsE = false;
@@ -695,15 +695,16 @@ namespace valrarex.ViewModels
 
         #region 访问历史记录
         /// <summary>
-        /// Keeps only the oldest history entry and points at it.
+        /// Keeps only the oldest history entry and points at it (-1 while the history is empty).
+        /// The index is set after the trim, so the arrows are computed against what remains.
         /// </summary>
         public void ClearHandle()
         {
-            CloudHandleCount = 0;
             while (CloudHandleList.Count > 1)
             {
                 CloudHandleList.RemoveAt(CloudHandleList.Count - 1);
             }
+            CloudHandleCount = CloudHandleList.Count - 1;
         }
 
         /// <summary>
@@ -812,13 +813,23 @@ namespace valrarex.ViewModels
                         if (SR1.Status_Code != "200")
                         {
                             ServeCloud.ExceptionMessage(SR1);
+                            // Back at the starting entry and it fails too: stop there.
+                            if (i == handleCount)
+                            {
+                                break;
+                            }
                             // When the failing entry is the last one, the index is set to one
                             // before the start, so the continue steps back onto the starting entry
                             // and reopens it. Example: starting at 3 of 5 and going right, entry 4
-                            // fails; the index becomes 2, then 3.
+                            // fails; the index becomes 2, then 3. Going left, a failing first
+                            // entry sets it to one after the start in the same way.
                             if (i == CHL.Count - 1)
                             {
                                 CloudHandleCount = handleCount - 1;
+                            }
+                            else if (i == 0)
+                            {
+                                CloudHandleCount = handleCount + 1;
                             }
                             continue;
                         }
@@ -1618,11 +1629,14 @@ namespace valrarex.ViewModels
             MainPageVM.DiskType = DiskType;
             // The address bar is rebuilt synchronously, and for a real folder that includes a
             // service call. On failure the method returns before starting a worker, leaving the
-            // list empty.
+            // list empty; an earlier load's result is now stale and dropped, so its worker and
+            // spinner are cleared here.
             ServeRespone SR = RefreshAddressList(FileIDNow, DiskType);
             PageCount = 0 + "项";
             if (SR.Status_Code != "200")
             {
+                OpenWorker = null;
+                loadingVis = Visibility.Collapsed;
                 return SR;
             }
             // CancelAsync only sets a flag that the DoWork handlers never read, so the old worker
