@@ -2195,6 +2195,7 @@ namespace valrarex.View
                     if (res.Status_Code != "200")
                     {
                         ServeCloud.ExceptionMessage(res);
+                        return;
                     }
                     else
                     {
@@ -2451,6 +2452,11 @@ namespace valrarex.View
         {
 
             filenames = (string[])e.Data.GetData(DataFormats.FileDrop);
+            //拖入的不是文件时不开启钩子
+            if (filenames == null)
+            {
+                return;
+            }
             //开启钩子  
             MH.SetHook();
             //事件订阅  
