@@ -643,16 +643,15 @@ namespace valrarex
                     lfm.Display_State = dr["Display_State"].ToString();
                 }
 
-                // If adding a restored transfer throws, loading stops at that row. The remaining
-                // rows are not restored, and the log name is not read during that call.
+                // If adding a restored transfer throws, that row is skipped; the remaining rows are
+                // still restored and the log name is still read.
                 try
                 {
                     valrarex.Controls.LoadPageControl.LoadListAdd(lfm, false);
                 }
                 catch (Exception ex)
                 {
-                    serveDataBase.Close();
-                    return;
+                    continue;
                 }
             }
             DataTable dtl = serveDataBase.tableSql("SELECT * FROM LogName");
@@ -1103,11 +1102,9 @@ namespace valrarex
                         {
                             sb.Append(hashBytes[i].ToString("x2"));
                         }
-                        // The trailing count is the integer part of Length / Chunk_Size plus one.
-                        // For example, a 10 MB log with 4 MB chunks gives 3. A length that is an
-                        // exact multiple of the chunk size still gets one added, so 8 MB with 4 MB
-                        // chunks gives 3 even though only 2 chunks were hashed.
-                        QSHash = sb.ToString() + "-" + (GetCFStream.Length / ClientSystem.Chunk_Size + 1);
+                        // The trailing count is the number of chunks hashed. For example, a 10 MB
+                        // log with 4 MB chunks gives 3, and 8 MB with 4 MB chunks gives 2.
+                        QSHash = sb.ToString() + "-" + Chunk_List.Count;
                     }
                     else
                     {
