@@ -85,7 +85,7 @@ namespace valrarex.Controls
         string FileName = Url.Split('\\')[Url.Split('\\').Length - 1];
         Load_File_Model LFM = new Load_File_Model()
         {
-          Progress_ID = ((Int64)(DateTime.Now - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).TotalMilliseconds).ToString(),
+          Progress_ID = Guid.NewGuid().ToString("N"),
           File_ID = null,
           Father_ID = Up_Folder_ID,
           File_Name = FI.Name,
@@ -505,7 +505,7 @@ namespace valrarex.Controls
       {
         Load_File_Model LFM = new Load_File_Model()
         {
-          Progress_ID = ((Int64)(DateTime.Now - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).TotalMilliseconds).ToString(),
+          Progress_ID = Guid.NewGuid().ToString("N"),
           File_ID = FIM.File_ID,
           Father_ID = FIM.Father_ID,
           File_Name = FIM.File_Name,

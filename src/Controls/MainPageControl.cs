@@ -189,8 +189,8 @@ namespace valrarex.Controls
                         LFM.Load_Speed = "0 KB/S";
                         LFM.OverTime = DateTime.Now.ToString();
                         LFM.Display_State = "下载完成";
-                        // Milliseconds since 1970 in local time, used as the progress ID.
-                        LFM.Progress_ID = ((long)(DateTime.Now - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).TotalMilliseconds).ToString();
+                        // A new GUID, so entries made in one pass never share a progress ID.
+                        LFM.Progress_ID = Guid.NewGuid().ToString("N");
                         LFM.Local_Address = f.Local_Address;
                         LFM.State = "完成";
                         LFM.Progress_Type = "Down_Load";
