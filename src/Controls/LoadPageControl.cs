@@ -1151,12 +1151,15 @@ namespace valrarex.Controls
       PostData += FileHead;
       //将字符串转转成二进制
       byte[] FormatDatas = Encoding.UTF8.GetBytes(PostData);
+      //表单结束分隔符
+      byte[] EndDatas = Encoding.UTF8.GetBytes(newLine + "--" + Boundary + "--" + newLine);
       //创建数组大小
-      byte[] upPostData = new byte[FormatDatas.Length + FBytes.Length];
+      byte[] upPostData = new byte[FormatDatas.Length + FBytes.Length + EndDatas.Length];
       //将字符串内容填充到表头转化成二进制数组中
       FormatDatas.CopyTo(upPostData, 0);
       //将二进制文件数据填充到二进制数组中
       FBytes.CopyTo(upPostData, FormatDatas.Length);
+      EndDatas.CopyTo(upPostData, FormatDatas.Length + FBytes.Length);
       WebClient WebClient = new WebClient();
 
       //指定请求内容类型

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using valrarex.Controls;
 using valrarex.Models;
 using valrarex.Serves;
@@ -125,6 +128,37 @@ namespace valrarex.Tests
             Assert.Equal(".txt", a.File_Ext);
             Assert.Equal(Path.Combine(root, "a.txt"), a.File_ID);
             Assert.Null(list[1].File_Ext);
+        }
+
+        [Fact]
+        public void OpenStackChunkIsSentAsAClosedMultipartForm()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/upload/";
+            probe.Stop();
+            string body = null;
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                Task server = Task.Run(() =>
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    using (StreamReader r = new StreamReader(ctx.Request.InputStream, Encoding.ASCII)) body = r.ReadToEnd();
+                    ctx.Response.Close();
+                });
+                Progress_Chunk chunk = new Progress_Chunk { File_name = "0", Url = prefix + "t/0" };
+                chunk.Details.Add(new ChunkStruck { key = "policy", request_type = "formData", value = "p1" });
+
+                LoadPageControl.OpenStack_Chunk_Up_Load(Encoding.ASCII.GetBytes("abc"), chunk);
+                server.Wait(5000);
+            }
+
+            string b = "---------------------------7d429871607fe";
+            Assert.Equal("--" + b + "\r\nContent-Disposition: form-data; name=\"policy\"\r\n\r\np1\r\n"
+                + "--" + b + "\r\nContent-Disposition: form-data; name=\"file0\"; filename=\"0\"\r\nContent-Type:application/octet-stream\r\n\r\nabc"
+                + "\r\n--" + b + "--\r\n", body);
         }
 
         private static string Md5(string text)
