@@ -1391,7 +1391,9 @@ namespace valrarex.Controls
           stream.Close();
           stream.Dispose();
           //此操作错误的原因可能是，不能在进行异步读取或写入之后开始进行同步读取或写入，反之亦然
-          if (E.Message == "无法将数据写入传输连接: 远程主机强迫关闭了一个现有的连接。。")
+          // Whatever its message text, an I/O error is a failed chunk unless the user paused or
+          // cancelled the task.
+          if (LFM == null || !(LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待"))
           {
             throw new LoadException("上传分片失败", E);
           }

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using valrarex.Controls;
 using valrarex.Models;
+using valrarex.MyException;
 using valrarex.Serves;
 using Xunit;
 
@@ -159,6 +160,29 @@ namespace valrarex.Tests
             Assert.Equal("--" + b + "\r\nContent-Disposition: form-data; name=\"policy\"\r\n\r\np1\r\n"
                 + "--" + b + "\r\nContent-Disposition: form-data; name=\"file0\"; filename=\"0\"\r\nContent-Type:application/octet-stream\r\n\r\nabc"
                 + "\r\n--" + b + "--\r\n", body);
+        }
+
+        [Fact]
+        public void MossChunkCutOffByTheServerIsAFailedChunk()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Task drop = Task.Run(() =>
+            {
+                using (Socket s = server.AcceptSocket())
+                {
+                    s.Receive(new byte[1024]);
+                    s.LingerState = new LingerOption(true, 0);
+                }
+            });
+            Load_File_Model task = new Load_File_Model();
+            task.State = "执行中";
+            Progress_Chunk chunk = new Progress_Chunk { File_name = "0", Url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/upload/t/0" };
+
+            LoadException e = Assert.Throws<LoadException>(() => LoadPageControl.Moss_Chunk_Up_Load(new byte[8 * 1048576], chunk, task));
+            Assert.Equal("上传分片失败", e.Message);
+            drop.Wait(5000);
+            server.Stop();
         }
 
         private static string Md5(string text)
