@@ -843,6 +843,9 @@ namespace valrarex.Controls
             }
             catch (Exception E)
             {
+              LFM.State = "传输错误";
+              LFM.ExState = "上传云端时报错";
+              ErrorDoc(E.GetType() + "  " + E.Message + "  " + E.StackTrace);
               goto ReEnd;
             }
           }
@@ -860,6 +863,9 @@ namespace valrarex.Controls
               }
               catch (Exception E)
               {
+                LFM.State = "传输错误";
+                LFM.ExState = "上传云端时报错";
+                ErrorDoc(E.GetType() + "  " + E.Message + "  " + E.StackTrace);
                 goto ReEnd;
               }
             }
