@@ -358,8 +358,9 @@ namespace valrarex.Controls
                 if (SR.Status_Code != "200")
                 {
                     ServeCloud.ExceptionMessage(SR, null);
-                    // A failure stops the trees that remain as well.
-                    return;
+                    // A failure stops the trees that remain as well. The counter is still lowered
+                    // below.
+                    break;
                 }
                 // Server entries are matched to local entries by relative path. The first match
                 // takes the returned number as File_ID.
