@@ -285,7 +285,8 @@ namespace valrarex.Controls
 
         /// <summary>
         /// UpLoadFolderRun.Tag counts running folder uploads. It is raised here and lowered at the
-        /// end. Both are done on the UI thread because Tag belongs to a UI element.
+        /// end. Both are done on the UI thread because Tag belongs to a UI element, each read and
+        /// write in one dispatcher call, so two folder uploads cannot lose each other's change.
         /// </summary>
         public static void UpLoad_Folder_Run(List<string> FileNames, string FatherID, string DiskType)
         {
@@ -295,9 +296,6 @@ namespace valrarex.Controls
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     ulfr = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) + 1;
-                }));
-                Application.Current.Dispatcher.Invoke(new Action(() =>
-                {
                     MainWindow.LP.UpLoadFolderRun.Tag = ulfr;
                 }));
             }
@@ -411,9 +409,6 @@ namespace valrarex.Controls
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     ulfr = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) - 1;
-                }));
-                Application.Current.Dispatcher.Invoke(new Action(() =>
-                {
                     MainWindow.LP.UpLoadFolderRun.Tag = ulfr;
                 }));
             }
