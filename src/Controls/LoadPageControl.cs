@@ -391,7 +391,15 @@ namespace valrarex.Controls
       //错误重试 重新获取下载的Url
       if (LFM.ExState == "下载地址已失效，请重试")
       {
-        GetDownLoadUrl(LFM);
+        try
+        {
+          GetDownLoadUrl(LFM);
+        }
+        catch (Exception)
+        {
+          fs.Close();
+          throw;
+        }
       }
       LFM.ExState = null;
       //创建下载域
@@ -463,28 +471,37 @@ namespace valrarex.Controls
         throw new LoadException(e.Message);
       }
       //获取数据流 写入本地
-      using (Stream stream = Response.GetResponseStream())
+      try
       {
-        byte[] arr = new byte[512];
-        int size = stream.Read(arr, 0, arr.Length);
-        while (size > 0)
+        using (Stream stream = Response.GetResponseStream())
         {
-          if (!Ping())
+          byte[] arr = new byte[512];
+          int size = stream.Read(arr, 0, arr.Length);
+          while (size > 0)
           {
-            fs.Close();
-            throw new LoadException("网络链接出错");
+            if (!Ping())
+            {
+              fs.Close();
+              throw new LoadException("网络链接出错");
+            }
+            // A pause or cancel throws InvalidException. Down_L_Run catches it and leaves the state
+            // as the user set it.
+            if (LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待")
+            {
+              fs.Close();
+              throw new InvalidException();
+            }
+            fs.Write(arr, 0, size);
+            size = stream.Read(arr, 0, arr.Length);
+            LFM.File_Size_Load = fs.Position;
           }
-          // A pause or cancel throws InvalidException. Down_L_Run catches it and leaves the state
-          // as the user set it.
-          if (LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待")
-          {
-            fs.Close();
-            throw new InvalidException();
-          }
-          fs.Write(arr, 0, size);
-          size = stream.Read(arr, 0, arr.Length);
-          LFM.File_Size_Load = fs.Position;
         }
+      }
+      catch (Exception)
+      {
+        // A read or write that fails midway (e.g. the connection drops) closes the file too.
+        fs.Close();
+        throw;
       }
       //关闭
       if (LFM.File_Size != fs.Length)
