@@ -1754,6 +1754,11 @@ namespace valrarex.Controls
               ErrorDoc(e.GetType() + "  " + e.Message + "  " + e.StackTrace);
               return false;
             }
+            finally
+            {
+              // Also closes the file when a pause or cancel skipped the check above.
+              fileStream.Close();
+            }
           }
           #endregion
         }
