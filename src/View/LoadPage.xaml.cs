@@ -173,8 +173,16 @@ namespace valrarex.View
                                 if (sender.OverOpen)
                                 {
                                     // Opens the downloaded file with its associated program, only
-                                    // when the task asked for it.
-                                    Process.Start(sender.Local_Address);
+                                    // when the task asked for it. A file that cannot be opened is
+                                    // logged, and the record below is still updated.
+                                    try
+                                    {
+                                        Process.Start(sender.Local_Address);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        LoadPageControl.ErrorDoc(ex.GetType() + "  " + ex.Message + "  " + ex.StackTrace);
+                                    }
                                 }
 
                                 //更新数据库中的文件记录表
