@@ -44,8 +44,9 @@ namespace valrarex.Controls
 
     /// <summary>
     /// 错误信息
+    /// Synchronized, since transfer threads and hashing workers enqueue while Ex dequeues.
     /// </summary>
-    public static Queue StrQue = new Queue();
+    public static Queue StrQue = Queue.Synchronized(new Queue());
     /// <summary>
     /// 分片存储进度库
     /// </summary>
