@@ -522,10 +522,16 @@ namespace valrarex.View
                         // Status 410 or 4104 drops the item from FIMS and runs the loop again. The
                         // next item has shifted into this index, or the index is pulled back to
                         // the new last item. Example: with 3 items at index 2, the list drops to 2
-                        // items and index becomes 1.
+                        // items and index becomes 1. When no item is left, the viewer closes, as
+                        // it does after deleting the only picture.
                         if (sss.Status_Code == "410" || sss.Status_Code == "4104")
                         {
                             FIMS.RemoveAt(index);
+                            if (FIMS.Count == 0)
+                            {
+                                this.Dispatcher.Invoke(new Action(() => this.Close()));
+                                return;
+                            }
                             if (index > FIMS.Count - 1)
                             {
                                 index = FIMS.Count - 1;
@@ -546,42 +552,39 @@ namespace valrarex.View
                 if (SM != null && SM.IsForMeShare)
                 {
                     sr = ServeCloud.GetShareResourceInfo(SM.Share_Number, FIM.File_ID);
-                    if (sr.Status_Code != "200")
+                    // Any other status is handled below, where 410 and 4104 drop the item.
+                    if (sr.Status_Code == "200")
                     {
-                        valrarex.Serves.ServeCloud.ExceptionMessage(sr, this);
-                        return;
+                        dic = (Dictionary<string, object>)sr.Entity;
+                        this.IPD.Ext = dic["share_resource_ext"].ToString();
+                        // A share from another user has no folder path, so the folder line is hidden.
+                        this.Dispatcher.Invoke(new Action(() => this.fht.Visibility = Visibility.Collapsed));
                     }
-                    dic = (Dictionary<string, object>)sr.Entity;
-                    this.IPD.Ext = dic["share_resource_ext"].ToString();
-                    // A share from another user has no folder path, so the folder line is hidden.
-                    this.Dispatcher.Invoke(new Action(() => this.fht.Visibility = Visibility.Collapsed));
                 }
                 else
                 {
                     sr = MainPageControl.FileDetails(FIM);
-                    if (sr.Status_Code != "200")
+                    if (sr.Status_Code == "200")
                     {
-                        valrarex.Serves.ServeCloud.ExceptionMessage(sr, this);
-                        return;
+                        dic = (Dictionary<string, object>)sr.Entity;
+                        IPD.Ext = dic["file_ext"].ToString();
+                        // parent_path_name is split on '/' and its last segment is the folder name.
+                        // Example: "/a/b" gives "b". An empty or root path gives an empty last
+                        // segment, so the disk's root label is used instead.
+                        string[] path = dic["parent_path_name"].ToString().Split('/');
+                        string ss = path[path.Length - 1];
+                        if (ss == "")
+                        {
+                            this.IPD.ParentFolder = dic["disk_type"].ToString() == "backup" ? "备份文件夹" : "我的云盘";
+                        }
+                        else
+                        {
+                            this.IPD.ParentFolder = ss;
+                        }
+                        // The full path is the root label followed by parent_path_name unchanged.
+                        // Example: a normal disk with "/a/b" gives the root label plus "/a/b".
+                        this.IPD.Path = (dic["disk_type"].ToString() == "backup" ? "我的云盘/备份文件夹" : "我的云盘") + dic["parent_path_name"].ToString();
                     }
-                    dic = (Dictionary<string, object>)sr.Entity;
-                    IPD.Ext = dic["file_ext"].ToString();
-                    // parent_path_name is split on '/' and its last segment is the folder name.
-                    // Example: "/a/b" gives "b". An empty or root path gives an empty last
-                    // segment, so the disk's root label is used instead.
-                    string[] path = dic["parent_path_name"].ToString().Split('/');
-                    string ss = path[path.Length - 1];
-                    if (ss == "")
-                    {
-                        this.IPD.ParentFolder = dic["disk_type"].ToString() == "backup" ? "备份文件夹" : "我的云盘";
-                    }
-                    else
-                    {
-                        this.IPD.ParentFolder = ss;
-                    }
-                    // The full path is the root label followed by parent_path_name unchanged.
-                    // Example: a normal disk with "/a/b" gives the root label plus "/a/b".
-                    this.IPD.Path = (dic["disk_type"].ToString() == "backup" ? "我的云盘/备份文件夹" : "我的云盘") + dic["parent_path_name"].ToString();
                 }
 
                 if (sr.Status_Code != "200")
@@ -589,6 +592,11 @@ namespace valrarex.View
                     if (sr.Status_Code == "410" || sr.Status_Code == "4104")
                     {
                         FIMS.RemoveAt(index);
+                        if (FIMS.Count == 0)
+                        {
+                            this.Dispatcher.Invoke(new Action(() => this.Close()));
+                            return;
+                        }
                         if (index > FIMS.Count - 1)
                         {
                             index = FIMS.Count - 1;
