@@ -368,7 +368,8 @@ namespace valrarex.View
                 r = false;
                 index--;
                 // CancelAsync only sets a flag. If the previous run is still busy, RunWorkerAsync
-                // throws and the catch returns with the index already moved.
+                // throws and the catch returns with the index already moved;
+                // BgMeet_RunWorkerCompleted then loads the picture at that index.
                 if (bgMeet.IsBusy)
                 {
                     bgMeet.CancelAsync();
@@ -652,12 +653,25 @@ namespace valrarex.View
             // rendered, so the spinner can show.
             bgMeet.WorkerSupportsCancellation = true;
             bgMeet.DoWork += BgMeet_DoWork;
+            bgMeet.RunWorkerCompleted += BgMeet_RunWorkerCompleted;
             bgMeet.RunWorkerAsync();
         }
 
         private void BgMeet_DoWork(object sender, DoWorkEventArgs e)
         {
             CopyValue();
+        }
+
+        /// <summary>
+        /// A step made while the worker was busy could not start it, so the picture now at index
+        /// is loaded once the previous run has ended.
+        /// </summary>
+        private void BgMeet_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (FIMS.Count > 0 && FIM.File_ID != FIMS[index].File_ID)
+            {
+                bgMeet.RunWorkerAsync();
+            }
         }
 
         private void Window_Closed(object sender, EventArgs e)
