@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -448,7 +449,7 @@ namespace valrarex.View
         //日期选择
         private void DateCal_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
-            string[] parts = DateCal.SelectedDate.Value.ToShortDateString().Split('/');
+            string[] parts = DateCal.SelectedDate.Value.ToString("yyyy/M/d", CultureInfo.InvariantCulture).Split('/');
             for (int i = 1; i < parts.Length; i++)
             {
                 if (Convert.ToInt32(parts[i]) < 10)
