@@ -449,6 +449,11 @@ namespace valrarex.View
         //日期选择
         private void DateCal_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Clearing the selection raises this event too, with no date to take.
+            if (DateCal.SelectedDate == null)
+            {
+                return;
+            }
             string[] parts = DateCal.SelectedDate.Value.ToString("yyyy/M/d", CultureInfo.InvariantCulture).Split('/');
             for (int i = 1; i < parts.Length; i++)
             {
