@@ -133,8 +133,8 @@ namespace valrarex.View
                 try
                 {
                     Dictionary<string, Object> sl = d["share_constraint"] as Dictionary<string, Object>;
-                    SPM.share_constraint.ip = sl.ContainsKey("ip") ? sl["ip"] as List<string> : null;
-                    SPM.share_constraint.host = sl.ContainsKey("host") ? sl["host"] as List<string> : null;
+                    SPM.share_constraint.ip = sl.ContainsKey("ip") ? (sl["ip"] as ArrayList)?.OfType<string>().ToList() : null;
+                    SPM.share_constraint.host = sl.ContainsKey("host") ? (sl["host"] as ArrayList)?.OfType<string>().ToList() : null;
                     SPM.Data = sl.ContainsKey("date") ? Convert.ToString(sl["date"]) : null;
                     SPM.Password = sl.ContainsKey("password") ? sl["password"].ToString() : null;
                 }
