@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -100,8 +101,8 @@ namespace valrarex.View
                 try
                 {
                     Dictionary<string, object> share_constraint = entity["share_constraint"] as System.Collections.Generic.Dictionary<string, object>;
-                    SPM.share_constraint.ip = share_constraint.ContainsKey("ip") ? share_constraint["ip"] as List<string> : null;
-                    SPM.share_constraint.host = share_constraint.ContainsKey("host") ? share_constraint["host"] as List<string> : null;
+                    SPM.share_constraint.ip = share_constraint.ContainsKey("ip") ? (share_constraint["ip"] as ArrayList)?.OfType<string>().ToList() : null;
+                    SPM.share_constraint.host = share_constraint.ContainsKey("host") ? (share_constraint["host"] as ArrayList)?.OfType<string>().ToList() : null;
                     SPM.Data = share_constraint.ContainsKey("date") ? Convert.ToString(share_constraint["date"]) : null;
                     SPM.Password = share_constraint.ContainsKey("password") ? share_constraint["password"].ToString() : null;
                 }
