@@ -409,6 +409,9 @@ namespace valrarex.View
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Both timers stop with the player, so neither ticks on the closed window.
+            tim1.Stop();
+            timer?.Stop();
             this.myControl.MediaPlayer.Stop();
         }
     }
