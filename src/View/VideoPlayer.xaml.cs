@@ -77,13 +77,13 @@ namespace valrarex.View
         private DispatcherTimer timer = null;//播放进度时间控件
 
         /// <summary>
-        /// One-time setup once IsPlaying turns true. tim1 is stopped first, so this block runs only
-        /// once. It sets the slider range, starts the progress timer, writes the total duration and
-        /// sets the volume to 50.
+        /// One-time setup once IsPlaying turns true and the media length is known. tim1 is stopped
+        /// first, so this block runs only once. It sets the slider range, starts the progress
+        /// timer, writes the total duration and sets the volume to 50.
         /// </summary>
         private void Tim1_Tick(object sender, EventArgs e)
         {
-            if (myControl.MediaPlayer.IsPlaying)
+            if (myControl.MediaPlayer.IsPlaying && myControl.MediaPlayer.Length > 0)
             {
                 tim1.Stop();
                 //播放进度条
