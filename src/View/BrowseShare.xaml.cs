@@ -892,7 +892,7 @@ namespace valrarex.View
                             if (KVL.Status_Code != "200")
                             {
                                 ServeCloud.ExceptionMessage(KVL, this);
-                                return;
+                                continue;
                             }
                             LoadPageControl.Get_Down_Load_List(File_Down_List1, SPM);
                     }
