@@ -364,20 +364,6 @@ namespace valrarex.View
                 {
                     key = Number_List[Number_List.Count - 2].Key;
                 }
-                // Drops every entry after the clicked one, so the path ends at the folder being
-                // opened. The list is trimmed before the request is sent, even if that request
-                // then fails.
-                for (int i = 0; i < Number_List.Count; i++)
-                {
-                    if (Number_List[i].Key == key)
-                    {
-                        for (int j = Number_List.Count - 1; j > i; j--)
-                        {
-                            Number_List.RemoveAt(j);
-                        }
-                        break;
-                    }
-                }
                 ServeRespone SR=null;
                 if (SPM.IsForMeShare)
                 {
@@ -397,6 +383,20 @@ namespace valrarex.View
                     foreach (File_Info_Model temp in (SR.Entity as List<File_Info_Model>))
                     {
                         SPM.SFI.Add(temp);
+                    }
+                    // Drops every entry after the clicked one, so the path ends at the folder
+                    // opened. The list is trimmed only once the listing succeeds, so a failed
+                    // request leaves the path unchanged.
+                    for (int i = 0; i < Number_List.Count; i++)
+                    {
+                        if (Number_List[i].Key == key)
+                        {
+                            for (int j = Number_List.Count - 1; j > i; j--)
+                            {
+                                Number_List.RemoveAt(j);
+                            }
+                            break;
+                        }
                     }
                     UpDateAddress();
                 }
