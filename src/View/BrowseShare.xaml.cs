@@ -178,7 +178,8 @@ namespace valrarex.View
 
         /// <summary>
         /// System.Timers.Timer fires on a thread-pool thread, so the tooltip must be closed through
-        /// the dispatcher. The timer is stopped so the tooltip closes once per copy.
+        /// the dispatcher. The timer is stopped so the tooltip closes once per copy, and the handler
+        /// is unhooked because each copy hooks it again.
         /// </summary>
         private void T_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -190,6 +191,7 @@ namespace valrarex.View
             {
             }
             T.Stop();
+            T.Elapsed -= T_Elapsed;
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
@@ -242,6 +244,7 @@ namespace valrarex.View
             {
             }
             T2.Stop();
+            T2.Elapsed -= T2_Elapsed;
         }
 
         /// <summary>
