@@ -271,8 +271,12 @@ namespace valrarex.View
                         {
                             index--;
                         }
-                        // CopyValue runs here synchronously on the UI thread, not through bgMeet.
-                        CopyValue();
+                        // The worker loads the item now at index; while it is still busy, its
+                        // completion does.
+                        if (!bgMeet.IsBusy)
+                        {
+                            bgMeet.RunWorkerAsync();
+                        }
                         return;
                     }
                     // When the deleted picture was the only one, the viewer closes.
@@ -663,8 +667,8 @@ namespace valrarex.View
         }
 
         /// <summary>
-        /// A step made while the worker was busy could not start it, so the picture now at index
-        /// is loaded once the previous run has ended.
+        /// A step or a delete made while the worker was busy could not start it, so the picture
+        /// now at index is loaded once the previous run has ended.
         /// </summary>
         private void BgMeet_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
