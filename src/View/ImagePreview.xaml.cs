@@ -71,7 +71,7 @@ namespace valrarex.View
         private double top;
 
         //分享按钮隐藏
-        private System.Timers.Timer T = new System.Timers.Timer(3000);
+        private System.Timers.Timer T = new System.Timers.Timer(3000) { AutoReset = false };
 
         //分享按钮是否在其中
         private bool sharesIn = false;
