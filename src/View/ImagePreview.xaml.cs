@@ -680,7 +680,9 @@ namespace valrarex.View
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            // Clears the main page's reference to this viewer.
+            // Releases the share panel's hide timer and clears the main page's reference to this
+            // viewer.
+            T.Dispose();
             MainWindow.MP.imp = null;
         }
     }
