@@ -632,9 +632,9 @@ namespace valrarex.View
                 }
                 catch (Exception ss)
                 {
-                    // A timeout is told apart from other failures only by matching the localized
-                    // exception message text.
-                    if (ss.Message.Contains("操作超时"))
+                    // A timeout is told apart from other failures by the WebException status, which
+                    // does not depend on the system language.
+                    if ((ss as WebException)?.Status == WebExceptionStatus.Timeout)
                     {
                         this.Dispatcher.Invoke(new Action(() => loading.Visibility = Visibility.Collapsed));
                         this.Dispatcher.Invoke(new Action(() => new MyMessageBox(null, "访问超时！", this).Show()));
