@@ -130,8 +130,8 @@ namespace valrarex.View
                     top = this.Top;
                     // WorkArea is the screen area without the taskbar.
                     Rect rect = SystemParameters.WorkArea;
-                    this.Left = 0;
-                    this.Top = 0;
+                    this.Left = rect.Left;
+                    this.Top = rect.Top;
                     this.Width = rect.Width;
                     this.Height = rect.Height;
                     i = 1;
@@ -173,8 +173,8 @@ namespace valrarex.View
                 left = this.Left;
                 top = this.Top;
                 Rect rect = SystemParameters.WorkArea;
-                this.Left = 0;
-                this.Top = 0;
+                this.Left = rect.Left;
+                this.Top = rect.Top;
                 this.Width = rect.Width;
                 this.Height = rect.Height;
                 i = 1;
