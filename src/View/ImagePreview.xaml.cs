@@ -562,7 +562,8 @@ namespace valrarex.View
                     {
                         dic = (Dictionary<string, object>)sr.Entity;
                         this.IPD.Ext = dic["share_resource_ext"].ToString();
-                        // A share from another user has no folder path, so the folder line is hidden.
+                        // A share from another user has no folder path, so the folder line is
+                        // hidden.
                         this.Dispatcher.Invoke(new Action(() => this.fht.Visibility = Visibility.Collapsed));
                     }
                 }
