@@ -908,9 +908,8 @@ namespace valrarex.View
                         LF.Load_Speed = "0 KB/S";
                         LF.OverTime = DateTime.Now.ToString();
                         LF.Display_State = "下载完成";
-                        // The progress id is milliseconds since 1970-01-01 local time. For
-                        // example, one second after that instant gives "1000".
-                        LF.Progress_ID = ((long)(DateTime.Now - DateTime.Parse("1970-01-01 00:00:00").ToLocalTime()).TotalMilliseconds).ToString();
+                        // A new GUID, so entries made in one pass never share a progress ID.
+                        LF.Progress_ID = Guid.NewGuid().ToString("N");
                         LF.Local_Address = temp.Local_Address;
                         LF.State = "完成";
                         LF.Progress_Type = "Down_Load";

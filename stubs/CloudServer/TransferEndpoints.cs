@@ -269,7 +269,7 @@ public static class TransferEndpoints
     }
 
     /// <summary>POST /upload/{token}/{i} (openstack): multipart form whose "file0" part holds the
-    /// chunk and runs to the end of the body, as the client sends no closing boundary.</summary>
+    /// chunk and ends at the closing boundary the client sends; a body without one is read to its end.</summary>
     static async Task<IResult> PostPart(string token, int index, HttpContext ctx, Store store)
     {
         var (up, error) = PartTarget(store, token, index);
