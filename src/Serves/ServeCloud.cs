@@ -93,12 +93,12 @@ namespace valrarex.Serves
         /// <param name="UserName"></param>
         /// <param name="UserPassword"></param>
         /// <param name="User_Name_List"></param>
-        /// <param name="CheckBox_1"></param>
-        /// <param name="CheckBox_2"></param>
+        /// <param name="rememberPassword"></param>
+        /// <param name="autoLogin"></param>
         /// <param name="logintype"></param>
         /// <returns></returns>
         public static KeyValuePair<bool, string> Login(string UserName,string UserPassword,ObservableCollection<LoginUserModel> User_Name_List,
-            bool CheckBox_1,bool CheckBox_2,bool logintype)
+            bool rememberPassword,bool autoLogin,bool logintype)
         {
 
             GetTicket(ClientSystem.ClientID);
@@ -191,7 +191,7 @@ namespace valrarex.Serves
                 }
                 if (logintype)
                 {
-                    if (CheckBox_1)
+                    if (rememberPassword)
                     {
                         sqlList.Add("UPDATE User SET PassWord = '',Last = '" + false.ToString() + "',LastPas = '" + false.ToString() +
                        "',AutoLogin = '" + false.ToString() + "'");
@@ -216,11 +216,11 @@ namespace valrarex.Serves
                     }
                     //将最后登录的账户ISlast改为true
                     sqlList.Add("UPDATE User SET Last = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
-                    if (CheckBox_1)
+                    if (rememberPassword)
                     {
                         sqlList.Add("UPDATE User SET PassWord = '" + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(UserPassword), null, DataProtectionScope.CurrentUser)) + "' , LastPas = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
                     }
-                    if (CheckBox_2)
+                    if (autoLogin)
                     {
                         sqlList.Add("UPDATE User SET AutoLogin = '" + true.ToString() + "' WHERE User_Number = '" + SqlText(MainWindow.User.User_Number) + "'");
                     }
