@@ -124,9 +124,9 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsForSignTemp = new Dictionary<string, string>();
             paramsForSignTemp.Add("tempticket", MainWindow.ClientS.TempTicket);
             paramsForSignTemp.Add("msg_encrypt", encryptData);
-            MD5 MD5 = new MD5CryptoServiceProvider();
+            MD5 hasher = new MD5CryptoServiceProvider();
             string SignOld = ClientSystem.SignatureToken + AES_Serve.GetDictiongarySorting(paramsForSignTemp);
-            byte[] md5 = MD5.ComputeHash(Encoding.UTF8.GetBytes(SignOld));
+            byte[] md5 = hasher.ComputeHash(Encoding.UTF8.GetBytes(SignOld));
             string Sign = BitConverter.ToString(md5).Replace("-", "");
             Dictionary<string, string> paramsData2 = new Dictionary<string, string>();
             paramsData2.Add("msg_encrypt", encryptData);
@@ -152,8 +152,8 @@ namespace valrarex.Serves
                 MainWindow.User.Name = paramsReturnData["name"] == null ? "" : paramsReturnData["name"].ToString();
                 MainWindow.User.Email = paramsReturnData["email"] == null ? "" : paramsReturnData["email"].ToString();
                 MainWindow.User.Avatar = paramsReturnData["avatar"] == null ? "" : paramsReturnData["avatar"].ToString();
-                MainWindow.User.used_Space = Convert.ToDecimal(0);
-                MainWindow.User.total_Space = Convert.ToDecimal(0);
+                MainWindow.User.used_Space = 0m;
+                MainWindow.User.total_Space = 0m;
                 MainWindow.User.IsRecUser = logintype;
                 MainWindow.User.Storage = paramsReturnData["storage"] == null ? "" : paramsReturnData["storage"].ToString();
                 ServeDataBase SDB = new ServeDataBase();
@@ -199,9 +199,9 @@ namespace valrarex.Serves
                     else
                     {
                         bool isAdd = true;
-                        foreach (var item1 in User_Name_List)
+                        foreach (var savedUser in User_Name_List)
                         {
-                            if (item1.UserID == MainWindow.User.User_Number && item1.LastPas == true)
+                            if (savedUser.UserID == MainWindow.User.User_Number && savedUser.LastPas == true)
                             {
                                 isAdd = false;
                                 sqlList.Add("UPDATE User SET PassWord = '',Last = '" + false.ToString() + "',LastPas = '" + false.ToString() +
