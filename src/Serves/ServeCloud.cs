@@ -28,8 +28,7 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/histories/" + File_ID, paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/histories/" + File_ID, paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -257,8 +256,7 @@ namespace valrarex.Serves
             paramsList.Add("name", name);
             paramsList.Add("number", number);
             paramsList.Add("type", type);
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "rename", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "rename", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -306,11 +304,10 @@ namespace valrarex.Serves
             }
             if(FIM.Type!= "image")
             {
-                ServeRespone SR = null;
                 Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
                 paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
                 Dictionary<string, string> paramsList = new Dictionary<string, string>();
-                SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "preview/" + FIM.File_ID, paramsHttpHead, paramsList);
+                ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "preview/" + FIM.File_ID, paramsHttpHead, paramsList);
                 PVM.Status_code = SR.Status_Code;
                 if (PVM.Status_code == "200")
                 {
@@ -352,8 +349,7 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "edit/" + File_ID, paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "edit/" + File_ID, paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -473,8 +469,7 @@ namespace valrarex.Serves
                 paramsList.Add("disk_type", "cloud");
             }
             paramsList.Add("paramslist", JsonConvert.SerializeObject(New_Folder_Name));
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "folder/tree", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "folder/tree", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -493,8 +488,7 @@ namespace valrarex.Serves
                 dictionariesString += JsonConvert.SerializeObject(dictionaryParams) + ",";
             }
             dictionaryDataParams.Add("paramslist", "[" + dictionariesString.Remove(dictionariesString.Length - 1, 1) + "]");
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "folder/batch", paramsHttpHead, dictionaryDataParams);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "folder/batch", paramsHttpHead, dictionaryDataParams);
         }
 
         /// <summary>
@@ -915,8 +909,7 @@ namespace valrarex.Serves
                 paramsList.Add("disk_type", "cloud");
             }
             paramsList.Add("files_list", JsonConvert.SerializeObject(list));
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "operationFileOrFolder", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "operationFileOrFolder", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -935,8 +928,7 @@ namespace valrarex.Serves
                 list.Add(LSMr.Share_Number);
             }
             paramsList.Add("share_list", JsonConvert.SerializeObject(list));
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/delete", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/delete", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -959,8 +951,7 @@ namespace valrarex.Serves
             {
                 paramsList.Add("sharer_target_number", MainWindow.User.User_Number);
             }
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/delete", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/delete", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1030,8 +1021,7 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "check/token", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "check/token", paramsHttpHead, paramsList);
         }
 
 
@@ -1044,8 +1034,7 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "temp/token", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "temp/token", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1081,10 +1070,9 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("client_terminal_type", "pc_client");
             paramsList.Add("client_version", ClientSystem.Version);
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "client/info", paramsHttpHead, paramsList);
+            MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "client/info", paramsHttpHead, paramsList);
 
-            ServeRespone SR1 = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "client/info", paramsHttpHead, paramsList);
-            return SR1;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "client/info", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1097,10 +1085,9 @@ namespace valrarex.Serves
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("client_terminal_type", "pc_client");
             paramsList.Add("client_version", ClientSystem.Version);
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "test/client/info", paramsHttpHead, paramsList);
+            MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "test/client/info", paramsHttpHead, paramsList);
 
-            ServeRespone SR1 = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "test/client/info", paramsHttpHead, paramsList);
-            return SR1;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "test/client/info", paramsHttpHead, paramsList);
         }
 
         public static void Logout()
@@ -1272,8 +1259,7 @@ namespace valrarex.Serves
             {
                 paramsList.Add("disk_type", "cloud");
             }
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/" + (LFM.Father_ID == "B_0" ? "0" : LFM.Father_ID), paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/" + (LFM.Father_ID == "B_0" ? "0" : LFM.Father_ID), paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1292,8 +1278,7 @@ namespace valrarex.Serves
                 ListStr.Add(FIM.File_ID);
             }
             paramsList.Add("files_list", JsonConvert.SerializeObject(ListStr));
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", paramsHttpHead, paramsList);
 
         }
 
@@ -1307,8 +1292,7 @@ namespace valrarex.Serves
             Dictionary<string, string>paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string>paramsList = new Dictionary<string, string>();
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/swift/" + LFM.Upload_token, paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "file/swift/" + LFM.Upload_token, paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1322,8 +1306,7 @@ namespace valrarex.Serves
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string>paramsList = new Dictionary<string, string>();
             paramsList.Add("paramslist", JsonConvert.SerializeObject(parlist));
-            ServeRespone SR = MainWindow.ServeHttp.Post(Properties.Resources.Url1 + "file/swift/batch/delete", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post(Properties.Resources.Url1 + "file/swift/batch/delete", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1337,8 +1320,7 @@ namespace valrarex.Serves
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("upload_token", LFM.Upload_token);
-            ServeRespone SR = MainWindow.ServeHttp.Post(Properties.Resources.Url1 + "file/complete", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post(Properties.Resources.Url1 + "file/complete", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1504,13 +1486,11 @@ namespace valrarex.Serves
         /// <returns></returns>
         public static ServeRespone GetShareInfo(string share_number)
         {
-            ServeRespone response = null;
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("share_number", share_number);
-            response =MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1+"share/info", paramsHttpHead, paramsList);
-            return response;
+            return MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1+"share/info", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1519,14 +1499,12 @@ namespace valrarex.Serves
         /// <returns></returns>
         public static ServeRespone GetFMShareInfo(string share_number, share_constraint share_constraint)
         {
-            ServeRespone response = null;
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("share_number", share_number);
             paramsList.Add("share_constraint", JsonConvert.SerializeObject(share_constraint));
-            response = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/target/info/", paramsHttpHead, paramsList);
-            return response;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/target/info/", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1728,7 +1706,6 @@ namespace valrarex.Serves
         public static ServeRespone Create_Share_Run(string Share_Title,List<string>Resource_List, string Share_Type, 
             List<string>Sharer_Target_Number, share_constraint share_constraint)
         {
-            ServeRespone response = null;
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
@@ -1737,8 +1714,7 @@ namespace valrarex.Serves
             paramsList.Add("share_type", Share_Type);
             paramsList.Add("sharer_target_number", JsonConvert.SerializeObject(Sharer_Target_Number));
             paramsList.Add("share_constraint", JsonConvert.SerializeObject(share_constraint));
-            response = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/create", paramsHttpHead, paramsList);
-            return response;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/create", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1747,15 +1723,13 @@ namespace valrarex.Serves
         /// <returns></returns>
         public static ServeRespone Edit_Share_Run(string Share_Number, List<string> Sharer_Target_Number, share_constraint share_constraint)
         {
-            ServeRespone response = null;
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             paramsList.Add("share_number", Share_Number);
             paramsList.Add("sharer_target_number", JsonConvert.SerializeObject(Sharer_Target_Number));
             paramsList.Add("share_constraint", JsonConvert.SerializeObject(share_constraint));
-            response = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/edit", paramsHttpHead, paramsList);
-            return response;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/edit", paramsHttpHead, paramsList);
         }
 
         /// <summary>
@@ -1777,8 +1751,7 @@ namespace valrarex.Serves
                 ListStr.Add(FIM.File_ID);
             }
             paramsList.Add("share_resources_list", JsonConvert.SerializeObject(ListStr));
-            ServeRespone SR = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/download", paramsHttpHead, paramsList);
-            return SR;
+            return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/download", paramsHttpHead, paramsList);
 
         }
         /// <summary>
