@@ -560,19 +560,19 @@ namespace valrarex.Serves
                 {
                     FIM.File_Size = Convert.ToInt64(item["bytes"]);
                 }
-                Decimal a = FIM.File_Size;
+                Decimal size = FIM.File_Size;
                 if (FIM.Type == "folder")
                 {
                     FIM.File_Size_Display = "- -";
                 }
-                else if (a > Convert.ToDecimal(0) && a < 1024)
+                else if (size > 0 && size < 1024)
                 {
                     FIM.File_Size_Display = "1KB";
                 }
                 else
                 {
-                    FIM.File_Size_Display = a > 1024 * 1024 * 1024 ? Math.Round(a / (1024 * 1024 * 1024), 2) + "GB" :
-                               a > 1024 * 1024 ? Math.Round(a / (1024 * 1024), 2) + "MB" : Math.Round((a / (Decimal)1024)) + "KB";
+                    FIM.File_Size_Display = size > 1024 * 1024 * 1024 ? Math.Round(size / (1024 * 1024 * 1024), 2) + "GB" :
+                               size > 1024 * 1024 ? Math.Round(size / (1024 * 1024), 2) + "MB" : Math.Round(size / 1024) + "KB";
                 }
                 FIM.Last_Alter_Time = item["last_update_date"].ToString();
                 FIM.Disk_Type = item["disk_type"].ToString();
@@ -693,19 +693,19 @@ namespace valrarex.Serves
                 {
                     FIM.File_Size = Convert.ToInt64(item["bytes"]);
                 }
-                Decimal a = FIM.File_Size;
+                Decimal size = FIM.File_Size;
                 if (FIM.Type == "folder")
                 {
                     FIM.File_Size_Display = "- -";
                 }
-                else if (a > Convert.ToDecimal(0) && a < 1024)
+                else if (size > 0 && size < 1024)
                 {
                     FIM.File_Size_Display = "1KB";
                 }
                 else
                 {
-                    FIM.File_Size_Display = a > 1024 * 1024 * 1024 ? Math.Round(a / (1024 * 1024 * 1024), 2) + "GB" :
-                               a > 1024 * 1024 ? Math.Round(a / (1024 * 1024), 2) + "MB" : Math.Round((a / (Decimal)1024)) + "KB";
+                    FIM.File_Size_Display = size > 1024 * 1024 * 1024 ? Math.Round(size / (1024 * 1024 * 1024), 2) + "GB" :
+                               size > 1024 * 1024 ? Math.Round(size / (1024 * 1024), 2) + "MB" : Math.Round(size / 1024) + "KB";
                 }
                 FIM.Last_Alter_Time = item["last_update_date"].ToString();
                 FIM.Disk_Type = item["disk_type"].ToString();
@@ -1545,19 +1545,19 @@ namespace valrarex.Serves
                     {
                         FIM.File_Size = Convert.ToInt64(item["bytes"]);
                     }
-                    Decimal a = FIM.File_Size;
+                    Decimal size = FIM.File_Size;
                     if (FIM.Type == "folder")
                     {
                         FIM.File_Size_Display = "- -";
                     }
-                    else if (a > Convert.ToDecimal(0) && a < 1024)
+                    else if (size > 0 && size < 1024)
                     {
                         FIM.File_Size_Display = "1KB";
                     }
                     else
                     {
-                        FIM.File_Size_Display = a > 1024 * 1024 * 1024 ? Math.Round(a / (1024 * 1024 * 1024), 2) + "GB" :
-                                   a > 1024 * 1024 ? Math.Round(a / (1024 * 1024), 2) + "MB" : Math.Round((a / (Decimal)1024)) + "KB";
+                        FIM.File_Size_Display = size > 1024 * 1024 * 1024 ? Math.Round(size / (1024 * 1024 * 1024), 2) + "GB" :
+                                   size > 1024 * 1024 ? Math.Round(size / (1024 * 1024), 2) + "MB" : Math.Round(size / 1024) + "KB";
                     }
                     FIM.Last_Alter_Time = item["last_update_date"].ToString();
                     FIM.IsChecked = false;
@@ -1636,19 +1636,19 @@ namespace valrarex.Serves
                     {
                         FIM.File_Size = Convert.ToInt64(item["bytes"]);
                     }
-                    Decimal a = FIM.File_Size;
+                    Decimal size = FIM.File_Size;
                     if (FIM.Type == "folder")
                     {
                         FIM.File_Size_Display = "- -";
                     }
-                    else if (a > Convert.ToDecimal(0) && a < 1024)
+                    else if (size > 0 && size < 1024)
                     {
                         FIM.File_Size_Display = "1KB";
                     }
                     else
                     {
-                        FIM.File_Size_Display = a > 1024 * 1024 * 1024 ? Math.Round(a / (1024 * 1024 * 1024), 2) + "GB" :
-                                   a > 1024 * 1024 ? Math.Round(a / (1024 * 1024), 2) + "MB" : Math.Round((a / (Decimal)1024)) + "KB";
+                        FIM.File_Size_Display = size > 1024 * 1024 * 1024 ? Math.Round(size / (1024 * 1024 * 1024), 2) + "GB" :
+                                   size > 1024 * 1024 ? Math.Round(size / (1024 * 1024), 2) + "MB" : Math.Round(size / 1024) + "KB";
                     }
                     FIM.Last_Alter_Time = item["last_update_date"].ToString();
                     FIM.IsChecked = false;
