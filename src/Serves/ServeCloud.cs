@@ -603,11 +603,11 @@ namespace valrarex.Serves
                     {
                         if (strPath != "")
                         {
-                            foreach (File_Info_Model Sum in list)
+                            foreach (File_Info_Model ancestor in list)
                             {
-                                if (strPath == Sum.File_ID)
+                                if (strPath == ancestor.File_ID)
                                 {
-                                    FIM.Local_Address = FIM.Local_Address + "\\" + Sum.File_Name;
+                                    FIM.Local_Address = FIM.Local_Address + "\\" + ancestor.File_Name;
                                 }
                             }
                         }
@@ -732,11 +732,11 @@ namespace valrarex.Serves
                     {
                         if (strPath != "")
                         {
-                            foreach (File_Info_Model Sum in list)
+                            foreach (File_Info_Model ancestor in list)
                             {
-                                if (strPath == Sum.File_ID)
+                                if (strPath == ancestor.File_ID)
                                 {
-                                    FIM.Local_Address = FIM.Local_Address + "\\" + Sum.File_Name;
+                                    FIM.Local_Address = FIM.Local_Address + "\\" + ancestor.File_Name;
                                 }
                             }
                         }
@@ -923,9 +923,9 @@ namespace valrarex.Serves
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             List<string> list = new List<string>();
-            foreach (ShareModel LSMr in LSM)
+            foreach (ShareModel share in LSM)
             {
-                list.Add(LSMr.Share_Number);
+                list.Add(share.Share_Number);
             }
             paramsList.Add("share_list", JsonConvert.SerializeObject(list));
             return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/delete", paramsHttpHead, paramsList);
@@ -942,9 +942,9 @@ namespace valrarex.Serves
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
             List<string> list = new List<string>();
-            foreach (ShareModel LSMr in LSM)
+            foreach (ShareModel share in LSM)
             {
-                list.Add(LSMr.Share_Number);
+                list.Add(share.Share_Number);
             }
             paramsList.Add("share_list", JsonConvert.SerializeObject(list));
             if(LSM[0].Share_Type == "user")
@@ -1376,10 +1376,10 @@ namespace valrarex.Serves
                     }
                     else
                     {
-                        foreach (Dictionary<string,object> item1 in item["share_sharers"] as ArrayList)
+                        foreach (Dictionary<string,object> sharer in item["share_sharers"] as ArrayList)
                         {
-                            SM.Share_Sharers += Convert.ToString(item1["sharer_name"]) + "，";
-                            SM.ShareIDList.Add(item1["sharer_number"].ToString());
+                            SM.Share_Sharers += Convert.ToString(sharer["sharer_name"]) + "，";
+                            SM.ShareIDList.Add(sharer["sharer_number"].ToString());
                         }
                         if(SM.Share_Sharers != "")
                         SM.Share_Sharers = SM.Share_Sharers.Remove(SM.Share_Sharers.Length - 1);
@@ -1457,10 +1457,10 @@ namespace valrarex.Serves
                     }
                     else
                     {
-                        foreach (Dictionary<string, object> item1 in item["share_sharers"] as ArrayList)
+                        foreach (Dictionary<string, object> sharer in item["share_sharers"] as ArrayList)
                         {
-                            SM.Share_Sharers += Convert.ToString(item1["sharer_name"]) + "，";
-                            SM.ShareIDList.Add(item1["sharer_number"].ToString());
+                            SM.Share_Sharers += Convert.ToString(sharer["sharer_name"]) + "，";
+                            SM.ShareIDList.Add(sharer["sharer_number"].ToString());
                         }
                         if (SM.Share_Sharers != "")
                             SM.Share_Sharers = SM.Share_Sharers.Remove(SM.Share_Sharers.Length - 1);
@@ -1580,11 +1580,11 @@ namespace valrarex.Serves
                         {
                             if (strPath != "")
                             {
-                                foreach (File_Info_Model Sum in list)
+                                foreach (File_Info_Model ancestor in list)
                                 {
-                                    if (strPath == Sum.File_ID)
+                                    if (strPath == ancestor.File_ID)
                                     {
-                                        FIM.Local_Address = FIM.Local_Address + "\\" + Sum.File_Name;
+                                        FIM.Local_Address = FIM.Local_Address + "\\" + ancestor.File_Name;
                                     }
                                 }
                             }
@@ -1671,11 +1671,11 @@ namespace valrarex.Serves
                         {
                             if (strPath != "")
                             {
-                                foreach (File_Info_Model Sum in list)
+                                foreach (File_Info_Model ancestor in list)
                                 {
-                                    if (strPath == Sum.File_ID)
+                                    if (strPath == ancestor.File_ID)
                                     {
-                                        FIM.Local_Address = FIM.Local_Address + "\\" + Sum.File_Name;
+                                        FIM.Local_Address = FIM.Local_Address + "\\" + ancestor.File_Name;
                                     }
                                 }
                             }
