@@ -969,15 +969,15 @@ namespace valrarex.Serves
             ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "userSearch", paramsHttpHead, paramsList);
             if(SR.Status_Code == "200")
             {
-                ArrayList Array = SR.Entity as ArrayList;
-                foreach (Dictionary<string, object> dice in Array)
+                ArrayList users = SR.Entity as ArrayList;
+                foreach (Dictionary<string, object> user in users)
                 {
                     UserModel UM = new UserModel();
-                    UM.User_Number = dice["user_number"].ToString();
-                    UM.Avatar = dice["avatar"].ToString();
-                    UM.Name = dice["name"].ToString();
-                    UM.Gender = dice["gender"].ToString();
-                    UM.Email = dice["email"].ToString();
+                    UM.User_Number = user["user_number"].ToString();
+                    UM.Avatar = user["avatar"].ToString();
+                    UM.Name = user["name"].ToString();
+                    UM.Gender = user["gender"].ToString();
+                    UM.Email = user["email"].ToString();
                     L_UM.Add(UM);
                 }
             }
@@ -991,7 +991,7 @@ namespace valrarex.Serves
         /// <returns></returns>
         public static ServeRespone FindUserGroup(string tags=null)
         {
-            List<GroupModel> L_UM = new List<GroupModel>();
+            List<GroupModel> L_GM = new List<GroupModel>();
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
             paramsHttpHead.Add("X-auth-token", MainWindow.User.Token);
             Dictionary<string, string> paramsList = new Dictionary<string, string>();
@@ -999,16 +999,16 @@ namespace valrarex.Serves
             ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "groups", paramsHttpHead, paramsList);
             if (SR.Status_Code == "200")
             {
-                ArrayList Array = (SR.Entity as Dictionary<string, object>)["datas"] as ArrayList;
-                foreach (Dictionary<string, object> dice in Array)
+                ArrayList groups = (SR.Entity as Dictionary<string, object>)["datas"] as ArrayList;
+                foreach (Dictionary<string, object> group in groups)
                 {
                     GroupModel GM = new GroupModel();
-                    GM.Group_Name = dice["group_name"].ToString();
-                    GM.Group_Number = dice["group_number"].ToString();
-                    L_UM.Add(GM);
+                    GM.Group_Name = group["group_name"].ToString();
+                    GM.Group_Number = group["group_number"].ToString();
+                    L_GM.Add(GM);
                 }
             }
-            SR.Entity = L_UM;
+            SR.Entity = L_GM;
             return SR;
         }
 
