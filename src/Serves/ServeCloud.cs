@@ -841,31 +841,31 @@ namespace valrarex.Serves
         /// <summary>
         /// 输入文本 是否符合 规则
         /// </summary>
-        /// <param name="str"></param>
+        /// <param name="name"></param>
         /// <returns></returns>
-        public static bool NameText(string str)
+        public static bool NameText(string name)
         {
             bool isCheck = true;
-            string[] notString = new string[] { "/", "\\", ":", "*", "?", "\"", "<", ">", "|" };
-            if (str == "")
+            string[] invalidChars = new string[] { "/", "\\", ":", "*", "?", "\"", "<", ">", "|" };
+            if (name == "")
             {
                 isCheck = false;
             }
-            else if (str.Length > 100)
+            else if (name.Length > 100)
             {
                 isCheck = false;
             }
             else
             {
-                foreach (string str1 in notString)
+                foreach (string invalidChar in invalidChars)
                 {
-                    if (str.Contains(str1))
+                    if (name.Contains(invalidChar))
                     {
                         isCheck = false;
                         break;
                     }
                 }
-                if (str.ToCharArray()[0]== '.')
+                if (name.ToCharArray()[0]== '.')
                 {
                     isCheck = false;
                 }
@@ -1102,17 +1102,17 @@ namespace valrarex.Serves
         /// <summary>
         /// 文件预览可进行的操作
         /// </summary>
-        /// <param name="str"></param>
+        /// <param name="fileExt"></param>
         /// <returns></returns>
-        public static string ReadOrEditOrPlay(string str)
+        public static string ReadOrEditOrPlay(string fileExt)
         {
-            string strRORWP = "";
-            string[] read = new string[] { "xls", "xlsx", "doc", "docx", "ppt", "pptx" };
-            foreach (string rea in read)
+            string read = "";
+            string[] reads = new string[] { "xls", "xlsx", "doc", "docx", "ppt", "pptx" };
+            foreach (string rea in reads)
             {
-                if (str.ToLower() == rea)
+                if (fileExt.ToLower() == rea)
                 {
-                    strRORWP = "read";
+                    read = "read";
                     break;
                 }
             }
@@ -1121,7 +1121,7 @@ namespace valrarex.Serves
             string[] edits = new string[] { "doc", "docx", "xls", "xlsx", "ppt", "pptx" };
             foreach (string eds in edits)
             {
-                if (str.ToLower() == eds)
+                if (fileExt.ToLower() == eds)
                 {
                     edit = "edit";
                     break;
@@ -1138,13 +1138,13 @@ namespace valrarex.Serves
             };
             foreach (string pls in plays)
             {
-                if (str.ToLower()==pls)
+                if (fileExt.ToLower()==pls)
                 {
                     play = "play";
                     break;
                 }
             }
-            return strRORWP + "/" + edit + "/" + play;
+            return read + "/" + edit + "/" + play;
         }
 
 
