@@ -94,10 +94,10 @@ namespace valrarex.Serves
         /// <param name="User_Name_List"></param>
         /// <param name="rememberPassword"></param>
         /// <param name="autoLogin"></param>
-        /// <param name="logintype"></param>
+        /// <param name="isAccountLogin"></param>
         /// <returns></returns>
         public static KeyValuePair<bool, string> Login(string UserName,string UserPassword,ObservableCollection<LoginUserModel> User_Name_List,
-            bool rememberPassword,bool autoLogin,bool logintype)
+            bool rememberPassword,bool autoLogin,bool isAccountLogin)
         {
 
             GetTicket(ClientSystem.ClientID);
@@ -106,7 +106,7 @@ namespace valrarex.Serves
             paramsList.Add("password", UserPassword);
             paramsList.Add("device_type", "PC");
             paramsList.Add("client_terminal_type", "client");
-            if (logintype)
+            if (isAccountLogin)
             {
                 paramsList.Add("type", "account");
             }
@@ -153,7 +153,7 @@ namespace valrarex.Serves
                 MainWindow.User.Avatar = paramsReturnData["avatar"] == null ? "" : paramsReturnData["avatar"].ToString();
                 MainWindow.User.used_Space = 0m;
                 MainWindow.User.total_Space = 0m;
-                MainWindow.User.IsRecUser = logintype;
+                MainWindow.User.IsRecUser = isAccountLogin;
                 MainWindow.User.Storage = paramsReturnData["storage"] == null ? "" : paramsReturnData["storage"].ToString();
                 ServeDataBase SDB = new ServeDataBase();
                 SDB.Open();
@@ -164,7 +164,7 @@ namespace valrarex.Serves
                     MainWindow.User.UpLoadCount = 2;
                     MainWindow.User.DownLoadCount = 2;
                     MainWindow.User.BackupsLoadCount = 2;
-                    sqlList.Add("INSERT INTO User VALUES ('"+SqlText(MainWindow.User.User_Number)+"','" + SqlText(UserName) + "', '','2','2','2','"+false.ToString()+"','" + false.ToString() + "','" + logintype.ToString() + "','" + false.ToString() + "','" + false.ToString() + "')");
+                    sqlList.Add("INSERT INTO User VALUES ('"+SqlText(MainWindow.User.User_Number)+"','" + SqlText(UserName) + "', '','2','2','2','"+false.ToString()+"','" + false.ToString() + "','" + isAccountLogin.ToString() + "','" + false.ToString() + "','" + false.ToString() + "')");
                 }
                 else
                 {
@@ -184,11 +184,11 @@ namespace valrarex.Serves
                             MainWindow.User.UpLoadCount = 2;
                             MainWindow.User.DownLoadCount = 2;
                             MainWindow.User.BackupsLoadCount = 2;
-                            sqlList.Add("INSERT INTO User VALUES ('" + SqlText(MainWindow.User.User_Number) + "','" + SqlText(UserName) + "', '','2','2','2','" + false.ToString() + "','"+ false.ToString() + "','" + logintype.ToString() + "','" + false.ToString() + "','" + false.ToString() + "')");
+                            sqlList.Add("INSERT INTO User VALUES ('" + SqlText(MainWindow.User.User_Number) + "','" + SqlText(UserName) + "', '','2','2','2','" + false.ToString() + "','"+ false.ToString() + "','" + isAccountLogin.ToString() + "','" + false.ToString() + "','" + false.ToString() + "')");
                         }
                     }
                 }
-                if (logintype)
+                if (isAccountLogin)
                 {
                     if (rememberPassword)
                     {
