@@ -494,7 +494,7 @@ namespace valrarex.Serves
         /// <summary>
         /// 获取文件夹列表
         /// </summary>
-        /// <param name="Fim"></param>
+        /// <param name="folder"></param>
         /// <param name="searchName"></param>
         /// <param name="is_rec"></param>
         /// <param name="disk_type"></param>
@@ -502,7 +502,7 @@ namespace valrarex.Serves
         /// <param name="Offset"></param>
         /// <param name="Limit"></param>
         /// <returns></returns>
-        public static ServeRespone Get_File_Info(File_Info_Model Fim, string searchName, string is_rec, string disk_type,string category,
+        public static ServeRespone Get_File_Info(File_Info_Model folder, string searchName, string is_rec, string disk_type,string category,
             string Offset= null, string Limit = null)
         {
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
@@ -525,19 +525,19 @@ namespace valrarex.Serves
             {
                 paramsList.Add("limit", Limit);
             }
-            if (Fim.File_ID == "B_0")
+            if (folder.File_ID == "B_0")
             {
                 paramsList.Add("disk_type", "backup");
             }
-            else if (Fim.File_ID == "0")
+            else if (folder.File_ID == "0")
             {
                 paramsList.Add("disk_type", "cloud");
             }
-            else if (Fim.File_ID == "R_0")
+            else if (folder.File_ID == "R_0")
             {
                 paramsList.Add("disk_type", "recycle");
             }
-            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "folder/content/" + (Fim.File_ID== "B_0" || Fim.File_ID == "R_0"?"0":Fim.File_ID), paramsHttpHead, paramsList);
+            ServeRespone SR = MainWindow.ServeHttp.Get_Serve(Properties.Resources.Url1 + "folder/content/" + (folder.File_ID== "B_0" || folder.File_ID == "R_0"?"0":folder.File_ID), paramsHttpHead, paramsList);
 
             if (SR.Status_Code != "200")
             {
@@ -591,14 +591,14 @@ namespace valrarex.Serves
                 {
                     FIM.PathNumberList = item["parent_path_number"].ToString().Split('/').ToList();
                 }  
-                Fim.Disk_Type = Convert.ToString(item["disk_type"]);
+                folder.Disk_Type = Convert.ToString(item["disk_type"]);
                 list.Add(FIM);
             }
-            if (Fim.Local_Address != null)
+            if (folder.Local_Address != null)
             {
                 foreach (File_Info_Model FIM in list)
                 {
-                    FIM.Local_Address = Fim.Local_Address;
+                    FIM.Local_Address = folder.Local_Address;
                     foreach (string strPath in FIM.PathNumberList)
                     {
                         if (strPath != "")
@@ -613,13 +613,13 @@ namespace valrarex.Serves
                         }
                     }
                     FIM.Local_Address = FIM.Local_Address + "\\" + FIM.File_Name;
-                    if (!IsInsideFolder(Fim.Local_Address, FIM.Local_Address))
+                    if (!IsInsideFolder(folder.Local_Address, FIM.Local_Address))
                     {
                         FIM.Local_Address = null;
                     }
                 }
             }
-            if (Fim.File_ID == "0" && disk_type== "cloud" && category== "all" && Offset== "0")
+            if (folder.File_ID == "0" && disk_type== "cloud" && category== "all" && Offset== "0")
             {
                 File_Info_Model FIM = new File_Info_Model();
                 FIM.File_ID = "B_0";
@@ -642,7 +642,7 @@ namespace valrarex.Serves
         /// <summary>
         /// 全局搜索文件/文件夹
         /// </summary>
-        /// <param name="Fim"></param>
+        /// <param name="folder"></param>
         /// <param name="disk_type"></param>
         /// <param name="category"></param>
         /// <param name="searchName"></param>
@@ -650,7 +650,7 @@ namespace valrarex.Serves
         /// <param name="Offset"></param>
         /// <param name="Limit"></param>
         /// <returns></returns>
-        public static ServeRespone SearchResource(File_Info_Model Fim, string disk_type, string category, string searchName,
+        public static ServeRespone SearchResource(File_Info_Model folder, string disk_type, string category, string searchName,
             bool isGetPathName, string Offset= null, string Limit= "1000")
         {
             Dictionary<string, string> paramsHttpHead = new Dictionary<string, string>();
@@ -723,11 +723,11 @@ namespace valrarex.Serves
                 FIM.PathNumberList = item["parent_path_number"].ToString().Split('/').ToList();
                 list.Add(FIM);
             }
-            if (Fim.Local_Address != null)
+            if (folder.Local_Address != null)
             {
                 foreach (File_Info_Model FIM in list)
                 {
-                    FIM.Local_Address = Fim.Local_Address;
+                    FIM.Local_Address = folder.Local_Address;
                     foreach (string strPath in FIM.PathNumberList)
                     {
                         if (strPath != "")
@@ -742,7 +742,7 @@ namespace valrarex.Serves
                         }
                     }
                     FIM.Local_Address = FIM.Local_Address + "\\" + FIM.File_Name;
-                    if (!IsInsideFolder(Fim.Local_Address, FIM.Local_Address))
+                    if (!IsInsideFolder(folder.Local_Address, FIM.Local_Address))
                     {
                         FIM.Local_Address = null;
                     }
