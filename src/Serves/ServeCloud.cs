@@ -586,7 +586,7 @@ namespace valrarex.Serves
                 }
                 FIM.ReadOrEditOrPlay = ReadOrEditOrPlay(FIM.File_Name.Split('.')[FIM.File_Name.Split('.').Length-1]).Split('/');
                 FIM.Transcode_Status = FIM.File_Ext.Equals("3gp", StringComparison.OrdinalIgnoreCase) || FIM.File_Ext.Equals("avi", StringComparison.OrdinalIgnoreCase) || FIM.File_Ext.Equals("mov", StringComparison.OrdinalIgnoreCase) ? item["transcode_status"].ToString() : "none";
-                FIM.Is_Share = Convert.ToInt32(item["share_count"]) > 0?true:false;
+                FIM.Is_Share = Convert.ToInt32(item["share_count"]) > 0;
                 if (disk_type != "recycle")
                 {
                     FIM.PathNumberList = item["parent_path_number"].ToString().Split('/').ToList();
@@ -719,7 +719,7 @@ namespace valrarex.Serves
                 }
                 FIM.ReadOrEditOrPlay = ReadOrEditOrPlay(FIM.File_Name.Split('.')[FIM.File_Name.Split('.').Length-1]).Split('/');
                 FIM.Transcode_Status = FIM.File_Ext.Equals("3gp", StringComparison.OrdinalIgnoreCase) || FIM.File_Ext.Equals("avi", StringComparison.OrdinalIgnoreCase) || FIM.File_Ext.Equals("mov", StringComparison.OrdinalIgnoreCase) ? item["transcode_status"].ToString() : "none";
-                FIM.Is_Share = Convert.ToInt32(item["share_count"]) > 0 ? true : false;
+                FIM.Is_Share = Convert.ToInt32(item["share_count"]) > 0;
                 FIM.PathNumberList = item["parent_path_number"].ToString().Split('/').ToList();
                 list.Add(FIM);
             }
