@@ -806,12 +806,12 @@ namespace valrarex.Serves
                     "obj" ,"pas" ,"pcd" ,"pcx" ,"pdf" ,"png" ,"ppt" ,"pptx" ,"psd" ,"ra" ,"rar" ,"rm" ,"rmvb" ,"svg" ,"swf" ,"sys" ,"tar" ,"tex" ,
                     "tga" ,"tmp" ,"txt" ,"ufo" ,"umd" ,"unknow" ,"wave" ,"webp" ,"wki" ,"wma" ,"wmv" ,"wps" ,"xls" ,"xlsx" ,"zip" };
 
-                string strText = file_ext.ToLower();
+                string ext = file_ext.ToLower();
                 for (int i = 0; i < strExts.Length; i++)
                 {
-                    if (strExts[i] == strText)
+                    if (strExts[i] == ext)
                     {
-                        return "pack://application:,,,/valrarex;component/Resources/" + strText + ".png";
+                        return "pack://application:,,,/valrarex;component/Resources/" + ext + ".png";
                     }
                 }
                 return "pack://application:,,,/valrarex;component/Resources/unknow.png";
@@ -825,17 +825,17 @@ namespace valrarex.Serves
         /// <returns></returns>
         public static string Urlencod(Dictionary<string, string> urlDic)
         {
-            string str = "";
+            string query = "";
             foreach (KeyValuePair<string, string> param in urlDic)
             {
                 if(param.Value!=null)
-                str = str + "&" + param.Key + "=" + param.Value;
+                query = query + "&" + param.Key + "=" + param.Value;
             }
-            if (str != "")
+            if (query != "")
             {
-                str = str.Remove(0, 1);
+                query = query.Remove(0, 1);
             }
-            return str;
+            return query;
         }
 
         /// <summary>
