@@ -124,8 +124,8 @@ namespace valrarex.Serves
             paramsForSignTemp.Add("tempticket", MainWindow.ClientS.TempTicket);
             paramsForSignTemp.Add("msg_encrypt", encryptData);
             MD5 hasher = new MD5CryptoServiceProvider();
-            string SignOld = ClientSystem.SignatureToken + AES_Serve.GetDictiongarySorting(paramsForSignTemp);
-            byte[] md5 = hasher.ComputeHash(Encoding.UTF8.GetBytes(SignOld));
+            string SignSource = ClientSystem.SignatureToken + AES_Serve.GetDictiongarySorting(paramsForSignTemp);
+            byte[] md5 = hasher.ComputeHash(Encoding.UTF8.GetBytes(SignSource));
             string Sign = BitConverter.ToString(md5).Replace("-", "");
             Dictionary<string, string> paramsData2 = new Dictionary<string, string>();
             paramsData2.Add("msg_encrypt", encryptData);
