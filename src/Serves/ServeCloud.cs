@@ -200,7 +200,7 @@ namespace valrarex.Serves
                         bool isAdd = true;
                         foreach (var savedUser in User_Name_List)
                         {
-                            if (savedUser.UserID == MainWindow.User.User_Number && savedUser.LastPas == true)
+                            if (savedUser.UserID == MainWindow.User.User_Number && savedUser.LastPas)
                             {
                                 isAdd = false;
                                 sqlList.Add("UPDATE User SET PassWord = '',Last = '" + false.ToString() + "',LastPas = '" + false.ToString() +
