@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Serves
+namespace valrarex.Serves
 {
     /// <summary>
     /// 与服务端共用的加解密：AES-256-CBC，密钥为密钥文本的 SHA-256，IV 为密钥前 16 字节，PKCS#7，UTF-8，Base64。

@@ -25,9 +25,9 @@ namespace valrarex.Tests
         public void CipherIsTheSharedSchemeAndAWrongKeyFails()
         {
             // AES-256-CBC, key SHA-256 of the key text, IV its first 16 bytes, PKCS#7, UTF-8, Base64.
-            Assert.Equal("650dOXwwDfRAcW1Z4w9A7Q==", global::Serves.Cryptography.AES_encrypt("abc", "k"));
+            Assert.Equal("650dOXwwDfRAcW1Z4w9A7Q==", Cryptography.AES_encrypt("abc", "k"));
             Assert.Null(AES_Serve.AesEncrypt("", "k"));
-            Assert.ThrowsAny<System.Exception>(() => global::Serves.Cryptography.AES_decrypt(global::Serves.Cryptography.AES_encrypt("abc", "k"), "other"));
+            Assert.ThrowsAny<System.Exception>(() => Cryptography.AES_decrypt(Cryptography.AES_encrypt("abc", "k"), "other"));
         }
 
         [Fact]
