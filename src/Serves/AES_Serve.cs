@@ -18,10 +18,9 @@ namespace valrarex.Serves
         public static string AesDecrypt(string str, string key)
         {
             if (String.IsNullOrEmpty(str)) return null;
-            string str1 = Cryptography.AES_decrypt(str, key);
+            string decrypted = Cryptography.AES_decrypt(str, key);
             // Drops the first 16 decrypted characters; a shorter plaintext makes Remove throw.
-            string str2 = str1.Remove(0, 16);
-            return str2;
+            return decrypted.Remove(0, 16);
 
 
         }
@@ -53,22 +52,22 @@ namespace valrarex.Serves
         public static string GenerateCheckCode(int length, bool useNum, bool useLow, bool useUpp)
         {
             //生成一定长度的随机字符串
-            byte[] b = new byte[4];
+            byte[] randomBytes = new byte[4];
             using System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider();
-            string s = null;
-            string str = "";
-            if (useNum == true) { str += "0123456789"; }
-            if (useLow == true) { str += "abcdefghijklmnopqrstuvwxyz"; }
-            if (useUpp == true) { str += "ABCDEFGHIJKLMNOPQRSTUVWXYZ"; }
+            string code = null;
+            string alphabet = "";
+            if (useNum == true) { alphabet += "0123456789"; }
+            if (useLow == true) { alphabet += "abcdefghijklmnopqrstuvwxyz"; }
+            if (useUpp == true) { alphabet += "ABCDEFGHIJKLMNOPQRSTUVWXYZ"; }
             for (int i = 0; i < length; i++)
             {
-                rng.GetBytes(b);
+                rng.GetBytes(randomBytes);
                 // Picks by a random 32-bit value modulo the alphabet size; with all flags false
                 // the alphabet is empty and this throws DivideByZeroException. Length 0 returns
                 // null.
-                s += str.Substring((int)(BitConverter.ToUInt32(b, 0) % (uint)str.Length), 1);
+                code += alphabet.Substring((int)(BitConverter.ToUInt32(randomBytes, 0) % (uint)alphabet.Length), 1);
             }
-            return s;
+            return code;
         }
     }
 }
