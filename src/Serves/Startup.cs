@@ -15,7 +15,7 @@ namespace valrarex.Serves
             System.Windows.Forms.Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
             // Catches exceptions from other threads. Logging here cannot stop the process from
             // terminating.
-            AppDomain.CurrentDomain.UnhandledException += new System.UnhandledExceptionEventHandler(CurrentDomain_UnhandledException1);
+            AppDomain.CurrentDomain.UnhandledException += new System.UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             SingleInstanceApplicationWrapper wrapper = new SingleInstanceApplicationWrapper();
             wrapper.Run(args);
         }
@@ -25,7 +25,7 @@ namespace valrarex.Serves
         /// Appends a crash entry to the log file. Any failure while logging is swallowed, so the
         /// handler never throws itself.
         /// </summary>
-        private static void CurrentDomain_UnhandledException1(object sender, System.UnhandledExceptionEventArgs e)
+        private static void CurrentDomain_UnhandledException(object sender, System.UnhandledExceptionEventArgs e)
         {
             System.IO.FileStream fs = null;
             try
@@ -38,8 +38,8 @@ namespace valrarex.Serves
                     logFile,
                     System.IO.FileMode.Append,
                     System.IO.FileAccess.Write);
-                byte[] array = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + ex.HResult.ToString() + "\r\n" + ex.Message + "\r\n" + ex.Source + "\r\n" + ex.TargetSite?.ToString() + "\r\n" + ex.ToString());
-                fs.Write(array, 0, array.Length);
+                byte[] entry = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + ex.HResult.ToString() + "\r\n" + ex.Message + "\r\n" + ex.Source + "\r\n" + ex.TargetSite?.ToString() + "\r\n" + ex.ToString());
+                fs.Write(entry, 0, entry.Length);
                 fs.Close();
                 fs.Dispose();
 
@@ -67,8 +67,8 @@ namespace valrarex.Serves
                     logFile,
                     System.IO.FileMode.Append,
                     System.IO.FileAccess.Write);
-                byte[] array = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + e.Exception.HResult.ToString() + "\r\n" + e.Exception.Message + "\r\n" + e.Exception.Source + "\r\n" + e.Exception.TargetSite?.ToString() + "\r\n" +e.Exception.HelpLink + "\r\n" + e.Exception.ToString());
-                fs.Write(array, 0, array.Length);
+                byte[] entry = System.Text.Encoding.UTF8.GetBytes(Models.ClientSystem.Version + e.Exception.HResult.ToString() + "\r\n" + e.Exception.Message + "\r\n" + e.Exception.Source + "\r\n" + e.Exception.TargetSite?.ToString() + "\r\n" +e.Exception.HelpLink + "\r\n" + e.Exception.ToString());
+                fs.Write(entry, 0, entry.Length);
                 fs.Close();
                 fs.Dispose();
 
