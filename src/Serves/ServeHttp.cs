@@ -24,7 +24,7 @@ namespace valrarex.Serves
             // a JSON body whose status_code is "401" reaches this check.
             if (serveRespone.Status_Code == "401")
             {
-                var st = TokenRefresh();
+                TokenRefresh();
                 headerDic["X-auth-token"] = MainWindow.User.Token;
                 serveRespone = Post(path, headerDic, argument);
             }
@@ -111,7 +111,7 @@ namespace valrarex.Serves
             Models.ServeRespone serveRespone = Get(path, headerDic, argument);
             if (serveRespone.Status_Code == "401")
             {
-                var st = TokenRefresh();
+                TokenRefresh();
                 headerDic["X-auth-token"] = MainWindow.User.Token;
                 serveRespone = Get(path, headerDic, argument);
             }
