@@ -162,10 +162,10 @@ namespace valrarex.Serves
         {
             cmd.CommandText = sql;
             SQLiteDataAdapter sDa = new SQLiteDataAdapter(cmd);
-            DataTable Dset = new DataTable();
+            DataTable dt = new DataTable();
             try
             {
-                sDa.Fill(Dset);
+                sDa.Fill(dt);
             }
             catch (Exception)
             {
@@ -174,7 +174,7 @@ namespace valrarex.Serves
                 // wrong-keyed file.
                 throw;
             }
-            return Dset;
+            return dt;
         }
 
 
