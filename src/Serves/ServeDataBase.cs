@@ -37,12 +37,12 @@ namespace valrarex.Serves
         {
             if (File.Exists(DBPath + "\\DB.db"))
             {
-                ServeDataBase s = new ServeDataBase();
+                ServeDataBase SDB = new ServeDataBase();
                 try
                 {
-                    s.Open();
-                    DataTable dt = s.tableSql("SELECT * FROM ClientSystem");
-                    s.Close();
+                    SDB.Open();
+                    DataTable dt = SDB.tableSql("SELECT * FROM ClientSystem");
+                    SDB.Close();
                     // Rows[0] throws on an empty table, and the catch below then treats the file
                     // as broken.
                     if (dt.Rows[0]["Version"].ToString() != Models.ClientSystem.DBVersion)
@@ -58,8 +58,8 @@ namespace valrarex.Serves
                     // The connection is released before the delete, because SQLite keeps the file
                     // open while connected. Dispose, unlike Close, may follow the Close in the try
                     // (an empty table throws only after it).
-                    s.sqlitecn.Dispose();
-                    s.cmd.Dispose();
+                    SDB.sqlitecn.Dispose();
+                    SDB.cmd.Dispose();
                     File.Delete(DBPath + "\\DB.db");
                     CreateDB();
                 }
@@ -67,12 +67,12 @@ namespace valrarex.Serves
             else if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\DB.db"))
             {
                 File.Copy(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\DB.db", DBPath + "\\DB.db");
-                ServeDataBase s = new ServeDataBase();
+                ServeDataBase SDB = new ServeDataBase();
                 try
                 {
-                    s.Open();
-                    DataTable dt = s.tableSql("SELECT * FROM ClientSystem");
-                    s.Close();
+                    SDB.Open();
+                    DataTable dt = SDB.tableSql("SELECT * FROM ClientSystem");
+                    SDB.Close();
                     if (dt.Rows[0]["Version"].ToString() != Models.ClientSystem.DBVersion)
                     {
                         File.Delete(DBPath + "\\DB.db");
@@ -81,8 +81,8 @@ namespace valrarex.Serves
                 }
                 catch (Exception)
                 {
-                    s.sqlitecn.Dispose();
-                    s.cmd.Dispose();
+                    SDB.sqlitecn.Dispose();
+                    SDB.cmd.Dispose();
                     File.Delete(DBPath + "\\DB.db");
                     CreateDB();
                 }
@@ -127,12 +127,12 @@ namespace valrarex.Serves
                 SQLcom.Connection = null;
 
                 //保存数据表版本
-                ServeDataBase s = new ServeDataBase();
-                s.Open();
+                ServeDataBase SDB = new ServeDataBase();
+                SDB.Open();
                 // CreateDB later reads only this single row, so exactly one version row must
                 // exist.
-                s.batchSql(new List<string> { "INSERT INTO ClientSystem VALUES('" + Models.ClientSystem.DBVersion + "')" });
-                s.Close();
+                SDB.batchSql(new List<string> { "INSERT INTO ClientSystem VALUES('" + Models.ClientSystem.DBVersion + "')" });
+                SDB.Close();
             }
         }
         //打开方法
