@@ -23,17 +23,17 @@ namespace valrarex.Models
 
             // Both handlers run on one click, in this order: show and restore the window first,
             // then activate it.
-            notifyIcon.Click += new EventHandler(NotifyIcon_Click1);
+            notifyIcon.Click += new EventHandler(NotifyIcon_ClickRestore);
             notifyIcon.Click += new EventHandler(NotifyIcon_Click);
             notifyIcon.DoubleClick += new EventHandler(NotifyIcon_DoubleClick);
 
-            MenuItem mi1 = new MenuItem("打开");
-            mi1.Click += new EventHandler(Mi1_Click);
-            MenuItem mi2 = new MenuItem("退出");
-            mi2.Click += new EventHandler(Mi2_Click);
+            MenuItem openItem = new MenuItem("打开");
+            openItem.Click += new EventHandler(OpenItem_Click);
+            MenuItem exitItem = new MenuItem("退出");
+            exitItem.Click += new EventHandler(ExitItem_Click);
 
-            MenuItem[] mes = { mi1, mi2 };
-            notifyIcon.ContextMenu = new ContextMenu(mes);
+            MenuItem[] menuItems = { openItem, exitItem };
+            notifyIcon.ContextMenu = new ContextMenu(menuItems);
         }
 
         private void NotifyIcon_Click(object sender, EventArgs e)
@@ -50,7 +50,7 @@ namespace valrarex.Models
             notifyIcon.Dispose();
         }
 
-        private void Mi2_Click(object sender, EventArgs e)
+        private void ExitItem_Click(object sender, EventArgs e)
         {
             // Null slots in the run lists do not count as active transfers.
             var uplist = System.Linq.Enumerable.Where<Load_File_Model>(View.LoadPage.UpLoadRun_List, lfm => lfm != null);
@@ -75,7 +75,7 @@ namespace valrarex.Models
             }
         }
 
-        private void Mi1_Click(object sender, EventArgs e)
+        private void OpenItem_Click(object sender, EventArgs e)
         {
             System.Windows.Application.Current.MainWindow.Visibility = System.Windows.Visibility.Visible;
         }
@@ -85,7 +85,7 @@ namespace valrarex.Models
             System.Windows.Application.Current.MainWindow.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private void NotifyIcon_Click1(object sender, EventArgs e)
+        private void NotifyIcon_ClickRestore(object sender, EventArgs e)
         {
             System.Windows.Application.Current.MainWindow.Visibility = System.Windows.Visibility.Visible;
             if (System.Windows.Application.Current.MainWindow.WindowState == System.Windows.WindowState.Minimized)
