@@ -14,8 +14,7 @@ namespace valrarex.Models
         {
             // Convert.ToInt32 rounds to even: 20.0 with 2.5 gives 40, and with 3.5 gives 80. A
             // null entry converts to 0.
-            var cur = System.Convert.ToDouble(values[0]) * System.Convert.ToInt32(values[1]);
-            return cur;
+            return System.Convert.ToDouble(values[0]) * System.Convert.ToInt32(values[1]);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

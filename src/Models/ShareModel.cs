@@ -283,8 +283,7 @@ namespace valrarex.Models
         {
             get
             {
-                bool t = _isCheckFIM != null && _isCheckFIM.Count > 0;
-                return t;
+                return _isCheckFIM != null && _isCheckFIM.Count > 0;
             }
         }
     }
