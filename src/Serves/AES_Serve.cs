@@ -8,17 +8,17 @@ namespace valrarex.Serves
 {
     public class AES_Serve
     {
-        public static string AesEncrypt(string str, string key)
+        public static string AesEncrypt(string plain, string key)
         {
-            if (String.IsNullOrEmpty(str)) return null;
-            return Cryptography.AES_encrypt(str, key);
+            if (String.IsNullOrEmpty(plain)) return null;
+            return Cryptography.AES_encrypt(plain, key);
 
         }
 
-        public static string AesDecrypt(string str, string key)
+        public static string AesDecrypt(string cipher, string key)
         {
-            if (String.IsNullOrEmpty(str)) return null;
-            string decrypted = Cryptography.AES_decrypt(str, key);
+            if (String.IsNullOrEmpty(cipher)) return null;
+            string decrypted = Cryptography.AES_decrypt(cipher, key);
             // Drops the first 16 decrypted characters; a shorter plaintext makes Remove throw.
             return decrypted.Remove(0, 16);
 
