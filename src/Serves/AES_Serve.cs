@@ -32,16 +32,16 @@ namespace valrarex.Serves
         public static string GetDictiongarySorting(Dictionary<string, string> ToSortingDic)
         {
             //排序
-            var sortedDic = from objDic in ToSortingDic orderby objDic.Key + "=" + objDic.Value ascending select objDic;
+            var sortedDic = from pair in ToSortingDic orderby pair.Key + "=" + pair.Value ascending select pair;
             //获取sign
-            string str = "";
+            string joined = "";
             // Sorted by the whole "key=value" text, then '&'-joined: {b:2, a:1} gives "a=1&b=2".
             foreach (KeyValuePair<string, string> kv in sortedDic)
             {
-                str += kv.Key + "=" + kv.Value + "&";
+                joined += kv.Key + "=" + kv.Value + "&";
             }
             // Removes the trailing '&'; an empty dictionary makes Remove throw.
-            string sign = str.Remove(str.Length - 1);
+            string sign = joined.Remove(joined.Length - 1);
             return sign;
         }
         /// <summary>
