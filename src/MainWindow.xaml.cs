@@ -312,10 +312,11 @@ namespace valrarex
                 {
                     MainTab.SelectedIndex = 0;
                     // The explorer is shown in front of 回收站 and the share lists; 全部 is
-                    // selected without opening the cloud drive (b cleared, as LeftBtnSelected reads it).
+                    // selected without opening the cloud drive (openDiskOnAllSelected cleared, as
+                    // LeftBtnSelected reads it).
                     if (MP.MPLeftBtnL.SelectedIndex != 0)
                     {
-                        MainPage.b = false;
+                        MainPage.openDiskOnAllSelected = false;
                         MP.MPLeftBtnL.SelectedIndex = 0;
                     }
                     ServeRespone res = MP.MpVM.OpenFolder("B_0", "备份文件夹", "false", "all", true, "Open", "backup");

@@ -28,7 +28,7 @@ namespace valrarex.View
         private MouseHook MH;
         public ImagePreview imp;
         public VideoPlayer vmp;
-        public static bool b = true;
+        public static bool openDiskOnAllSelected = true;
         public MainPage()
         {
             InitializeComponent();
@@ -102,10 +102,10 @@ namespace valrarex.View
 
                 if (WindowAPIServe.PingIp())
                 {
-                    if (b)
+                    if (openDiskOnAllSelected)
                         OpenDisk("cloud");
                     else
-                        b = true;
+                        openDiskOnAllSelected = true;
                 }
             }
             else if (i.Uid == "我的分享" || i.Uid == "分享@我")
@@ -1554,7 +1554,7 @@ namespace valrarex.View
                     }
                     if (MainWindow.MP.MPLeftBtnL.SelectedIndex != 0)
                     {
-                        b = false;
+                        openDiskOnAllSelected = false;
                         MainWindow.MP.MPLeftBtnL.SelectedIndex = 0;
                     }
                 }
