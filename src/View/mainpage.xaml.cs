@@ -50,13 +50,13 @@ namespace valrarex.View
         public void OpenDisk(string DiskType)
         {
             List<HandleModel> HandleList = null;
-            int c = 0;
+            int handleIndex = 0;
             switch (DiskType)
             {
                 case "cloud":
                     HandleList = MainWindow.MP.MpVM.CloudHandleList;
-                    c = MainWindow.MP.MpVM.CloudHandleCount;
-                    if (c == -1)
+                    handleIndex = MainWindow.MP.MpVM.CloudHandleCount;
+                    if (handleIndex == -1)
                     {
                         ServeRespone res_1 = MpVM.OpenFolder("0", "我的云盘", "false", "all", true, "Open", DiskType);
                         if (res_1.Status_Code != "200")
@@ -67,7 +67,7 @@ namespace valrarex.View
                     }
                     break;
             }
-            HandleModel handle = HandleList[c];
+            HandleModel handle = HandleList[handleIndex];
             switch (handle.Handle.Key.ToString())
             {
                 case "Search":
@@ -94,9 +94,9 @@ namespace valrarex.View
         private void LeftBtnSelected(object sender, RoutedEventArgs e)
         {
 
-            ListBoxItem i = sender as ListBoxItem;
+            ListBoxItem item = sender as ListBoxItem;
             SearchText.Text = "";
-            if (i.Uid == "全部")
+            if (item.Uid == "全部")
             {
                 MainPageTab.SelectedIndex = 0;
 
@@ -108,9 +108,9 @@ namespace valrarex.View
                         openDiskOnAllSelected = true;
                 }
             }
-            else if (i.Uid == "我的分享" || i.Uid == "分享@我")
+            else if (item.Uid == "我的分享" || item.Uid == "分享@我")
             {
-                if (i.Uid == "我的分享")
+                if (item.Uid == "我的分享")
                 {
                     DeleteShare.Visibility = Visibility.Visible;
                     UpDateShare_1.Visibility = Visibility.Visible;
@@ -125,16 +125,16 @@ namespace valrarex.View
                 MainPageTab.SelectedIndex = 1;
                 if (WindowAPIServe.PingIp())
                 {
-                    MainLeftBtnModel lbm = i.DataContext as MainLeftBtnModel;
+                    MainLeftBtnModel lbm = item.DataContext as MainLeftBtnModel;
                     MpVM.LeftBtnSelected(lbm.MainLeftName);
                 }
             }
-            else if (i.Uid == "回收站")
+            else if (item.Uid == "回收站")
             {
                 MainPageTab.SelectedIndex = 2;
                 if (WindowAPIServe.PingIp())
                 {
-                    MainLeftBtnModel lbm = i.DataContext as MainLeftBtnModel;
+                    MainLeftBtnModel lbm = item.DataContext as MainLeftBtnModel;
                     MpVM.LeftBtnSelected(lbm.MainLeftName);
                 }
             }
@@ -143,7 +143,7 @@ namespace valrarex.View
                 MainPageTab.SelectedIndex = 0;
                 if (WindowAPIServe.PingIp())
                 {
-                    MainLeftBtnModel lbm = i.DataContext as MainLeftBtnModel;
+                    MainLeftBtnModel lbm = item.DataContext as MainLeftBtnModel;
                     MpVM.LeftBtnSelected(lbm.MainLeftName);
                 }
             }
@@ -156,7 +156,7 @@ namespace valrarex.View
             MpVM.recycleisc.IsChecked = false;
             TopBtnRrestore.IsEnabled = false;
             TopBtnDeleteRecycle.IsEnabled = false;
-            if (i.Uid == "全部")
+            if (item.Uid == "全部")
             {
                 MpVM.BtnUp.TopBtnIsE = true;
             }
@@ -293,8 +293,8 @@ namespace valrarex.View
             MoreMenus.IsOpen = true;
             if (Copy_List.Count > 0)
             {
-                string OBJ = MpVM.AddressList[MpVM.AddressList.Count - 1].AddressBtnName;
-                if (OBJ.EndsWith("”搜索结果") || OBJ == "文档" || OBJ == "音乐" || OBJ == "图片" || OBJ == "视频" || OBJ == "其他")
+                string lastCrumbName = MpVM.AddressList[MpVM.AddressList.Count - 1].AddressBtnName;
+                if (lastCrumbName.EndsWith("”搜索结果") || lastCrumbName == "文档" || lastCrumbName == "音乐" || lastCrumbName == "图片" || lastCrumbName == "视频" || lastCrumbName == "其他")
                 {
                     粘贴到当前.IsEnabled = false;
                 }
@@ -670,8 +670,8 @@ namespace valrarex.View
 
         private void CheckBox_Click_1(object sender, RoutedEventArgs e)
         {
-            CheckBox c = sender as CheckBox;
-            if (!c.IsChecked.Value)
+            CheckBox cb = sender as CheckBox;
+            if (!cb.IsChecked.Value)
             {
                 MpVM.isc.IsChecked = false;
             }
@@ -845,48 +845,48 @@ namespace valrarex.View
             {
                 if (item.File_ID=="B_0")
                 {
-                    ContextMenu c_1 = sender as ContextMenu;
-                    foreach (MenuItem item_1 in c_1.Items)
+                    ContextMenu menu = sender as ContextMenu;
+                    foreach (MenuItem menuItem in menu.Items)
                     {
-                        item_1.IsEnabled = false;
-                        if (item_1.Name == "打开")
+                        menuItem.IsEnabled = false;
+                        if (menuItem.Name == "打开")
                         {
-                            item_1.IsEnabled = true;
+                            menuItem.IsEnabled = true;
                         }
                     }
                     return;
                 }
                 if (item.IsLock)
                 {
-                    ContextMenu c = sender as ContextMenu;
-                    foreach (MenuItem item_1 in c.Items)
+                    ContextMenu menu = sender as ContextMenu;
+                    foreach (MenuItem menuItem in menu.Items)
                     {
-                        if (item_1.Name.ToString() == "删除")
+                        if (menuItem.Name.ToString() == "删除")
                         {
-                            item_1.Visibility = Visibility.Visible;
-                            item_1.IsEnabled = true;
+                            menuItem.Visibility = Visibility.Visible;
+                            menuItem.IsEnabled = true;
                         }
-                        else if (item_1.Name.ToString() == "历史版本")
+                        else if (menuItem.Name.ToString() == "历史版本")
                         {
-                            item_1.Visibility = Visibility.Collapsed;
-                            item_1.IsEnabled = false;
+                            menuItem.Visibility = Visibility.Collapsed;
+                            menuItem.IsEnabled = false;
                         }
-                        else if (item_1.Name.ToString() == "打开所在文件夹")
+                        else if (menuItem.Name.ToString() == "打开所在文件夹")
                         {
                             if (MainPageVM.FileIDNow == "search" || MainPageVM.FileIDNow == "document" || MainPageVM.FileIDNow == "image" || MainPageVM.FileIDNow == "music" || MainPageVM.FileIDNow == "video" || MainPageVM.FileIDNow == "other")
                             {
-                                item_1.Visibility = Visibility.Visible;
-                                item_1.IsEnabled = false;
+                                menuItem.Visibility = Visibility.Visible;
+                                menuItem.IsEnabled = false;
                             }
                             else
                             {
-                                item_1.Visibility = Visibility.Collapsed;
+                                menuItem.Visibility = Visibility.Collapsed;
                             }
                         }
                         else
                         {
-                            item_1.Visibility = Visibility.Visible;
-                            item_1.IsEnabled = false;
+                            menuItem.Visibility = Visibility.Visible;
+                            menuItem.IsEnabled = false;
                         }
                     }
                     return;
@@ -1466,7 +1466,7 @@ namespace valrarex.View
         /// </summary>
         private void ListView_Menu_Share(object sender, RoutedEventArgs e)
         {
-            MenuItem obj = sender as MenuItem;
+            MenuItem menuItem = sender as MenuItem;
             List<File_Info_Model> FIML = new List<File_Info_Model>();
             foreach (var fim in MpVM.ExplorerList)
             {
@@ -1480,7 +1480,7 @@ namespace valrarex.View
                 MessageBox.Show("请选择分享文件", "提示", MessageBoxButton.OK);
                 return;
             }
-            MpVM.Share_Run(obj.Tag.ToString(), FIML);
+            MpVM.Share_Run(menuItem.Tag.ToString(), FIML);
         }
         /// <summary>
         /// 右键菜单：转码
@@ -2249,8 +2249,8 @@ namespace valrarex.View
                 MessageBox.Show("网络链接出错");
                 return;
             }
-            TextBlock obj = sender as TextBlock;
-            File_Info_Model fim = obj.DataContext as File_Info_Model;
+            TextBlock tb = sender as TextBlock;
+            File_Info_Model fim = tb.DataContext as File_Info_Model;
             if (fim == null)
             {
                 return;
@@ -2385,61 +2385,61 @@ namespace valrarex.View
 
         private void ContextMenu_Opened_1(object sender, RoutedEventArgs e)
         {
-            ContextMenu c = sender as ContextMenu;
+            ContextMenu menu = sender as ContextMenu;
             if (MainPageVM.FileIDNow == "search" || MainPageVM.FileIDNow == "document" || MainPageVM.FileIDNow == "image" || MainPageVM.FileIDNow == "music" || MainPageVM.FileIDNow == "video" || MainPageVM.FileIDNow == "other")
             {
-                foreach (MenuItem i in c.Items)
+                foreach (MenuItem menuItem in menu.Items)
                 {
-                    if (i.Name == "刷新" || i.Name == "全选")
+                    if (menuItem.Name == "刷新" || menuItem.Name == "全选")
                     {
-                        i.IsEnabled = true;
-                        if (i.Name == "全选")
+                        menuItem.IsEnabled = true;
+                        if (menuItem.Name == "全选")
                         {
                             if (MpVM.PageCount == "0项")
                             {
-                                i.IsEnabled = false;
+                                menuItem.IsEnabled = false;
                             }
                         }
                         continue;
                     }
                     else
                     {
-                        i.IsEnabled = false;
+                        menuItem.IsEnabled = false;
                     }
                 }
             }
             else
             {
-                foreach (MenuItem i in c.Items)
+                foreach (MenuItem menuItem in menu.Items)
                 {
-                    if (i.Name == "粘贴")
+                    if (menuItem.Name == "粘贴")
                     {
                         if (Copy_List.Count > 0)
                         {
                             if (MoveOrCopy == "move" && CFimID == MainPageVM.FileIDNow)
                             {
-                                i.IsEnabled = false;
+                                menuItem.IsEnabled = false;
                             }
                             else
                             {
-                                i.IsEnabled = true;
+                                menuItem.IsEnabled = true;
                             }
                         }
                         else
                         {
-                            i.IsEnabled = false;
+                            menuItem.IsEnabled = false;
                         }
                     }
-                    else if (i.Name == "全选")
+                    else if (menuItem.Name == "全选")
                     {
                         if (MpVM.PageCount == "0项")
                         {
-                            i.IsEnabled = false;
+                            menuItem.IsEnabled = false;
                         }
                     }
                     else
                     {
-                        i.IsEnabled = true;
+                        menuItem.IsEnabled = true;
                     }
                 }
             }
@@ -2541,11 +2541,11 @@ namespace valrarex.View
             MpVM.AddressWidth = AddressGrid.ActualWidth;
             if (!(MainExplorer_ListView.ActualWidth == 0))
             {
-                GridView gv_1 = (((ListView)MainExplorer_ListView).View as GridView);
-                gv_1.Columns[0].Width = MainExplorer_ListView.ActualWidth * 4 / 10;
-                gv_1.Columns[1].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
-                gv_1.Columns[2].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
-                gv_1.Columns[3].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
+                GridView gridView = (((ListView)MainExplorer_ListView).View as GridView);
+                gridView.Columns[0].Width = MainExplorer_ListView.ActualWidth * 4 / 10;
+                gridView.Columns[1].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
+                gridView.Columns[2].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
+                gridView.Columns[3].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
             }
         }
 
@@ -2672,8 +2672,8 @@ namespace valrarex.View
 
         private void gifImg_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
-            Image iig = sender as Image;
-            File_Info_Model fim = iig.DataContext as File_Info_Model;
+            Image image = sender as Image;
+            File_Info_Model fim = image.DataContext as File_Info_Model;
             fim.DisplayIco = ServeCloud.Get_Image(fim.Type, fim.File_Ext);
         }
     }
