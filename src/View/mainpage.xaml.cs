@@ -596,9 +596,9 @@ namespace valrarex.View
                 return res;
             }
             SearchText.Focus();
-            if (SearchText.Text.ToString() != "")
+            if (SearchText.Text != "")
             {
-                res = MpVM.SearchFile(SearchText.Text.ToString(), true);
+                res = MpVM.SearchFile(SearchText.Text, true);
             }
             else
             {
@@ -861,17 +861,17 @@ namespace valrarex.View
                     ContextMenu menu = sender as ContextMenu;
                     foreach (MenuItem menuItem in menu.Items)
                     {
-                        if (menuItem.Name.ToString() == "删除")
+                        if (menuItem.Name == "删除")
                         {
                             menuItem.Visibility = Visibility.Visible;
                             menuItem.IsEnabled = true;
                         }
-                        else if (menuItem.Name.ToString() == "历史版本")
+                        else if (menuItem.Name == "历史版本")
                         {
                             menuItem.Visibility = Visibility.Collapsed;
                             menuItem.IsEnabled = false;
                         }
-                        else if (menuItem.Name.ToString() == "打开所在文件夹")
+                        else if (menuItem.Name == "打开所在文件夹")
                         {
                             if (MainPageVM.FileIDNow == "search" || MainPageVM.FileIDNow == "document" || MainPageVM.FileIDNow == "image" || MainPageVM.FileIDNow == "music" || MainPageVM.FileIDNow == "video" || MainPageVM.FileIDNow == "other")
                             {
@@ -898,32 +898,32 @@ namespace valrarex.View
             {
                 foreach (MenuItem item in cm.Items)
                 {
-                    if (item.Name.ToString() == "下载")
+                    if (item.Name == "下载")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "剪切")
+                    else if (item.Name == "剪切")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "复制")
+                    else if (item.Name == "复制")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "删除")
+                    else if (item.Name == "删除")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "分享")
+                    else if (item.Name == "分享")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "转码")
+                    else if (item.Name == "转码")
                     {
                         item.Visibility = Visibility.Collapsed;
                         item.IsEnabled = true;
@@ -938,7 +938,7 @@ namespace valrarex.View
             {
                 foreach (MenuItem item in cm.Items)
                 {
-                    if (item.Name.ToString() == "打开")
+                    if (item.Name == "打开")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = false;
@@ -959,12 +959,12 @@ namespace valrarex.View
                             }
                         }
                     }
-                    else if (item.Name.ToString() == "下载")
+                    else if (item.Name == "下载")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "编辑")
+                    else if (item.Name == "编辑")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = false;
@@ -985,33 +985,33 @@ namespace valrarex.View
                             }
                         }
                     }
-                    else if (item.Name.ToString() == "剪切")
+                    else if (item.Name == "剪切")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "复制")
+                    else if (item.Name == "复制")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
 
                     }
-                    else if (item.Name.ToString() == "删除")
+                    else if (item.Name == "删除")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "重命名")
+                    else if (item.Name == "重命名")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "分享")
+                    else if (item.Name == "分享")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "历史版本")
+                    else if (item.Name == "历史版本")
                     {
                         if (MainPageVM.IsChecks[0].is_History)
                         {
@@ -1023,12 +1023,12 @@ namespace valrarex.View
                             item.Visibility = Visibility.Collapsed;
                         }
                     }
-                    else if (item.Name.ToString() == "详情")
+                    else if (item.Name == "详情")
                     {
                         item.Visibility = Visibility.Visible;
                         item.IsEnabled = true;
                     }
-                    else if (item.Name.ToString() == "打开所在文件夹")
+                    else if (item.Name == "打开所在文件夹")
                     {
                         if (MainPageVM.FileIDNow == "search" || MainPageVM.FileIDNow == "document" || MainPageVM.FileIDNow == "image" || MainPageVM.FileIDNow == "music" || MainPageVM.FileIDNow == "video" || MainPageVM.FileIDNow == "other")
                         {
@@ -1040,7 +1040,7 @@ namespace valrarex.View
                             item.Visibility = Visibility.Collapsed;
                         }
                     }
-                    else if (item.Name.ToString() == "转码")
+                    else if (item.Name == "转码")
                     {
                         item.Visibility = Visibility.Visible;
                         if (MainPageVM.IsChecks[0].Transcode_Status == "wait")
@@ -2541,7 +2541,7 @@ namespace valrarex.View
             MpVM.AddressWidth = AddressGrid.ActualWidth;
             if (!(MainExplorer_ListView.ActualWidth == 0))
             {
-                GridView gridView = (((ListView)MainExplorer_ListView).View as GridView);
+                GridView gridView = MainExplorer_ListView.View as GridView;
                 gridView.Columns[0].Width = MainExplorer_ListView.ActualWidth * 4 / 10;
                 gridView.Columns[1].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
                 gridView.Columns[2].Width = MainExplorer_ListView.ActualWidth * 3 / 20;
