@@ -369,14 +369,14 @@ namespace valrarex.ViewModels
         }
         #region 分类排序
         //正序还是逆序————当一次排序相同时
-        private bool FN = true;
+        private bool nameAscending = true;
         /// <summary>
         /// Each flag flips on every click of its column. True means the next click sorts ascending,
         /// or for the type column puts folders first.
         /// </summary>
-        private bool FT = true;
-        private bool FC = true;
-        private bool FS = true;
+        private bool dateAscending = true;
+        private bool typeFoldersFirst = true;
+        private bool sizeAscending = true;
         #endregion
 
         #region 左侧栏被点击
@@ -925,7 +925,7 @@ namespace valrarex.ViewModels
         }
         #endregion
         //文件排序_按列
-        public void SortEx(string str)
+        public void SortEx(string columnName)
         {
             // Every column except type keeps folders ahead of files in both directions. The type
             // column orders folder, document, image, video, music, other, and the next click
@@ -934,10 +934,10 @@ namespace valrarex.ViewModels
             // keys keep load order.
             IEnumerable<File_Info_Model> temp = null;
             List<File_Info_Model> tempEx = new List<File_Info_Model>();
-            switch (str)
+            switch (columnName)
             {
                 case "文件名":
-                    if (FN)
+                    if (nameAscending)
                     {
                         temp = from objDic in _explorerList
                                where objDic.Type == "folder"
@@ -949,7 +949,7 @@ namespace valrarex.ViewModels
                                orderby objDic.File_Name
                                select objDic;
                         tempEx.AddRange(temp);
-                        FN = false;
+                        nameAscending = false;
                     }
                     else
                     {
@@ -963,11 +963,11 @@ namespace valrarex.ViewModels
                                orderby objDic.File_Name descending
                                select objDic;
                         tempEx.AddRange(temp);
-                        FN = true;
+                        nameAscending = true;
                     }
                     break;
                 case "修改日期":
-                    if (FT)
+                    if (dateAscending)
                     {
                         temp = from objDic in _explorerList
                                where objDic.Type == "folder"
@@ -979,7 +979,7 @@ namespace valrarex.ViewModels
                                orderby Convert.ToDateTime(objDic.Last_Alter_Time)
                                select objDic;
                         tempEx.AddRange(temp);
-                        FT = false;
+                        dateAscending = false;
                     }
                     else
                     {
@@ -993,11 +993,11 @@ namespace valrarex.ViewModels
                                orderby Convert.ToDateTime(objDic.Last_Alter_Time) descending
                                select objDic;
                         tempEx.AddRange(temp);
-                        FT = true;
+                        dateAscending = true;
                     }
                     break;
                 case "类型":
-                    if (FC)
+                    if (typeFoldersFirst)
                     {
                         temp = from objDic in _explorerList
                                where objDic.Type == "folder"
@@ -1023,7 +1023,7 @@ namespace valrarex.ViewModels
                                where objDic.Type == "other"
                                select objDic;
                         tempEx.AddRange(temp);
-                        FC = false;
+                        typeFoldersFirst = false;
                     }
                     else
                     {
@@ -1051,11 +1051,11 @@ namespace valrarex.ViewModels
                                where objDic.Type == "folder"
                                select objDic;
                         tempEx.AddRange(temp);
-                        FC = true;
+                        typeFoldersFirst = true;
                     }
                     break;
                 case "大小":
-                    if (FS)
+                    if (sizeAscending)
                     {
                         temp = from objDic in _explorerList
                                where objDic.Type == "folder"
@@ -1067,7 +1067,7 @@ namespace valrarex.ViewModels
                                orderby objDic.File_Size
                                select objDic;
                         tempEx.AddRange(temp);
-                        FS = false;
+                        sizeAscending = false;
                     }
                     else
                     {
@@ -1081,7 +1081,7 @@ namespace valrarex.ViewModels
                                orderby objDic.File_Size descending
                                select objDic;
                         tempEx.AddRange(temp);
-                        FS = true;
+                        sizeAscending = true;
                     }
                     break;
                 default:
