@@ -746,12 +746,12 @@ namespace valrarex.ViewModels
             }
         }
         //Reflash 刷新，即访问原访问过的文件夹
-        public void HandleBtnClick(string LorR)
+        public void HandleBtnClick(string direction)
         {
-            // handleCount keeps the index at the time of the click; it is captured once, on the
+            // startIndex keeps the index at the time of the click; it is captured once, on the
             // first pass.
-            int handleCount = 0;
-            bool rec = true;
+            int startIndex = 0;
+            bool firstPass = true;
             // Steps one entry in the given direction and opens it. If an Open fails, the loop
             // steps again in the same direction, skipping the broken entry; a failing Search is
             // not retried.
@@ -759,36 +759,36 @@ namespace valrarex.ViewModels
             {
                 List<HandleModel> CHL = null;
                 //修改HandleCount
-                int LorRint = 0;//-1左+1右
-                if (LorR == "left")
+                int step = 0;//-1左+1右
+                if (direction == "left")
                 {
-                    LorRint = -1;
+                    step = -1;
                 }
                 else
                 {
-                    LorRint = 1;
+                    step = 1;
                 }
                 int i = 0;
                 CHL = CloudHandleList;
-                if (rec)
+                if (firstPass)
                 {
-                    handleCount = CloudHandleCount;
-                    rec = false;
+                    startIndex = CloudHandleCount;
+                    firstPass = false;
                 }
                 // Runs the setter, so the arrows update before the folder loads.
-                CloudHandleCount = CloudHandleCount + LorRint;
+                CloudHandleCount = CloudHandleCount + step;
 
                 i = CloudHandleCount;
                 //按照不同种类打开文件
                 //修改当前位置为目标位置
                 //重新执行打开
-                HandleModel objIndex = CHL[i];
-                switch (objIndex.Handle.Key.ToString())
+                HandleModel entry = CHL[i];
+                switch (entry.Handle.Key.ToString())
                 {
                     case "Search":
                         MainWindow.MP.SearchText.Text = String.Empty;
-                        MainWindow.MP.SearchText.Text = objIndex.FileID;
-                        ServeRespone SR = SearchFile(objIndex.FileID, false);
+                        MainWindow.MP.SearchText.Text = entry.FileID;
+                        ServeRespone SR = SearchFile(entry.FileID, false);
                         if (SR.Status_Code != "200")
                         {
                             ServeCloud.ExceptionMessage(SR);
@@ -809,12 +809,12 @@ namespace valrarex.ViewModels
                         {
                             MainWindow.MP.MPLeftBtnL.SelectedIndex = -1;
                         }
-                        ServeRespone SR1 = OpenFolder(objIndex.FileID, objIndex.Handle.Value, "false", "all", false, null, DiskType);
+                        ServeRespone SR1 = OpenFolder(entry.FileID, entry.Handle.Value, "false", "all", false, null, DiskType);
                         if (SR1.Status_Code != "200")
                         {
                             ServeCloud.ExceptionMessage(SR1);
                             // Back at the starting entry and it fails too: stop there.
-                            if (i == handleCount)
+                            if (i == startIndex)
                             {
                                 break;
                             }
@@ -825,11 +825,11 @@ namespace valrarex.ViewModels
                             // entry sets it to one after the start in the same way.
                             if (i == CHL.Count - 1)
                             {
-                                CloudHandleCount = handleCount - 1;
+                                CloudHandleCount = startIndex - 1;
                             }
                             else if (i == 0)
                             {
-                                CloudHandleCount = handleCount + 1;
+                                CloudHandleCount = startIndex + 1;
                             }
                             continue;
                         }
