@@ -492,10 +492,10 @@ namespace valrarex.ViewModels
         /// <summary>
         /// Rebuilds the breadcrumb bar for the id about to be shown. "search" and the five category
         /// ids are not real folders, so upload, new folder and drag-drop are switched off for them;
-        /// the two roots and real folders switch them back on. detil is read only for the search
-        /// label. Only the last branch calls the service.
+        /// the two roots and real folders switch them back on. searchText is read only for the
+        /// search label. Only the last branch calls the service.
         /// </summary>
-        public ServeRespone RefreshAddressList(string _fileIDNow, string detil = null)
+        public ServeRespone RefreshAddressList(string fileID, string searchText = null)
         {
             // Resets width tracking and the overflow menu; SortAddressItem recomputes both once
             // the last crumb reports its width.
@@ -507,7 +507,7 @@ namespace valrarex.ViewModels
             ServeRespone SR = null;
             // The root crumb is always first.
             AddressList.Add(new AddressItemModel() { AddressBtnName = "我的云盘", File_ID = "0" });
-            if (_fileIDNow == "search")
+            if (fileID == "search")
             {
                 SR = new ServeRespone();
                 SR.Status_Code = "200";
@@ -518,13 +518,13 @@ namespace valrarex.ViewModels
                 MainWindow.MP.EXTab.AllowDrop = false;
 
                 // FileIDNow here is "search", set by SearchFile before this call.
-                AddressList.Add(new AddressItemModel() { AddressBtnName = "“" + detil + "”搜索结果", File_ID = FileIDNow });
+                AddressList.Add(new AddressItemModel() { AddressBtnName = "“" + searchText + "”搜索结果", File_ID = FileIDNow });
 
                 SR = new ServeRespone();
                 SR.Status_Code = "200";
                 return SR;
             }
-            else if (_fileIDNow == "document" || _fileIDNow == "image" || _fileIDNow == "music" || _fileIDNow == "video" || _fileIDNow == "other")
+            else if (fileID == "document" || fileID == "image" || fileID == "music" || fileID == "video" || fileID == "other")
             {
                 SR = new ServeRespone();
                 SR.Status_Code = "200";
@@ -540,7 +540,7 @@ namespace valrarex.ViewModels
                 SR.Status_Code = "200";
                 return SR;
             }
-            else if (_fileIDNow == "B_0")
+            else if (fileID == "B_0")
             {
                 MainWindow.MP.TopBtnUp_Load.IsEnabled = true;
                 MainWindow.MP.TopBtnCreateFolder.IsEnabled = true;
@@ -552,7 +552,7 @@ namespace valrarex.ViewModels
                 SR.Status_Code = "200";
                 return SR;
             }
-            else if (_fileIDNow == "0")
+            else if (fileID == "0")
             {
                 MainWindow.MP.TopBtnUp_Load.IsEnabled = true;
                 MainWindow.MP.TopBtnCreateFolder.IsEnabled = true;
@@ -568,7 +568,7 @@ namespace valrarex.ViewModels
                 MainWindow.MP.TopBtnCreateFolder.IsEnabled = true;
                 MainWindow.MP.EXTab.AllowDrop = true;
 
-                SR = ServeCloud.GetResourceInfo(_fileIDNow, "folder", true);
+                SR = ServeCloud.GetResourceInfo(fileID, "folder", true);
                 if (SR.Status_Code != "200")
                 {
                     return SR;
@@ -579,7 +579,7 @@ namespace valrarex.ViewModels
                     if (SR.Status_Code == "200")
                     {
                         // Opening a real folder clears the search box.
-                        if (_fileIDNow != "search")
+                        if (fileID != "search")
                         {
                             MainWindow.MP.SearchText.Text = String.Empty;
                         }
@@ -608,9 +608,9 @@ namespace valrarex.ViewModels
                         }
                         // Only the current-folder crumb hooks pathLoaded, so overflow is measured
                         // once, after the last crumb is laid out.
-                        AddressItemModel C = new AddressItemModel() { AddressBtnName = FileNameNow, File_ID = FileIDNow };
-                        C.pathHandler += new PathLoadedHandler(pathLoaded);
-                        AddressList.Add(C);
+                        AddressItemModel current = new AddressItemModel() { AddressBtnName = FileNameNow, File_ID = FileIDNow };
+                        current.pathHandler += new PathLoadedHandler(pathLoaded);
+                        AddressList.Add(current);
                     }
                     return SR;
                 }
