@@ -1614,10 +1614,10 @@ namespace valrarex.ViewModels
             // Claims a new priority first, so every result from earlier loads is dropped when it
             // arrives.
             Interlocked.Increment(ref AsynPriority);
-            _PageAsynParameter C = new OpenFolderParameter();
-            C.AsynPriority = AsynPriority;
-            C.AsynMessage = AsynMessage.OpenFolder;
-            C.PageNumber = PageNumber;
+            OpenFolderParameter parameter = new OpenFolderParameter();
+            parameter.AsynPriority = AsynPriority;
+            parameter.AsynMessage = AsynMessage.OpenFolder;
+            parameter.PageNumber = PageNumber;
 
             // The view and the selection are cleared at once, before the request runs; the new
             // page appears only when the worker completes.
@@ -1651,15 +1651,15 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += OpenFolderWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            ((OpenFolderParameter)C).File_ID = File_ID;
-            ((OpenFolderParameter)C).File_Name = File_Name;
-            ((OpenFolderParameter)C).isrec = isrec;
-            ((OpenFolderParameter)C)._Type = _Type;
-            ((OpenFolderParameter)C).HandelBool = HandelBool;
-            ((OpenFolderParameter)C).Handle = Handle;
-            ((OpenFolderParameter)C).DiskType = DiskType;
+            parameter.File_ID = File_ID;
+            parameter.File_Name = File_Name;
+            parameter.isrec = isrec;
+            parameter._Type = _Type;
+            parameter.HandelBool = HandelBool;
+            parameter.Handle = Handle;
+            parameter.DiskType = DiskType;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
 
             return SR;
         }
@@ -1668,10 +1668,10 @@ namespace valrarex.ViewModels
             // Set from the worker thread at the start of each load; it is cleared in OpenWarkerAy
             // only for the current result.
             loadingVis = Visibility.Visible;
-            OpenFolderParameter temp = (OpenFolderParameter)e.Argument;
+            OpenFolderParameter parameter = (OpenFolderParameter)e.Argument;
             // Offset is page times Limit, e.g. page 2 with Limit 1000 gives "2000".
-            ServeRespone SR = AysnOpenFolder(temp.HandelBool, temp.Handle, temp.File_ID, temp.isrec, temp._Type, temp.DiskType, (temp.PageNumber * Limit) + "");
-            SR.AsynParameter = temp;
+            ServeRespone SR = AysnOpenFolder(parameter.HandelBool, parameter.Handle, parameter.File_ID, parameter.isrec, parameter._Type, parameter.DiskType, (parameter.PageNumber * Limit) + "");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
         public ServeRespone AysnOpenFolder(bool HandelBool, string Handle, string File_ID, string isrec, string Type, string DiskType, string Offset)
@@ -1697,10 +1697,10 @@ namespace valrarex.ViewModels
         public ServeRespone Classify(string File_ID, string File_Name, string _Type, int PageNumber = 0)
         {
             Interlocked.Increment(ref AsynPriority);
-            _PageAsynParameter C = new ClassifyParameter();
-            C.AsynPriority = AsynPriority;
-            C.AsynMessage = AsynMessage.Classify;
-            C.PageNumber = PageNumber;
+            ClassifyParameter parameter = new ClassifyParameter();
+            parameter.AsynPriority = AsynPriority;
+            parameter.AsynMessage = AsynMessage.Classify;
+            parameter.PageNumber = PageNumber;
 
             ExplorerList.Clear();
             _explorerList.Clear();
@@ -1728,20 +1728,20 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += OpenClassifyWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            ((ClassifyParameter)C).File_ID = File_ID;
-            ((ClassifyParameter)C).File_Name = File_Name;
-            ((ClassifyParameter)C)._Type = _Type;
+            parameter.File_ID = File_ID;
+            parameter.File_Name = File_Name;
+            parameter._Type = _Type;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
 
             return SR;
         }
         private void OpenClassifyWorker(object sender, DoWorkEventArgs e)
         {
             loadingVis = Visibility.Visible;
-            ClassifyParameter temp = (ClassifyParameter)e.Argument;
-            ServeRespone SR = MainPageControl.GetCategoryList(temp._Type, (temp.PageNumber * Limit) + "", Limit + "");
-            SR.AsynParameter = temp;
+            ClassifyParameter parameter = (ClassifyParameter)e.Argument;
+            ServeRespone SR = MainPageControl.GetCategoryList(parameter._Type, (parameter.PageNumber * Limit) + "", Limit + "");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
         #endregion
@@ -1749,10 +1749,10 @@ namespace valrarex.ViewModels
         public ServeRespone SearchFile(string SearchStr, bool HandelBool, int PageNumber = 0)
         {
             Interlocked.Increment(ref AsynPriority);
-            _PageAsynParameter C = new SearchFileParameter();
-            C.AsynPriority = AsynPriority;
-            C.AsynMessage = AsynMessage.Search;
-            C.PageNumber = PageNumber;
+            SearchFileParameter parameter = new SearchFileParameter();
+            parameter.AsynPriority = AsynPriority;
+            parameter.AsynMessage = AsynMessage.Search;
+            parameter.PageNumber = PageNumber;
             // Clearing the left selection and setting DiskType to "search" disables both arrows.
             MainWindow.MP.MPLeftBtnL.SelectedIndex = -1;
             ExplorerList.Clear();
@@ -1777,22 +1777,22 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += OpenSearchWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            ((SearchFileParameter)C).SearchStr = SearchStr;
-            ((SearchFileParameter)C).HandelBool = HandelBool;
+            parameter.SearchStr = SearchStr;
+            parameter.HandelBool = HandelBool;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
 
             return SR;
         }
         private void OpenSearchWorker(object sender, DoWorkEventArgs e)
         {
             loadingVis = Visibility.Visible;
-            SearchFileParameter temp = (SearchFileParameter)e.Argument;
+            SearchFileParameter parameter = (SearchFileParameter)e.Argument;
             File_Info_Model File_Info = new File_Info_Model();
             File_Info.File_ID = "0";
             // Searches from the root "0" of the cloud disk.
-            ServeRespone SR = MainPageControl.Search(File_Info, "true", "cloud", "all", temp.SearchStr, (temp.PageNumber * Limit) + "", Limit + "");
-            SR.AsynParameter = temp;
+            ServeRespone SR = MainPageControl.Search(File_Info, "true", "cloud", "all", parameter.SearchStr, (parameter.PageNumber * Limit) + "", Limit + "");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
 
@@ -1801,10 +1801,10 @@ namespace valrarex.ViewModels
         public void MyShareRefresh(int PageNumber = 0)
         {
             Interlocked.Increment(ref AsynPriority);
-            PageAsynParameter C = new PageAsynParameter();
-            C.AsynPriority = AsynPriority;
-            C.AsynMessage = AsynMessage.MyShare;
-            C.PageNumber = PageNumber;
+            PageAsynParameter parameter = new PageAsynParameter();
+            parameter.AsynPriority = AsynPriority;
+            parameter.AsynMessage = AsynMessage.MyShare;
+            parameter.PageNumber = PageNumber;
 
             ShareList.Clear();
             // Any DiskType other than cloud disables the arrows.
@@ -1820,14 +1820,14 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += MyShareRefreshWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
         }
         private void MyShareRefreshWorker(object sender, DoWorkEventArgs e)
         {
             loadingVis = Visibility.Visible;
-            PageAsynParameter temp = (PageAsynParameter)e.Argument;
-            ServeRespone SR = ServeCloud.GetShareList("user|group|link", null, null, (temp.PageNumber * Limit) + "", Limit + "", "0");
-            SR.AsynParameter = temp;
+            PageAsynParameter parameter = (PageAsynParameter)e.Argument;
+            ServeRespone SR = ServeCloud.GetShareList("user|group|link", null, null, (parameter.PageNumber * Limit) + "", Limit + "", "0");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
         #endregion
@@ -1835,10 +1835,10 @@ namespace valrarex.ViewModels
         public void ShareFmRefresh(int PageNumber = 0)
         {
             Interlocked.Increment(ref AsynPriority);
-            PageAsynParameter C = new PageAsynParameter();
-            C.AsynPriority = AsynPriority;
-            C.AsynMessage = AsynMessage.ShareFm;
-            C.PageNumber = PageNumber;
+            PageAsynParameter parameter = new PageAsynParameter();
+            parameter.AsynPriority = AsynPriority;
+            parameter.AsynMessage = AsynMessage.ShareFm;
+            parameter.PageNumber = PageNumber;
 
             ShareList.Clear();
             DiskType = "与我";
@@ -1853,14 +1853,14 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += ShareFmRefreshWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
         }
         private void ShareFmRefreshWorker(object sender, DoWorkEventArgs e)
         {
             loadingVis = Visibility.Visible;
-            PageAsynParameter temp = (PageAsynParameter)e.Argument;
-            ServeRespone SR = ServeCloud.GetShareMeList(null, "user|group", null, null, (temp.PageNumber * Limit) + "", Limit + "");
-            SR.AsynParameter = temp;
+            PageAsynParameter parameter = (PageAsynParameter)e.Argument;
+            ServeRespone SR = ServeCloud.GetShareMeList(null, "user|group", null, null, (parameter.PageNumber * Limit) + "", Limit + "");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
         #endregion
@@ -1868,10 +1868,10 @@ namespace valrarex.ViewModels
         public void RecycleRefresh(int PageNumber = 0)
         {
             Interlocked.Increment(ref AsynPriority);
-            PageAsynParameter C = new PageAsynParameter();
-            C.AsynMessage = AsynMessage.Recycle;
-            C.AsynPriority = AsynPriority;
-            C.PageNumber = PageNumber;
+            PageAsynParameter parameter = new PageAsynParameter();
+            parameter.AsynMessage = AsynMessage.Recycle;
+            parameter.AsynPriority = AsynPriority;
+            parameter.PageNumber = PageNumber;
 
             RecycleList.Clear();
             DiskType = "recycle";
@@ -1886,16 +1886,16 @@ namespace valrarex.ViewModels
             OpenWorker.DoWork += RecycleRefreshWorker;
             OpenWorker.RunWorkerCompleted += OpenWorker_RunWorkerCompleted;
 
-            OpenWorker.RunWorkerAsync(C);
+            OpenWorker.RunWorkerAsync(parameter);
         }
         private void RecycleRefreshWorker(object sender, DoWorkEventArgs e)
         {
             loadingVis = Visibility.Visible;
-            PageAsynParameter temp = (PageAsynParameter)e.Argument;
+            PageAsynParameter parameter = (PageAsynParameter)e.Argument;
             File_Info_Model FIM = new File_Info_Model();
             FIM.File_ID = "R_0";
-            ServeRespone SR = ServeCloud.Get_File_Info(FIM, null, "false", "recycle", "all", (temp.PageNumber * Limit) + "", Limit + "");
-            SR.AsynParameter = temp;
+            ServeRespone SR = ServeCloud.Get_File_Info(FIM, null, "false", "recycle", "all", (parameter.PageNumber * Limit) + "", Limit + "");
+            SR.AsynParameter = parameter;
             e.Result = SR;
         }
         #endregion
@@ -2007,16 +2007,16 @@ namespace valrarex.ViewModels
                 switch (PB._Parameter.AsynMessage)
                 {
                     case AsynMessage.OpenFolder:
-                        OpenFolderParameter temp1 = ((OpenFolderParameter)PB._Parameter);
-                        OpenFolder(temp1.File_ID, temp1.File_Name, temp1.isrec, temp1._Type, temp1.HandelBool, temp1.Handle, temp1.DiskType, PB.PageNumber);
+                        OpenFolderParameter openParameter = (OpenFolderParameter)PB._Parameter;
+                        OpenFolder(openParameter.File_ID, openParameter.File_Name, openParameter.isrec, openParameter._Type, openParameter.HandelBool, openParameter.Handle, openParameter.DiskType, PB.PageNumber);
                         break;
                     case AsynMessage.Classify:
-                        ClassifyParameter temp2 = ((ClassifyParameter)PB._Parameter);
-                        Classify(temp2.File_ID, temp2.File_Name, temp2._Type, PB.PageNumber);
+                        ClassifyParameter classifyParameter = (ClassifyParameter)PB._Parameter;
+                        Classify(classifyParameter.File_ID, classifyParameter.File_Name, classifyParameter._Type, PB.PageNumber);
                         break;
                     case AsynMessage.Search:
-                        SearchFileParameter temp3 = ((SearchFileParameter)PB._Parameter);
-                        SearchFile(temp3.SearchStr, temp3.HandelBool, PB.PageNumber);
+                        SearchFileParameter searchParameter = (SearchFileParameter)PB._Parameter;
+                        SearchFile(searchParameter.SearchStr, searchParameter.HandelBool, PB.PageNumber);
                         break;
                     case AsynMessage.MyShare:
                         MyShareRefresh(PB.PageNumber);
