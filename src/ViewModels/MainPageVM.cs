@@ -57,7 +57,7 @@ namespace valrarex.ViewModels
         /// </summary>
         private List<File_Info_Model> _explorerList = new List<File_Info_Model>();
         private ObservableCollection<File_Info_Model> recycleList = new ObservableCollection<File_Info_Model>();
-        #region 新
+        #region 访问历史列表
         /// <summary>
         /// Back/forward history. CloudHandleCount is the index of the entry on screen; entries
         /// after it form the forward stack.
@@ -67,7 +67,7 @@ namespace valrarex.ViewModels
         #endregion
         #endregion
         #region 属性更改
-        #region MainPageVMcs写的
+        #region 状态属性
         /// <summary>
         /// Static, but it drives the arrow buttons of the instance held by MainWindow.MP. "backup"
         /// is stored as "cloud" so backup folders share the cloud history. Any value other than
@@ -220,7 +220,7 @@ namespace valrarex.ViewModels
 
         #endregion
 
-        #region 属性只读————MainPageVMcs独有
+        #region 属性只读
         private List<MainLeftBtnModel> leftBtn_New = new List<MainLeftBtnModel>();
         public List<MainLeftBtnModel> LeftBtn
         {
@@ -1096,7 +1096,7 @@ namespace valrarex.ViewModels
         }
         #endregion
 
-        #region Commands定义区————MainPageVMcs独有
+        #region Commands定义区
         /// <summary>
         /// Static, so the selection is shared by every MainPageVM, and each constructed instance
         /// adds its own CollectionChanged handler.
@@ -1249,7 +1249,7 @@ namespace valrarex.ViewModels
                 MessageBox.Show("网络链接出错");
                 return;
             }
-            #region 新的
+            #region 打开文件夹或预览
             try
             {
                 File_Info_Model FIM = IsChecks[0];
@@ -1394,7 +1394,7 @@ namespace valrarex.ViewModels
         private System.Windows.Visibility _loadingVis = Visibility.Collapsed;
         public System.Windows.Visibility loadingVis
         { get { return _loadingVis; } set { _loadingVis = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("loadingVis")); } }
-        #region 加载页面新Async
+        #region 加载页面Async
         private void OpenWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             OpenWarkerAy(e.Result as ServeRespone);
@@ -2038,7 +2038,7 @@ namespace valrarex.ViewModels
         }
         #endregion
         #endregion
-        #region 原来的内容——制定删除
+        #region 静态字段
         /// <summary>
         /// The start state is the cloud root "0".
         /// </summary>
