@@ -221,16 +221,16 @@ namespace valrarex.ViewModels
         #endregion
 
         #region 属性只读
-        private List<MainLeftBtnModel> leftBtn_New = new List<MainLeftBtnModel>();
+        private List<MainLeftBtnModel> leftBtn = new List<MainLeftBtnModel>();
         public List<MainLeftBtnModel> LeftBtn
         {
             get
             {
-                return leftBtn_New;
+                return leftBtn;
             }
             set
             {
-                leftBtn_New = value;
+                leftBtn = value;
             }
         }
         public MainTopBtnModel BtnUp
@@ -1397,7 +1397,7 @@ namespace valrarex.ViewModels
         #region 加载页面Async
         private void OpenWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            OpenWarkerAy(e.Result as ServeRespone);
+            ApplyOpenWorkerResult(e.Result as ServeRespone);
         }
         /// <summary>
         /// Runs on the UI thread as RunWorkerCompleted. A result is applied only if its priority is
@@ -1405,7 +1405,7 @@ namespace valrarex.ViewModels
         /// result is ignored completely, and the loading indicator and OpenWorker are left as they
         /// are.
         /// </summary>
-        private void OpenWarkerAy(ServeRespone sr)
+        private void ApplyOpenWorkerResult(ServeRespone sr)
         {
             if (sr.AsynParameter.AsynPriority < AsynPriority)
                 return;
@@ -1665,16 +1665,16 @@ namespace valrarex.ViewModels
         }
         private void OpenFolderWorker(object sender, DoWorkEventArgs e)
         {
-            // Set from the worker thread at the start of each load; it is cleared in OpenWarkerAy
-            // only for the current result.
+            // Set from the worker thread at the start of each load; it is cleared in
+            // ApplyOpenWorkerResult only for the current result.
             loadingVis = Visibility.Visible;
             OpenFolderParameter parameter = (OpenFolderParameter)e.Argument;
             // Offset is page times Limit, e.g. page 2 with Limit 1000 gives "2000".
-            ServeRespone SR = AysnOpenFolder(parameter.HandelBool, parameter.Handle, parameter.File_ID, parameter.isrec, parameter._Type, parameter.DiskType, (parameter.PageNumber * Limit) + "");
+            ServeRespone SR = AsynOpenFolder(parameter.HandelBool, parameter.Handle, parameter.File_ID, parameter.isrec, parameter._Type, parameter.DiskType, (parameter.PageNumber * Limit) + "");
             SR.AsynParameter = parameter;
             e.Result = SR;
         }
-        public ServeRespone AysnOpenFolder(bool HandelBool, string Handle, string File_ID, string isrec, string Type, string DiskType, string Offset)
+        public ServeRespone AsynOpenFolder(bool HandelBool, string Handle, string File_ID, string isrec, string Type, string DiskType, string Offset)
         {
             File_Info_Model FIM = new File_Info_Model();
             FIM.File_ID = File_ID;
