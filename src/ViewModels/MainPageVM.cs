@@ -1584,8 +1584,7 @@ namespace valrarex.ViewModels
                             if (dic.ContainsKey(FIM.File_ID))
                             {
                                 // Swapping the host routes the URL through Resources.ImgResizeUrl.
-                                string s = dic[FIM.File_ID].ToString().Replace("https://filestore.example", Resources.ImgResizeUrl);
-                                FIM.DisplayIco = s;
+                                FIM.DisplayIco = dic[FIM.File_ID].ToString().Replace("https://filestore.example", Resources.ImgResizeUrl);
                             }
                         }
                     }
