@@ -58,10 +58,10 @@ namespace valrarex.View
                     handleIndex = MainWindow.MP.MpVM.CloudHandleCount;
                     if (handleIndex == -1)
                     {
-                        ServeRespone res_1 = MpVM.OpenFolder("0", "我的云盘", "false", "all", true, "Open", DiskType);
-                        if (res_1.Status_Code != "200")
+                        ServeRespone rootRes = MpVM.OpenFolder("0", "我的云盘", "false", "all", true, "Open", DiskType);
+                        if (rootRes.Status_Code != "200")
                         {
-                            valrarex.Serves.ServeCloud.ExceptionMessage(res_1);
+                            valrarex.Serves.ServeCloud.ExceptionMessage(rootRes);
                         }
                         return;
                     }
@@ -73,10 +73,10 @@ namespace valrarex.View
                 case "Search":
                     MainWindow.MP.SearchText.Text = string.Empty;
                     MainWindow.MP.SearchText.Text = handle.FileID;
-                    ServeRespone res1 = MainWindow.MP.MpVM.SearchFile(handle.FileID, false);
-                    if (res1.Status_Code !="200")
+                    ServeRespone searchRes = MainWindow.MP.MpVM.SearchFile(handle.FileID, false);
+                    if (searchRes.Status_Code !="200")
                     {
-                        valrarex.Serves.ServeCloud.ExceptionMessage(res1);
+                        valrarex.Serves.ServeCloud.ExceptionMessage(searchRes);
                     }
                     break;
                 case "Open":
@@ -204,8 +204,8 @@ namespace valrarex.View
             }
             if (FIML.Count > 0)
             {
-                System.Windows.Forms.FolderBrowserDialog sfd = new System.Windows.Forms.FolderBrowserDialog();
-                var res = sfd.ShowDialog();
+                System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+                var res = folderDialog.ShowDialog();
                 if (res == System.Windows.Forms.DialogResult.OK)
                 {
                     if (!WindowAPIServe.PingIp())
@@ -213,7 +213,7 @@ namespace valrarex.View
                         MessageBox.Show("网络链接出错");
                         return;
                     }
-                    string SelectedPath = sfd.SelectedPath;
+                    string SelectedPath = folderDialog.SelectedPath;
                     MainPageControl.DownLoad(FIML, SelectedPath, MainPageVM.DiskType);
                 }
             }
@@ -503,8 +503,8 @@ namespace valrarex.View
         /// </summary>
         public static void LoadOpen(File_Info_Model fim)
         {
-            System.Windows.Forms.FolderBrowserDialog sfd = new System.Windows.Forms.FolderBrowserDialog();
-            var res = sfd.ShowDialog();
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            var res = folderDialog.ShowDialog();
             if (res == System.Windows.Forms.DialogResult.OK)
             {
                 if (!WindowAPIServe.PingIp())
@@ -512,7 +512,7 @@ namespace valrarex.View
                     MessageBox.Show("网络链接出错");
                     return;
                 }
-                string SelectedPath = sfd.SelectedPath;
+                string SelectedPath = folderDialog.SelectedPath;
                 List<File_Info_Model> FIML = new List<File_Info_Model>();
                 fim.IsDownOpen = true;
                 FIML.Add(fim);
@@ -1194,8 +1194,8 @@ namespace valrarex.View
             }
             if (FIML.Count > 0)
             {
-                System.Windows.Forms.FolderBrowserDialog sfd = new System.Windows.Forms.FolderBrowserDialog();
-                var res = sfd.ShowDialog();
+                System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+                var res = folderDialog.ShowDialog();
                 if (res == System.Windows.Forms.DialogResult.OK)
                 {
                     if (!WindowAPIServe.PingIp())
@@ -1203,7 +1203,7 @@ namespace valrarex.View
                         MessageBox.Show("网络链接出错");
                         return;
                     }
-                    string SelectedPath = sfd.SelectedPath;
+                    string SelectedPath = folderDialog.SelectedPath;
                     MainPageControl.DownLoad(FIML, SelectedPath, MainPageVM.DiskType);
                 }
             }
@@ -1382,21 +1382,21 @@ namespace valrarex.View
                 }
             }
 
-            ServeRespone ress = valrarex.Serves.ServeCloud.Operation("recycle", "", MainPageVM.DiskType, FIML);
-            if (ress.Status_Code == "200")
+            ServeRespone res = valrarex.Serves.ServeCloud.Operation("recycle", "", MainPageVM.DiskType, FIML);
+            if (res.Status_Code == "200")
             {
                 PageRefresh(MainPageVM.DiskType);
             }
             else
             {
-                if (ress.Status_Code == "401" || ress.Status_Code == "4011" || ress.Status_Code == "4012" || ress.Status_Code == "4013" || ress.Status_Code == "4014" || ress.Status_Code == "4015")
+                if (res.Status_Code == "401" || res.Status_Code == "4011" || res.Status_Code == "4012" || res.Status_Code == "4013" || res.Status_Code == "4014" || res.Status_Code == "4015")
                 {
-                    ServeCloud.ExceptionMessage(ress);
+                    ServeCloud.ExceptionMessage(res);
                 }
                 else
                 {
                     MpVM.ClearHandle();
-                    ServeCloud.ExceptionMessage(ress);
+                    ServeCloud.ExceptionMessage(res);
                     PageRefresh(MainPageVM.DiskType);
                 }
             }
@@ -1496,14 +1496,14 @@ namespace valrarex.View
             {
                 fim = MainExplorer_ListView.SelectedItem as File_Info_Model;
             }
-            ServeRespone ress = valrarex.Serves.ServeCloud.VideoTranstate(fim.File_ID);
-            if (ress.Status_Code == "200")
+            ServeRespone res = valrarex.Serves.ServeCloud.VideoTranstate(fim.File_ID);
+            if (res.Status_Code == "200")
             {
                 fim.Transcode_Status = "progess";
             }
-            if (ress.Status_Code != "200")
+            if (res.Status_Code != "200")
             {
-                ServeCloud.ExceptionMessage(ress);
+                ServeCloud.ExceptionMessage(res);
             }
         }
 
@@ -1530,13 +1530,13 @@ namespace valrarex.View
             ServeRespone res = null;
             if (fim.Father_ID != "0")
             {
-                ServeRespone res_1 = ServeCloud.GetResourceInfo(fim.Father_ID, "folder", true);
-                if (res_1.Status_Code != "200")
+                ServeRespone parentInfo = ServeCloud.GetResourceInfo(fim.Father_ID, "folder", true);
+                if (parentInfo.Status_Code != "200")
                 {
-                    ServeCloud.ExceptionMessage(res_1);
+                    ServeCloud.ExceptionMessage(parentInfo);
                     return;
                 }
-                res = MpVM.OpenFolder(fim.Father_ID, (res_1.Entity as Dictionary<string, object>)["name"].ToString(), "false", "all", true, "Open", fim.Disk_Type);
+                res = MpVM.OpenFolder(fim.Father_ID, (parentInfo.Entity as Dictionary<string, object>)["name"].ToString(), "false", "all", true, "Open", fim.Disk_Type);
             }
             else
             {
@@ -1773,14 +1773,14 @@ namespace valrarex.View
                     break;
                 }
             }
-            ServeRespone res_1 = ServeCloud.Get_SFI(sm.Share_Number, "0", false, sm.share_constraint);
-            if (res_1.Status_Code != "200")
+            ServeRespone res = ServeCloud.Get_SFI(sm.Share_Number, "0", false, sm.share_constraint);
+            if (res.Status_Code != "200")
             {
-                ServeCloud.ExceptionMessage(res_1);
+                ServeCloud.ExceptionMessage(res);
                 return;
             }
 
-            Create_Share cs = new Create_Share(res_1.Entity as List<File_Info_Model>, sm.Share_Type, sm);
+            Create_Share cs = new Create_Share(res.Entity as List<File_Info_Model>, sm.Share_Type, sm);
             cs.Show();
         }
         /// <summary>
@@ -2497,14 +2497,14 @@ namespace valrarex.View
             }
             if (list_file.Count > 0)
             {
-                Task lp = new Task(() => { LoadPageControl.Get_Up_Load_List(list_file, MainPageVM.FileIDNow, MainPageVM.DiskType); });
-                lp.Start();
+                Task uploadTask = new Task(() => { LoadPageControl.Get_Up_Load_List(list_file, MainPageVM.FileIDNow, MainPageVM.DiskType); });
+                uploadTask.Start();
             }
 
             if (list_folder.Count > 0)
             {
-                Task lp = new Task(() => { MainPageControl.UpLoad_Folder_Run(list_folder, MainPageVM.FileIDNow, MainPageVM.DiskType); });
-                lp.Start();
+                Task uploadTask = new Task(() => { MainPageControl.UpLoad_Folder_Run(list_folder, MainPageVM.FileIDNow, MainPageVM.DiskType); });
+                uploadTask.Start();
             }
 
         }
