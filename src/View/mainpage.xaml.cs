@@ -254,16 +254,16 @@ namespace valrarex.View
         /// </summary>
         private void TopBtnCreateFolder_Click(object sender, RoutedEventArgs e)
         {
-            Rename_Windows re = new Rename_Windows("新建文件夹", "", "新建文件夹");
-            re.ShowDialog();
-            if (re.New_Name != "")
+            Rename_Windows renameWindow = new Rename_Windows("新建文件夹", "", "新建文件夹");
+            renameWindow.ShowDialog();
+            if (renameWindow.New_Name != "")
             {
                 if (!WindowAPIServe.PingIp())
                 {
                     MessageBox.Show("网络链接出错");
                     return;
                 }
-                ServeRespone res = ServeCloud.Creat_Folder(MainPageVM.FileIDNow, new List<string> { re.New_Name }, MainPageVM.DiskType);
+                ServeRespone res = ServeCloud.Creat_Folder(MainPageVM.FileIDNow, new List<string> { renameWindow.New_Name }, MainPageVM.DiskType);
                 if (res.Status_Code != "200")
                 {
                     if (res.Status_Code == "401" || res.Status_Code == "4011" || res.Status_Code == "4012" || res.Status_Code == "4013" || res.Status_Code == "4014" || res.Status_Code == "4015")
@@ -1419,30 +1419,30 @@ namespace valrarex.View
         }
         public void renameMP(File_Info_Model fim)
         {
-            Rename_Windows re;
+            Rename_Windows renameWindow;
             if (fim.Type == "folder")
             {
-                re = new Rename_Windows(fim.File_T_Name, fim.File_Ext, "重命名");
+                renameWindow = new Rename_Windows(fim.File_T_Name, fim.File_Ext, "重命名");
             }
             else
             {
-                re = new Rename_Windows(fim.File_T_Name, fim.File_Ext, "重命名");
+                renameWindow = new Rename_Windows(fim.File_T_Name, fim.File_Ext, "重命名");
             }
            
-            re.ShowDialog();
-            if (re.New_Name != "")
+            renameWindow.ShowDialog();
+            if (renameWindow.New_Name != "")
             {
                 if (!WindowAPIServe.PingIp())
                 {
                     MessageBox.Show("网络链接出错");
                     return;
                 }
-                else if (fim.File_T_Name != re.New_Name)
+                else if (fim.File_T_Name != renameWindow.New_Name)
                 {
-                    ServeRespone res = valrarex.Serves.ServeCloud.Rename(re.New_Name, fim.File_ID, (fim.DisplayIco == @"pack://application:,,,/valrarex;component/Resources/Main文件夹.png") ? "folder" : "file");
+                    ServeRespone res = valrarex.Serves.ServeCloud.Rename(renameWindow.New_Name, fim.File_ID, (fim.DisplayIco == @"pack://application:,,,/valrarex;component/Resources/Main文件夹.png") ? "folder" : "file");
                     if (res.Status_Code == "200")
                     {
-                        fim.File_Name = re.New_Name;
+                        fim.File_Name = renameWindow.New_Name;
                         PageRefresh(MainPageVM.DiskType);
                     }
                     else
@@ -2059,16 +2059,16 @@ namespace valrarex.View
 
         private void ListBoxCreateFolder(object sender, RoutedEventArgs e)
         {
-            Rename_Windows re = new Rename_Windows("新建文件夹", "", "新建文件夹");
-            re.ShowDialog();
-            if (re.New_Name != "")
+            Rename_Windows renameWindow = new Rename_Windows("新建文件夹", "", "新建文件夹");
+            renameWindow.ShowDialog();
+            if (renameWindow.New_Name != "")
             {
                 if (!WindowAPIServe.PingIp())
                 {
                     MessageBox.Show("网络链接出错");
                     return;
                 }
-                ServeRespone res = ServeCloud.Creat_Folder(MainPageVM.FileIDNow, new List<string> { re.New_Name }, MainPageVM.DiskType);
+                ServeRespone res = ServeCloud.Creat_Folder(MainPageVM.FileIDNow, new List<string> { renameWindow.New_Name }, MainPageVM.DiskType);
                 if (res.Status_Code != "200")
                 {
                     if (res.Status_Code == "401" || res.Status_Code == "4011" || res.Status_Code == "4012" || res.Status_Code == "4013" || res.Status_Code == "4014" || res.Status_Code == "4015")
