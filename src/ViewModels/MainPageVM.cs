@@ -858,24 +858,24 @@ namespace valrarex.ViewModels
             List<File_Info_Model> IsChecksTemp = new List<File_Info_Model>();
             foreach (File_Info_Model FIM in ShareFileList)
             {
-                File_Info_Model m = new File_Info_Model();
-                m.File_ID = FIM.File_ID;
-                m.File_Name = FIM.File_Name;
-                m.File_Size = FIM.File_Size;
-                m.Type = FIM.Type;
-                if (m.Type != "folder")
+                File_Info_Model copy = new File_Info_Model();
+                copy.File_ID = FIM.File_ID;
+                copy.File_Name = FIM.File_Name;
+                copy.File_Size = FIM.File_Size;
+                copy.Type = FIM.Type;
+                if (copy.Type != "folder")
                 {
-                    m.File_Size_Display = FIM.File_Size_Display;
+                    copy.File_Size_Display = FIM.File_Size_Display;
                 }
                 else
                 {
-                    m.File_Size_Display = "- -";
+                    copy.File_Size_Display = "- -";
                 }
-                m.Last_Alter_Time = FIM.Last_Alter_Time;
-                m.Disk_Type = FIM.Disk_Type;
-                m.IsLock = FIM.IsLock;
-                m.DisplayIco = FIM.DisplayIco;
-                IsChecksTemp.Add(m);
+                copy.Last_Alter_Time = FIM.Last_Alter_Time;
+                copy.Disk_Type = FIM.Disk_Type;
+                copy.IsLock = FIM.IsLock;
+                copy.DisplayIco = FIM.DisplayIco;
+                IsChecksTemp.Add(copy);
             }
             Create_Share CS = new Create_Share(IsChecksTemp, type);
             CS.ShowDialog();
