@@ -199,24 +199,24 @@ namespace valrarex
         /// <param name="e"></param>
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // A double-click toggles maximize using the same i flag as the maximize button. A
+            // A double-click toggles maximize using the same maxState as the maximize button. A
             // single press drags only while the window is not maximized.
             if (e.ClickCount == 2)
             {
-                if (i == 0)
+                if (maxState == 0)
                 {
                     this.WindowState = WindowState.Maximized;
-                    i = 1;
+                    maxState = 1;
                 }
                 else
                 {
                     this.WindowState = WindowState.Normal;
-                    i = 0;
+                    maxState = 0;
                 }
             }
             else
             {
-                if (i != 1)
+                if (maxState != 1)
                 {
                     this.DragMove();
                 }
@@ -242,15 +242,15 @@ namespace valrarex
         /// <param name="e"></param>
         private void Max_Button_Click(object sender, RoutedEventArgs e)
         {
-            if (i == 0)
+            if (maxState == 0)
             {
                 this.WindowState = WindowState.Maximized;
-                i = 1;
+                maxState = 1;
             }
             else
             {
                 this.WindowState = WindowState.Normal;
-                i = 0;
+                maxState = 0;
             }
         }
 
@@ -700,7 +700,7 @@ namespace valrarex
     {
         #region 右上角用户列表
         System.Timers.Timer T = new System.Timers.Timer(1000);
-        int i = 0;//0：窗口正常，1：窗口最大化
+        int maxState = 0;//0：窗口正常，1：窗口最大化
         bool isinUserG = false;//鼠标是否在用户界面上
         bool isinUserB = false;//鼠标是否在用户面板上                    
         #region 用户列表
@@ -792,7 +792,7 @@ namespace valrarex
         {
             this.Visibility = Visibility.Hidden;
             this.WindowState = WindowState.Normal;
-            i = 0;
+            maxState = 0;
         }
 
         private void Window_ContentRendered(object sender, EventArgs e)
