@@ -96,7 +96,7 @@ namespace valrarex
             UserTime.Start();
             GetDBLoad();
 
-            T.Elapsed += T_Elapsed;
+            UserPanelTimer.Elapsed += UserPanelTimer_Elapsed;
             MyMessageList.CollectionChanged += MyMessageList_CollectionChanged;
 
             // The UI SynchronizationContext is captured last. It belongs to the thread that
@@ -699,7 +699,7 @@ namespace valrarex
     public partial class MainWindow : Window
     {
         #region 右上角用户列表
-        System.Timers.Timer T = new System.Timers.Timer(1000);
+        System.Timers.Timer UserPanelTimer = new System.Timers.Timer(1000);
         int maxState = 0;//0：窗口正常，1：窗口最大化
         bool isinUserG = false;//鼠标是否在用户界面上
         bool isinUserB = false;//鼠标是否在用户面板上                    
@@ -719,18 +719,18 @@ namespace valrarex
         {
             if (!isinUserG && !isinUserB)
             {
-                T.Start();
+                UserPanelTimer.Start();
             }
             else
             {
-                T.Stop();
+                UserPanelTimer.Stop();
             }
         }
         #region 定时器
         /// <summary>
         /// The timer fires on a worker thread, so hiding the panel is marshalled to the UI thread.
         /// </summary>
-        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        private void UserPanelTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
