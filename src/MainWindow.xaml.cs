@@ -110,21 +110,21 @@ namespace valrarex
         /// </summary>
         public void UserInfo()
         {
-            ServeRespone type = ServeCloud.GerUserDetails();
-            if (type.Status_Code != "200")
+            ServeRespone UserRT = ServeCloud.GerUserDetails();
+            if (UserRT.Status_Code != "200")
             {
-                valrarex.Serves.ServeCloud.ExceptionMessage(type, null);
+                valrarex.Serves.ServeCloud.ExceptionMessage(UserRT, null);
                 return;
             }
-            User.total_Space = Convert.ToDecimal((type.Entity as Dictionary<string, object>)["total_space"]);
-            User.used_Space = Convert.ToDecimal((type.Entity as Dictionary<string, object>)["used_space"]);
-            ServeRespone ServetType = ServeCloud.ServiceDetails();
-            if (ServetType.Status_Code != "200")
+            User.total_Space = Convert.ToDecimal((UserRT.Entity as Dictionary<string, object>)["total_space"]);
+            User.used_Space = Convert.ToDecimal((UserRT.Entity as Dictionary<string, object>)["used_space"]);
+            ServeRespone ServiceRT = ServeCloud.ServiceDetails();
+            if (ServiceRT.Status_Code != "200")
             {
-                valrarex.Serves.ServeCloud.ExceptionMessage(ServetType, null);
+                valrarex.Serves.ServeCloud.ExceptionMessage(ServiceRT, null);
                 return;
             }
-            ClientSystem.Chunk_Size = Convert.ToInt64((ServetType.Entity as Dictionary<string, object>)["chunk_size"]);
+            ClientSystem.Chunk_Size = Convert.ToInt64((ServiceRT.Entity as Dictionary<string, object>)["chunk_size"]);
         }
 
         /// <summary>
@@ -852,20 +852,20 @@ namespace valrarex
                 GetCFStream.Dispose();
 
 
-                ServeRespone RNum = ServeCloud.UpLoadLog(User.Storage, DateTime.Now.ToLongTimeString(), size.ToString(), HashRt["Hash"].ToString());
-                if (RNum.Status_Code == "500")
+                ServeRespone LogRT = ServeCloud.UpLoadLog(User.Storage, DateTime.Now.ToLongTimeString(), size.ToString(), HashRt["Hash"].ToString());
+                if (LogRT.Status_Code == "500")
                     return;
                 // A 201 reply means the server needs no upload for this log, so the local copy is
                 // discarded. A 500 reply, a 410 reply and any other status keep the file for a
                 // later launch.
-                if (RNum.Status_Code == "201")
+                if (LogRT.Status_Code == "201")
                 {
                     File.Delete(jsonFile);
                     return;
                 }
-                else if (RNum.Status_Code == "200")
+                else if (LogRT.Status_Code == "200")
                 {
-                    Dictionary<string, object> dc = RNum.Entity as Dictionary<string, object>;
+                    Dictionary<string, object> dc = LogRT.Entity as Dictionary<string, object>;
                     uptoken = dc["upload_token"].ToString();
                     // upload_params is expected to hold one list per chunk, in the same order as
                     // Chnk_List. The "url" entry sets the chunk's target, and formData and header
@@ -886,7 +886,7 @@ namespace valrarex
                     }
 
                 }
-                else if (RNum.Status_Code == "410")
+                else if (LogRT.Status_Code == "410")
                 {
                     return;
                 }
