@@ -9,7 +9,6 @@ using valrarex.Serves;
 using System.Collections;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
-using valrarex.Models;
 using System.Timers;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -831,7 +830,7 @@ namespace valrarex
                 FileStream GetCFStream = null;
                 try
                 {
-                    GetCFStream = GetCFStream = new FileStream(jsonFile, FileMode.Open,
+                    GetCFStream = new FileStream(jsonFile, FileMode.Open,
                     FileAccess.Read);
                 }
                 catch (Exception ex) { return; }
