@@ -593,8 +593,8 @@ namespace valrarex
                 lfm.File_Size_Display = dr["File_Size_Display"].ToString();
                 lfm.File_Size_Now = decimal.Parse(dr["File_Size_Now"].ToString());
                 lfm.File_Size_Load = decimal.Parse(dr["File_Size_Load"].ToString());
-                lfm.resume = dr["resume"].ToString() == "True" ? true : false;
-                lfm.ReadOnly = dr["ReadOnly"].ToString() == "True" ? true : false;
+                lfm.resume = dr["resume"].ToString() == "True";
+                lfm.ReadOnly = dr["ReadOnly"].ToString() == "True";
                 lfm.File_ID = dr["File_ID"] == null ? null : dr["File_ID"].ToString();
                 lfm.Father_ID = dr["Father_ID"].ToString();
                 lfm.File_Name = dr["File_Name"].ToString();
@@ -965,8 +965,7 @@ namespace valrarex
                         }
 
                         String Re_Chunk_Hash = "";
-                        String storageS = User.Storage;
-                        switch (storageS)
+                        switch (User.Storage)
                         {
                             case "openstack":
                                 Re_Chunk_Hash = LoadPageControl.OpenStack_Chunk_Up_Load( ChunkByte, Chunk_List[Number]);
@@ -1093,8 +1092,7 @@ namespace valrarex
                         // binary digests and not over their text.
                         for (int i = 0; i < (sb.ToString().Length) / 2; i++)//获取HASH拼接做MD5检验
                         {
-                            Byte _byte = Convert.ToByte(sb.ToString().Substring(i * 2, 2), 16);
-                            Data.Add(_byte);
+                            Data.Add(Convert.ToByte(sb.ToString().Substring(i * 2, 2), 16));
                         }
                         byte[] hashBytes = md5Hasher.ComputeHash(Data.ToArray());
                         sb = new System.Text.StringBuilder();
