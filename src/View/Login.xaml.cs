@@ -537,9 +537,9 @@ namespace valrarex.View
             }
         }
 
-        public void UpDatePage(ServeRespone str)
+        public void UpDatePage(ServeRespone ssr)
         {
-            Dictionary<string, object> DicData = (Dictionary<string, object>)str.Entity;
+            Dictionary<string, object> DicData = (Dictionary<string, object>)ssr.Entity;
             string DicDatas;
             DicDatas = DicData["update_package"].ToString();
             byte[] outputb = Convert.FromBase64String(DicDatas);
@@ -550,47 +550,47 @@ namespace valrarex.View
             DicDatas = Encoding.UTF8.GetString(outputb);
             JavaScriptSerializer Json = new JavaScriptSerializer();
             Json.MaxJsonLength = DicDatas.Length;
-            Dictionary<string, object> DicData1 = Json.Deserialize<Dictionary<string, object>>(DicDatas);
-            System.Collections.ArrayList Dic1 = DicData1["client_package"] as System.Collections.ArrayList;
-            Dictionary<string, object> Dic3 = DicData1["client_sqls"] as Dictionary<string, object>;
-            List<Load_File_Model> Lum = new List<Load_File_Model>();
-            List<Load_File_Model> Lum2 = new List<Load_File_Model>();
+            Dictionary<string, object> updatePackage = Json.Deserialize<Dictionary<string, object>>(DicDatas);
+            System.Collections.ArrayList clientPackage = updatePackage["client_package"] as System.Collections.ArrayList;
+            Dictionary<string, object> clientSqls = updatePackage["client_sqls"] as Dictionary<string, object>;
+            List<Load_File_Model> folders = new List<Load_File_Model>();
+            List<Load_File_Model> files = new List<Load_File_Model>();
 
-            foreach (Dictionary<string, object> Dic2 in Dic1)
+            foreach (Dictionary<string, object> packageFile in clientPackage)
             {
                 Load_File_Model Lmf = new Load_File_Model();
-                Lmf.File_Url = Dic2["file_download"].ToString();
-                Lmf.Local_Address = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\" + Dic2["file_path"].ToString();
+                Lmf.File_Url = packageFile["file_download"].ToString();
+                Lmf.Local_Address = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\" + packageFile["file_path"].ToString();
                 if (!IsInsideFolder(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate", Lmf.Local_Address))
                 {
                     continue;
                 }
-                Lmf.UpLoadHash = Dic2["file_md5"].ToString();
-                Lmf.File_Size = Convert.ToInt64(Dic2["file_size"]);
+                Lmf.UpLoadHash = packageFile["file_md5"].ToString();
+                Lmf.File_Size = Convert.ToInt64(packageFile["file_size"]);
                 if (Lmf.UpLoadHash == "")
                 {
-                    Lum.Add(Lmf);
+                    folders.Add(Lmf);
                 }
                 else
                 {
-                    Lum2.Add(Lmf);
+                    files.Add(Lmf);
                 }
             }
-            foreach (Load_File_Model Lmf in Lum)
+            foreach (Load_File_Model Lmf in folders)
             {
                 if (Directory.Exists(Lmf.Local_Address) == false)
                 {
                     Directory.CreateDirectory(Lmf.Local_Address);
                 }
             }
-            foreach (Load_File_Model Lmf in Lum2)
+            foreach (Load_File_Model Lmf in files)
             {
                 if (File.Exists(Lmf.Local_Address))
                 {
                     File.Delete(Lmf.Local_Address);
                 }
             }
-            foreach (Load_File_Model Lmf in Lum2)
+            foreach (Load_File_Model Lmf in files)
             {
 
                 MD5 md5 = new MD5CryptoServiceProvider();
@@ -628,12 +628,12 @@ namespace valrarex.View
             {
                 File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\MainPath");
             }
-            FileStream Df = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\MainPath", FileMode.Create, FileAccess.Write);//保存走的路径
-            string str3 = System.Windows.Forms.Application.StartupPath;
-            byte[] by3 = Encoding.UTF8.GetBytes(str3);
-            Df.Write(by3, 0, by3.Length);
-            Df.Close();
-            Df.Dispose();
+            FileStream mainPathFile = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\RecUpDate\\MainPath", FileMode.Create, FileAccess.Write);//保存走的路径
+            string startupPath = System.Windows.Forms.Application.StartupPath;
+            byte[] startupPathBytes = Encoding.UTF8.GetBytes(startupPath);
+            mainPathFile.Write(startupPathBytes, 0, startupPathBytes.Length);
+            mainPathFile.Close();
+            mainPathFile.Dispose();
         }
 
         private static bool IsInsideFolder(string baseFolder, string path)
