@@ -63,15 +63,15 @@ namespace valrarex.View
             public string UserName;
             public string UserPassword;
             public ObservableCollection<LoginUserModel> User_Name_List;
-            public bool CheckBox_1;
-            public bool CheckBox_2;
+            public bool RememberPassword;
+            public bool AutoLogin;
             public bool logintype;
         }
         private void BgMeet_DoWork(object sender, DoWorkEventArgs e)
         {
             bgArgument bga = (bgArgument)e.Argument;
             Application.Current.Dispatcher.Invoke(() => { Login_Button2.IsEnabled = false; return false; });
-            e.Result = ServeCloud.Login(bga.UserName, bga.UserPassword, bga.User_Name_List, bga.CheckBox_1, bga.CheckBox_2, bga.logintype);
+            e.Result = ServeCloud.Login(bga.UserName, bga.UserPassword, bga.User_Name_List, bga.RememberPassword, bga.AutoLogin, bga.logintype);
         }
 
         private void Time_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -95,8 +95,8 @@ namespace valrarex.View
                     UserName = LUM.UserName,
                     UserPassword = LUM.UserPassWord,
                     User_Name_List = User_Name_List,
-                    CheckBox_1 = LUM.LastPas,
-                    CheckBox_2 = LUM.AutoLogin,
+                    RememberPassword = LUM.LastPas,
+                    AutoLogin = LUM.AutoLogin,
                     logintype = true
                 });
             }
@@ -130,8 +130,8 @@ namespace valrarex.View
                         UserName = UserName.Text.ToString(),
                         UserPassword = UserPass.Password.ToString(),
                         User_Name_List = User_Name_List,
-                        CheckBox_1 = (bool)CheckBox_1.IsChecked == true ? true : false,
-                        CheckBox_2 = (bool)CheckBox_2.IsChecked == true ? true : false,
+                        RememberPassword = (bool)CheckBox_1.IsChecked,
+                        AutoLogin = (bool)CheckBox_2.IsChecked,
                         logintype = true
                     });
                 }
@@ -142,8 +142,8 @@ namespace valrarex.View
                         UserName = UserName2.Text.ToString(),
                         UserPassword = UserPass2.Password.ToString(),
                         User_Name_List = User_Name_List,
-                        CheckBox_1 = (bool)CheckBox_1.IsChecked == true ? true : false,
-                        CheckBox_2 = (bool)CheckBox_2.IsChecked == true ? true : false,
+                        RememberPassword = (bool)CheckBox_1.IsChecked,
+                        AutoLogin = (bool)CheckBox_2.IsChecked,
                         logintype = false
                     });
                 }
@@ -312,8 +312,8 @@ namespace valrarex.View
                             UserName = UserName.Text.ToString(),
                             UserPassword = UserPass.Password.ToString(),
                             User_Name_List = User_Name_List,
-                            CheckBox_1 = (bool)CheckBox_1.IsChecked == true ? true : false,
-                            CheckBox_2 = (bool)CheckBox_2.IsChecked == true ? true : false,
+                            RememberPassword = (bool)CheckBox_1.IsChecked,
+                            AutoLogin = (bool)CheckBox_2.IsChecked,
                             logintype = true
                         });
                     }
@@ -324,8 +324,8 @@ namespace valrarex.View
                             UserName = UserName2.Text.ToString(),
                             UserPassword = UserPass2.Password.ToString(),
                             User_Name_List = User_Name_List,
-                            CheckBox_1 = (bool)CheckBox_1.IsChecked == true ? true : false,
-                            CheckBox_2 = (bool)CheckBox_2.IsChecked == true ? true : false,
+                            RememberPassword = (bool)CheckBox_1.IsChecked,
+                            AutoLogin = (bool)CheckBox_2.IsChecked,
                             logintype = false
                         });
                     }
