@@ -67,7 +67,7 @@ namespace valrarex
                 System.Environment.Exit(0);
                 return;
             }
-            LG.time.Close();
+            LG.autoLoginTimer.Close();
             LG = null;
             // The quota and server chunk size are fetched before the pages are built. Chunk_Size
             // is used by every later chunked read and hash.

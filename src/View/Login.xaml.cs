@@ -26,7 +26,7 @@ namespace valrarex.View
     {
         private IntPtr WS_SHOWNORMAL = new IntPtr(1); //设定状态参数WS_SHOWNORMAL  
         private ObservableCollection<LoginUserModel> User_Name_List = new ObservableCollection<LoginUserModel>();//储存用户信息
-        public System.Timers.Timer time = new System.Timers.Timer(2000);//自动登录计时器
+        public System.Timers.Timer autoLoginTimer = new System.Timers.Timer(2000);//自动登录计时器
         public string result = "验证登录";//退出结果
         LoginUserModel LUM = null;
         public BackgroundWorker bgMeet = new BackgroundWorker();
@@ -34,7 +34,7 @@ namespace valrarex.View
         public Login()
         {
             InitializeComponent();
-            time.Elapsed += Time_Elapsed;//自动登录
+            autoLoginTimer.Elapsed += AutoLoginTimer_Elapsed;//自动登录
             GetUser();//从数据库获取用户信息
             UserList.ItemsSource = User_Name_List;//绑定展示列表
 
@@ -74,7 +74,7 @@ namespace valrarex.View
             e.Result = ServeCloud.Login(bga.UserName, bga.UserPassword, bga.User_Name_List, bga.RememberPassword, bga.AutoLogin, bga.logintype);
         }
 
-        private void Time_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void AutoLoginTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace valrarex.View
             //网络检测与版本检测结束后只自动登录一次
             if (!bgMeet.IsBusy && VLab.Visibility != Visibility.Visible)
             {
-                time.Stop();
+                autoLoginTimer.Stop();
                 bgMeet.RunWorkerAsync(new bgArgument
                 {
                     UserName = LUM.UserName,
@@ -203,7 +203,7 @@ namespace valrarex.View
                             Login_Button.Click -= Login_Button_Click;
                             LoginType.SelectedIndex = 0;
                             LUM = rrm;
-                            time.Start();
+                            autoLoginTimer.Start();
                         }
                     }
                 }
