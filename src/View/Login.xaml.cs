@@ -29,7 +29,7 @@ namespace valrarex.View
         public System.Timers.Timer autoLoginTimer = new System.Timers.Timer(2000);//自动登录计时器
         public string result = "验证登录";//退出结果
         LoginUserModel LUM = null;
-        public BackgroundWorker bgMeet = new BackgroundWorker();
+        public BackgroundWorker loginWorker = new BackgroundWorker();
         Task<ServeRespone> Ts = new Task<ServeRespone>(IsReady);
         public Login()
         {
@@ -38,12 +38,12 @@ namespace valrarex.View
             GetUser();//从数据库获取用户信息
             UserList.ItemsSource = User_Name_List;//绑定展示列表
 
-            bgMeet.WorkerSupportsCancellation = true;
-            bgMeet.DoWork += BgMeet_DoWork;
-            bgMeet.RunWorkerCompleted += BgMeet_RunWorkerCompleted;
+            loginWorker.WorkerSupportsCancellation = true;
+            loginWorker.DoWork += LoginWorker_DoWork;
+            loginWorker.RunWorkerCompleted += LoginWorker_RunWorkerCompleted;
         }
 
-        private void BgMeet_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void LoginWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Application.Current.Dispatcher.Invoke(() => { Login_Button2.IsEnabled = true; return true; });
             KeyValuePair<bool, string> s = (KeyValuePair<bool, string>)e.Result;
@@ -67,7 +67,7 @@ namespace valrarex.View
             public bool AutoLogin;
             public bool logintype;
         }
-        private void BgMeet_DoWork(object sender, DoWorkEventArgs e)
+        private void LoginWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             bgArgument bga = (bgArgument)e.Argument;
             Application.Current.Dispatcher.Invoke(() => { Login_Button2.IsEnabled = false; return false; });
@@ -87,10 +87,10 @@ namespace valrarex.View
         private void TLogin()
         {
             //网络检测与版本检测结束后只自动登录一次
-            if (!bgMeet.IsBusy && VLab.Visibility != Visibility.Visible)
+            if (!loginWorker.IsBusy && VLab.Visibility != Visibility.Visible)
             {
                 autoLoginTimer.Stop();
-                bgMeet.RunWorkerAsync(new bgArgument
+                loginWorker.RunWorkerAsync(new bgArgument
                 {
                     UserName = LUM.UserName,
                     UserPassword = LUM.UserPassWord,
@@ -104,7 +104,7 @@ namespace valrarex.View
         //登录按钮
         private void Login_Button_Click(object sender, RoutedEventArgs e)
         {
-            if (bgMeet.IsBusy)
+            if (loginWorker.IsBusy)
             {
                 return;
             }
@@ -125,7 +125,7 @@ namespace valrarex.View
             {
                 if (LoginType.SelectedIndex == 0)
                 {
-                    bgMeet.RunWorkerAsync(new bgArgument
+                    loginWorker.RunWorkerAsync(new bgArgument
                     {
                         UserName = UserName.Text.ToString(),
                         UserPassword = UserPass.Password.ToString(),
@@ -137,7 +137,7 @@ namespace valrarex.View
                 }
                 else
                 {
-                    bgMeet.RunWorkerAsync(new bgArgument
+                    loginWorker.RunWorkerAsync(new bgArgument
                     {
                         UserName = UserName2.Text.ToString(),
                         UserPassword = UserPass2.Password.ToString(),
@@ -283,7 +283,7 @@ namespace valrarex.View
         //任意按钮
         private void UserPass_KeyDown(object sender, KeyEventArgs e)
         {
-            if (bgMeet.IsBusy)
+            if (loginWorker.IsBusy)
             {
                 return;
             }
@@ -307,7 +307,7 @@ namespace valrarex.View
 
                     if (LoginType.SelectedIndex == 0)
                     {
-                        bgMeet.RunWorkerAsync(new bgArgument
+                        loginWorker.RunWorkerAsync(new bgArgument
                         {
                             UserName = UserName.Text.ToString(),
                             UserPassword = UserPass.Password.ToString(),
@@ -319,7 +319,7 @@ namespace valrarex.View
                     }
                     else
                     {
-                        bgMeet.RunWorkerAsync(new bgArgument
+                        loginWorker.RunWorkerAsync(new bgArgument
                         {
                             UserName = UserName2.Text.ToString(),
                             UserPassword = UserPass2.Password.ToString(),
