@@ -46,15 +46,15 @@ namespace valrarex.View
         private void LoginWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Application.Current.Dispatcher.Invoke(() => { Login_Button2.IsEnabled = true; return true; });
-            KeyValuePair<bool, string> s = (KeyValuePair<bool, string>)e.Result;
-            if (s.Key)
+            KeyValuePair<bool, string> loginResult = (KeyValuePair<bool, string>)e.Result;
+            if (loginResult.Key)
             {
                 result = "登录成功";
                 this.Close();
             }
             else
             {
-                MessageBox.Show(s.Value, "提示", MessageBoxButton.OK);
+                MessageBox.Show(loginResult.Value, "提示", MessageBoxButton.OK);
             }
         }
 
