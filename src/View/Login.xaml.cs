@@ -30,7 +30,7 @@ namespace valrarex.View
         public string result = "验证登录";//退出结果
         LoginUserModel LUM = null;
         public BackgroundWorker loginWorker = new BackgroundWorker();
-        Task<ServeRespone> Ts = new Task<ServeRespone>(IsReady);
+        Task<ServeRespone> clientInfoTask = new Task<ServeRespone>(GetClientInfo);
         public Login()
         {
             InitializeComponent();
@@ -439,8 +439,8 @@ namespace valrarex.View
                         Application.Current.Dispatcher.Invoke(() => this.VLab.Visibility = Visibility.Visible);
                         try
                         {
-                            Ts.Start();
-                            Ts.ContinueWith(Continue);//继续
+                            clientInfoTask.Start();
+                            clientInfoTask.ContinueWith(Continue);//继续
                         }
                         catch (Exception)
                         {
@@ -462,8 +462,8 @@ namespace valrarex.View
                 Application.Current.Dispatcher.Invoke(() => this.VLab.Visibility = Visibility.Visible);
                 try
                 {
-                    Ts.Start();
-                    Ts.ContinueWith(Continue);//继续
+                    clientInfoTask.Start();
+                    clientInfoTask.ContinueWith(Continue);//继续
                 }
                 catch (Exception)
                 {
@@ -478,10 +478,9 @@ namespace valrarex.View
         }
 
 
-        private static ServeRespone IsReady()
+        private static ServeRespone GetClientInfo()
         {
-            ServeRespone ssr = ServeCloud.ClientInfo();
-            return ssr;
+            return ServeCloud.ClientInfo();
         }
 
         //调用
