@@ -287,7 +287,6 @@ namespace valrarex.View
             {
                 return;
             }
-            Button btn = sender as Button;
             if (e.Key == Key.Enter && VLab.Visibility == Visibility.Visible)
             {
                 MessageBox.Show(VLab.Content.ToString());
@@ -425,7 +424,7 @@ namespace valrarex.View
         //网络异常延迟处理
         public void PingDetection()
         {
-            if (!WindowAPIServe.PingIp() == true)
+            if (!WindowAPIServe.PingIp())
             {
                 Application.Current.Dispatcher.Invoke(() => this.VLab.Content = "网络异常");
                 Application.Current.Dispatcher.Invoke(() => this.VLab.Visibility = Visibility.Visible);
@@ -600,12 +599,12 @@ namespace valrarex.View
                     {
                         Stream responseStream = httpWebResponse.GetResponseStream();
                         byte[] bArr = new byte[512];
-                        int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                        int size = responseStream.Read(bArr, 0, bArr.Length);
                         while (size > 0)
                         {
                             fs.Write(bArr, 0, size);
                             md5.TransformBlock(bArr, 0, size, null, 0);
-                            size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                            size = responseStream.Read(bArr, 0, bArr.Length);
                         }
                         md5.TransformFinalBlock(bArr, 0, 0);
                         fs.Close();
