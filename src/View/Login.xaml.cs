@@ -170,30 +170,30 @@ namespace valrarex.View
             Sd.Open();//打开数据库
             DataTable UserInfo = Sd.tableSql("Select * From User");//从数据库获取用户信息，存到datatable中
             Sd.Close();//关闭数据库
-            foreach (DataRow drd in UserInfo.Rows)
+            foreach (DataRow row in UserInfo.Rows)
             {
-                LoginUserModel rrm = new LoginUserModel();//实例化用户信息
-                rrm.UserID = drd["User_Number"].ToString();
-                rrm.UserName = drd["UserName"].ToString();
-                rrm.UserPassWord = ServeCloud.UnprotectPassword(drd["PassWord"].ToString());
-                rrm.Last = Convert.ToBoolean(drd["Last"]);
-                rrm.LastPas = Convert.ToBoolean(drd["LastPas"]);
-                rrm.IsRecUser = Convert.ToBoolean(drd["IsRecUser"]);
-                rrm.AutoLogin = Convert.ToBoolean(drd["AutoLogin"]);
-                rrm.UpLoadCount = Convert.ToInt32(drd["UpLoadCount"]);
-                rrm.DownLoadCount = Convert.ToInt32(drd["DownLoadCount"]);
-                rrm.BackupsCount = Convert.ToInt32(drd["BackupsCount"]);
-                User_Name_List.Add(rrm);//添加到集合
-                if (rrm.Last)//如果有最近登录
+                LoginUserModel user = new LoginUserModel();//实例化用户信息
+                user.UserID = row["User_Number"].ToString();
+                user.UserName = row["UserName"].ToString();
+                user.UserPassWord = ServeCloud.UnprotectPassword(row["PassWord"].ToString());
+                user.Last = Convert.ToBoolean(row["Last"]);
+                user.LastPas = Convert.ToBoolean(row["LastPas"]);
+                user.IsRecUser = Convert.ToBoolean(row["IsRecUser"]);
+                user.AutoLogin = Convert.ToBoolean(row["AutoLogin"]);
+                user.UpLoadCount = Convert.ToInt32(row["UpLoadCount"]);
+                user.DownLoadCount = Convert.ToInt32(row["DownLoadCount"]);
+                user.BackupsCount = Convert.ToInt32(row["BackupsCount"]);
+                User_Name_List.Add(user);//添加到集合
+                if (user.Last)//如果有最近登录
                 {
-                    UserName.Text = rrm.UserName;//显示在用户名框
-                    if (rrm.LastPas)//如果有记住密码
+                    UserName.Text = user.UserName;//显示在用户名框
+                    if (user.LastPas)//如果有记住密码
                     {
-                        UserPass.Password = rrm.UserPassWord;//显示在登录框
-                        CheckBox_1.IsChecked = rrm.LastPas;//记住密码框变为显示
-                        if (rrm.AutoLogin)//如果是自动登录
+                        UserPass.Password = user.UserPassWord;//显示在登录框
+                        CheckBox_1.IsChecked = user.LastPas;//记住密码框变为显示
+                        if (user.AutoLogin)//如果是自动登录
                         {
-                            CheckBox_2.IsChecked = rrm.AutoLogin;
+                            CheckBox_2.IsChecked = user.AutoLogin;
                             UserATB.IsEnabled = false;
                             UserName.IsEnabled = false;
                             UserListBtn.IsEnabled = false;
@@ -202,7 +202,7 @@ namespace valrarex.View
                             CheckBox_2.IsEnabled = false;
                             Login_Button.Click -= Login_Button_Click;
                             LoginType.SelectedIndex = 0;
-                            LUM = rrm;
+                            LUM = user;
                             autoLoginTimer.Start();
                         }
                     }
