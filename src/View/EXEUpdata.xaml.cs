@@ -20,9 +20,9 @@ namespace valrarex.View
         }
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            new Task(() => upfc()).Start();
+            new Task(() => DownloadUpdater()).Start();
         }
-        public void upfc()
+        public void DownloadUpdater()
         {
             try
             {
@@ -54,7 +54,7 @@ namespace valrarex.View
             catch (Exception)
             {
                 if (MessageBox.Show("下载更新程序出错，是否重试？", "提示", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
-                { upfc(); }
+                { DownloadUpdater(); }
                 else
                 { Application.Current.Dispatcher.Invoke(() => Close()); }
             }
