@@ -30,22 +30,22 @@ namespace valrarex.View
                 LFM.Local_Address = System.Windows.Forms.Application.StartupPath + "\\updata\\updata.exe";
                 using (System.IO.FileStream fs = new System.IO.FileStream(LFM.Local_Address, System.IO.FileMode.Create))
                 {
-                    System.Net.HttpWebRequest r = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(LFM.File_Url);//获得更新程序内容
-                    LFM.File_Size = r.GetResponse().ContentLength;
+                    System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(LFM.File_Url);//获得更新程序内容
+                    LFM.File_Size = request.GetResponse().ContentLength;
                     LFM.File_Size_Now = 0;
-                    using (System.Net.HttpWebResponse res = r.GetResponse() as System.Net.HttpWebResponse)
+                    using (System.Net.HttpWebResponse res = request.GetResponse() as System.Net.HttpWebResponse)
                     {
-                        System.IO.Stream s = res.GetResponseStream();
-                        byte[] read = new byte[512];
-                        int readNum = s.Read(read, 0, read.Length);
+                        System.IO.Stream responseStream = res.GetResponseStream();
+                        byte[] buffer = new byte[512];
+                        int readNum = responseStream.Read(buffer, 0, buffer.Length);
                         while (readNum > 0)
                         {
-                            fs.Write(read, 0, readNum);
-                            readNum = s.Read(read, 0, read.Length);
+                            fs.Write(buffer, 0, readNum);
+                            readNum = responseStream.Read(buffer, 0, buffer.Length);
                             LFM.File_Size_Now = fs.Position;
                         }
                         fs.Close();
-                        s.Close();
+                        responseStream.Close();
                     }
                 }
                 System.Diagnostics.Process.Start(LFM.Local_Address);
