@@ -159,15 +159,15 @@ namespace valrarex.View
         {
             //Fim.File_Name  Fim.File_ID  Fim.Type  Fim.Disk_Type
             ServeRespone sr = ServeCloud.Get_File_Info(Fim, null, is_rec, disk_type, category, null, null);
-            List<File_Info_Model> images;
+            List<File_Info_Model> files;
             List<CloudTreeItemModel> nodes = new List<CloudTreeItemModel>();
             if (sr.Status_Code == "200")
             {
                 // On success the entity holds a KeyValuePair whose Value is the file list; it is
                 // replaced below by the folder-only node list, so callers must read a List of
                 // CloudTreeItemModel.
-                images = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;
-                foreach (File_Info_Model item in images)
+                files = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;
+                foreach (File_Info_Model item in files)
                 {
                     if (item.Type == "folder")
                     {
@@ -217,8 +217,8 @@ namespace valrarex.View
                     ServeCloud.ExceptionMessage(sr, this);
                     return;
                 }
-                List<File_Info_Model> images = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;
-                foreach (File_Info_Model item in images)
+                List<File_Info_Model> files = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;
+                foreach (File_Info_Model item in files)
                 {
                     if (item.Type == "folder")
                     {
