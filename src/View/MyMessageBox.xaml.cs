@@ -16,14 +16,14 @@ namespace valrarex.View
         //文件属性
         Models.File_Info_Model FIM = null;
         //错误信息
-        string str = null;
+        string message = null;
 
         /// <summary>
         /// 自定义消息window
         /// </summary>
         /// <param name="FIM">存在文件属性 则为文件锁定信息</param>
-        /// <param name="str">错误字符串信息</param>
-        public MyMessageBox(File_Info_Model FIM = null, string str = null, Window window = null)
+        /// <param name="message">错误字符串信息</param>
+        public MyMessageBox(File_Info_Model FIM = null, string message = null, Window window = null)
         {
             // Owner is set before the window is shown so CenterOwner can position it; with no
             // window passed it centers on the main window.
@@ -36,17 +36,17 @@ namespace valrarex.View
                 Owner = window;
             }
             InitializeComponent();
-            // A null str selects the file-lock message, so FIM must then be non-null or reading
+            // A null message selects the file-lock message, so FIM must then be non-null or reading
             // Lock_Reason throws.
-            if (str == null)
+            if (message == null)
             {
                 this.FIM = FIM;
                 MainPageMessPopTxt.Text = FIM.Lock_Reason;
             }
             else
             {
-                this.str = str;
-                MainPageMessPopTxt.Text = this.str;
+                this.message = message;
+                MainPageMessPopTxt.Text = this.message;
             }
         }
 
@@ -58,10 +58,10 @@ namespace valrarex.View
         private void Window_ContentRendered(object sender, EventArgs e)
         {
             //System.Timers.Timer是多线程的计时器，不会堵塞
-            System.Timers.Timer time = new System.Timers.Timer(2000);
+            System.Timers.Timer closeTimer = new System.Timers.Timer(2000);
             // Any failure here, such as the main window not being a MainWindow, is swallowed, and
             // the timer is stopped and disposed either way, so the handler runs only once.
-            time.Elapsed += (a, b) =>
+            closeTimer.Elapsed += (a, b) =>
             {
                 try
                 {
@@ -74,10 +74,10 @@ namespace valrarex.View
                 {
                     //无弹窗信息通知的sui视图
                 }
-                time.Stop();
-                time.Close();
+                closeTimer.Stop();
+                closeTimer.Close();
             };
-            time.Start();
+            closeTimer.Start();
         }
     }
 }
