@@ -142,11 +142,11 @@ namespace valrarex.View
                     //创建COM实例对象并且将类型在该COM对象中实现
                     dynamic shell = Activator.CreateInstance(shellType);
                     //添加一个快捷方式
-                    IWshShortcut shor = (IWshShortcut)shell.CreateShortcut(startupPath);
-                    shor.TargetPath = System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe";
-                    shor.WorkingDirectory = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe");
-                    shor.WindowStyle = 1;
-                    shor.Save();
+                    IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(startupPath);
+                    shortcut.TargetPath = System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe";
+                    shortcut.WorkingDirectory = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.StartupPath + "\\" + "valrarex.exe");
+                    shortcut.WindowStyle = 1;
+                    shortcut.Save();
 
                 }
                 else if (!MainWindow.ClientS.Starting)
