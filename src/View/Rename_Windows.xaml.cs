@@ -20,7 +20,7 @@ namespace valrarex.View
         /// The text box starts with the passed name. New_Name stays empty until ServeCloud.NameText
         /// accepts the text, so an empty New_Name after closing, whichever way, marks a cancel.
         /// </summary>
-        public Rename_Windows(string Name, string file_ex,string TOPLAB,Window window=null)
+        public Rename_Windows(string initialName, string file_ex,string title,Window window=null)
         {
             if (window == null)
             {
@@ -32,13 +32,13 @@ namespace valrarex.View
             }
             //传入文件类型
             this.file_ex = file_ex;
-            Title = TOPLAB;
+            Title = title;
             InitializeComponent();
             //设置文本框名称
-            Name_Text.Text = Name;
+            Name_Text.Text = initialName;
             // Named controls exist only after InitializeComponent, so the text box and label are
             // filled after it while Title can be set before.
-            TOP_Lab.Content = TOPLAB;
+            TOP_Lab.Content = title;
         }
         /// <summary>
         /// 获取新名字
