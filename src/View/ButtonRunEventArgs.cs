@@ -1,9 +1,4 @@
-using Microsoft.Win32;
 using System;
-using System.Net.Http;
-using System.Windows;
-using System.Windows.Controls;
-using Vlc.DotNet.Core;
 
 namespace valrarex.View
 {
