@@ -538,17 +538,17 @@ namespace valrarex.View
         public void UpDatePage(ServeRespone ssr)
         {
             Dictionary<string, object> DicData = (Dictionary<string, object>)ssr.Entity;
-            string DicDatas;
-            DicDatas = DicData["update_package"].ToString();
-            byte[] outputb = Convert.FromBase64String(DicDatas);
-            DicDatas = Encoding.UTF8.GetString(outputb);
-            outputb = Convert.FromBase64String(DicDatas);
-            DicDatas = Encoding.UTF8.GetString(outputb);
-            outputb = Convert.FromBase64String(DicDatas);
-            DicDatas = Encoding.UTF8.GetString(outputb);
+            string packageText;
+            packageText = DicData["update_package"].ToString();
+            byte[] packageBytes = Convert.FromBase64String(packageText);
+            packageText = Encoding.UTF8.GetString(packageBytes);
+            packageBytes = Convert.FromBase64String(packageText);
+            packageText = Encoding.UTF8.GetString(packageBytes);
+            packageBytes = Convert.FromBase64String(packageText);
+            packageText = Encoding.UTF8.GetString(packageBytes);
             JavaScriptSerializer Json = new JavaScriptSerializer();
-            Json.MaxJsonLength = DicDatas.Length;
-            Dictionary<string, object> updatePackage = Json.Deserialize<Dictionary<string, object>>(DicDatas);
+            Json.MaxJsonLength = packageText.Length;
+            Dictionary<string, object> updatePackage = Json.Deserialize<Dictionary<string, object>>(packageText);
             System.Collections.ArrayList clientPackage = updatePackage["client_package"] as System.Collections.ArrayList;
             Dictionary<string, object> clientSqls = updatePackage["client_sqls"] as Dictionary<string, object>;
             List<Load_File_Model> folders = new List<Load_File_Model>();
