@@ -354,13 +354,13 @@ namespace valrarex
         /// <param name="e"></param>
         private void 个人中心_Click(object sender, RoutedEventArgs e)
         {
-            ServeRespone Gt = ServeCloud.GetTempToken();
-            if (Gt.Status_Code != "200")
+            ServeRespone TokenRT = ServeCloud.GetTempToken();
+            if (TokenRT.Status_Code != "200")
             {
-                valrarex.Serves.ServeCloud.ExceptionMessage(Gt, null);
+                valrarex.Serves.ServeCloud.ExceptionMessage(TokenRT, null);
                 return;
             }
-            Dictionary<string, object> dic = Gt.Entity as Dictionary<string, object>;
+            Dictionary<string, object> dic = TokenRT.Entity as Dictionary<string, object>;
             // The browser is sent through login_terminal with a temporary token, so the profile
             // page opens already signed in.
             string uri = dic["web_url"].ToString() + "login_terminal?redirect=" + dic["web_url"].ToString() + "profile&token=" + dic["temp_token"].ToString();
@@ -1133,10 +1133,10 @@ namespace valrarex
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            ServeRespone Gt = ServeCloud.GetTempToken();
-            if (Gt.Status_Code == "200")
+            ServeRespone TokenRT = ServeCloud.GetTempToken();
+            if (TokenRT.Status_Code == "200")
             {
-                Dictionary<string, object> dic = Gt.Entity as Dictionary<string, object>;
+                Dictionary<string, object> dic = TokenRT.Entity as Dictionary<string, object>;
                 string uri = dic["web_url"].ToString() + "login_terminal?redirect=" + dic["web_url"].ToString()+"windows_update&token=" + dic["temp_token"].ToString();
                 try
                 {
@@ -1149,7 +1149,7 @@ namespace valrarex
             }
             else
             {
-                valrarex.Serves.ServeCloud.ExceptionMessage(Gt, null);
+                valrarex.Serves.ServeCloud.ExceptionMessage(TokenRT, null);
                 return;
             }
         }
