@@ -377,8 +377,8 @@ namespace valrarex
         #region 注销
         private void 注销_Click(object sender, RoutedEventArgs e)
         {
-            IEnumerable<valrarex.Models.Load_File_Model> upIList = LoadPage.UpLoadRun_List.Where(lfm => lfm != null).Select(lfm => lfm);
-            IEnumerable<valrarex.Models.Load_File_Model> downIList = LoadPage.DownLoadRun_List.Where(lfm => lfm != null).Select(lfm => lfm);
+            IEnumerable<valrarex.Models.Load_File_Model> upIList = LoadPage.UpLoadRun_List.Where(lfm => lfm != null);
+            IEnumerable<valrarex.Models.Load_File_Model> downIList = LoadPage.DownLoadRun_List.Where(lfm => lfm != null);
             var UpCount=upIList.Count();
             var DownCount = downIList.Count();
             if (UpCount> 0 || DownCount > 0)
@@ -414,8 +414,8 @@ namespace valrarex
         #region 退出
         private void 退出_Click(object sender, RoutedEventArgs e)
         {
-            IEnumerable<valrarex.Models.Load_File_Model> upIList = LoadPage.UpLoadRun_List.Where(lfm => lfm != null).Select(lfm => lfm);
-            IEnumerable<valrarex.Models.Load_File_Model> downIList = LoadPage.DownLoadRun_List.Where(lfm => lfm != null).Select(lfm => lfm);
+            IEnumerable<valrarex.Models.Load_File_Model> upIList = LoadPage.UpLoadRun_List.Where(lfm => lfm != null);
+            IEnumerable<valrarex.Models.Load_File_Model> downIList = LoadPage.DownLoadRun_List.Where(lfm => lfm != null);
             var UpCount = upIList.Count();
             var DownCount = downIList.Count();
             if (UpCount > 0 || DownCount > 0)
