@@ -210,10 +210,10 @@ namespace valrarex.Controls
             long Speed = LFM.speed > 10000 ? (Int64)LFM.speed + (Int64)(new Random().Next(-9000, 9000)) : (Int64)LFM.speed;
             if (LFM.speed > 0)
             {
-              long SURPLUS = size / LFM.speed;
-              string H = SURPLUS / 3600 > 9 ? (SURPLUS / 3600).ToString() : "0" + (SURPLUS / 3600).ToString();
-              string M = SURPLUS % 3600 / 60 > 9 ? (SURPLUS % 3600 / 60).ToString() : "0" + (SURPLUS % 3600 / 60).ToString();
-              string S = SURPLUS % 3600 % 60 > 9 ? (SURPLUS % 3600 % 60).ToString() : "0" + (SURPLUS % 3600 % 60).ToString();
+              long secondsLeft = size / LFM.speed;
+              string H = secondsLeft / 3600 > 9 ? (secondsLeft / 3600).ToString() : "0" + (secondsLeft / 3600).ToString();
+              string M = secondsLeft % 3600 / 60 > 9 ? (secondsLeft % 3600 / 60).ToString() : "0" + (secondsLeft % 3600 / 60).ToString();
+              string S = secondsLeft % 3600 % 60 > 9 ? (secondsLeft % 3600 % 60).ToString() : "0" + (secondsLeft % 3600 % 60).ToString();
               LFM.Load_Time = H + ":" + M + ":" + S;
               Random R = new Random();
               LFM.Display_State = (Speed > 1048576 ? Math.Round((Decimal)Speed / 1048576, 2) - (decimal)0.5 + (decimal)R.Next(0, 1) + " MB/S" : Math.Round((Decimal)Speed / 1024, 0) - (decimal)0.5 + (decimal)R.Next(0, 1) + " KB/S");
@@ -224,8 +224,8 @@ namespace valrarex.Controls
             }
             // Bytes done are shown in GB, MB or KB. Only the part after the slash, the total, is
             // kept from the old display text.
-            string U_L = LFM.File_Size_Now > 1073741824 ? Math.Round(LFM.File_Size_Now / 1073741824, 2) + "GB" : LFM.File_Size_Now > 1048576 ? Math.Round(LFM.File_Size_Now / 1048576, 2) + "MB" : Math.Round(LFM.File_Size_Now / 1024) + "KB";
-            LFM.File_Size_Display = U_L + "/" + LFM.File_Size_Display.Split('/')[LFM.File_Size_Display.Split('/').Length - 1];
+            string doneText = LFM.File_Size_Now > 1073741824 ? Math.Round(LFM.File_Size_Now / 1073741824, 2) + "GB" : LFM.File_Size_Now > 1048576 ? Math.Round(LFM.File_Size_Now / 1048576, 2) + "MB" : Math.Round(LFM.File_Size_Now / 1024) + "KB";
+            LFM.File_Size_Display = doneText + "/" + LFM.File_Size_Display.Split('/')[LFM.File_Size_Display.Split('/').Length - 1];
           }
           Timer.Start();
         }
@@ -298,10 +298,10 @@ namespace valrarex.Controls
       LFM.Local_Address = LFM.Local_Address.Remove(LFM.Local_Address.Length - 4);
       LFM.OverTime = DateTime.Now.ToString();
       DateTime DT2 = DateTime.Now;
-      Double datetime = (DT2 - DT1).TotalMilliseconds;
+      Double elapsedMs = (DT2 - DT1).TotalMilliseconds;
       // The average speed covers the whole call, including reconnect time. For example, 10 MB in 4
       // s shows 2.5 MB/S.
-      Double Speed = LFM.File_Size / datetime * 1000;
+      Double Speed = LFM.File_Size / elapsedMs * 1000;
       LFM.Load_Speed = Speed > 1024 * 1024 ? Math.Round((Decimal)Speed / 1048576, 2) + " MB/S" : Math.Round((Decimal)Speed / 1024, 2) + " KB/S";
       //使加入的标识递减
       System.Threading.Interlocked.Decrement(ref LFM.IsRunNow);
@@ -971,18 +971,18 @@ namespace valrarex.Controls
                   {
                     // Remaining seconds are split into HH:MM:SS with zero padding. For example,
                     // 7265 s gives 02:01:05.
-                    long SURPLUS = size / speed;
-                    string H = SURPLUS / 3600 > 9 ? (SURPLUS / 3600).ToString() : "0" + (SURPLUS / 3600).ToString();
-                    string M = SURPLUS % 3600 / 60 > 9 ? (SURPLUS % 3600 / 60).ToString() : "0" + (SURPLUS % 3600 / 60).ToString();
-                    string S = SURPLUS % 3600 % 60 > 9 ? (SURPLUS % 3600 % 60).ToString() : "0" + (SURPLUS % 3600 % 60).ToString();
+                    long secondsLeft = size / speed;
+                    string H = secondsLeft / 3600 > 9 ? (secondsLeft / 3600).ToString() : "0" + (secondsLeft / 3600).ToString();
+                    string M = secondsLeft % 3600 / 60 > 9 ? (secondsLeft % 3600 / 60).ToString() : "0" + (secondsLeft % 3600 / 60).ToString();
+                    string S = secondsLeft % 3600 % 60 > 9 ? (secondsLeft % 3600 % 60).ToString() : "0" + (secondsLeft % 3600 % 60).ToString();
                     LFM.Load_Time = H + ":" + M + ":" + S;
                     Random R = new Random();
                     // Random.Next(0, 1) always returns 0, so the value shown is the rounded speed
                     // minus 0.5.
                     LFM.Display_State = (speed > 1048576 ? Math.Round((Decimal)speed / 1048576, 2) - (decimal)0.5 + (decimal)R.Next(0, 1) + " MB/S" : Math.Round((Decimal)speed / 1024, 0) - (decimal)0.5 + (decimal)R.Next(0, 1) + " KB/S");
                   }
-                  string U_L = LFM.File_Size_Now > 1073741824 ? Math.Round(LFM.File_Size_Now / 1073741824, 2) + "GB" : LFM.File_Size_Now > 1048576 ? Math.Round(LFM.File_Size_Now / 1048576, 2) + "MB" : Math.Round(LFM.File_Size_Now / 1024) + "KB";
-                  LFM.File_Size_Display = U_L + "/" + LFM.File_Size_Display.Split('/')[LFM.File_Size_Display.Split('/').Length - 1];
+                  string doneText = LFM.File_Size_Now > 1073741824 ? Math.Round(LFM.File_Size_Now / 1073741824, 2) + "GB" : LFM.File_Size_Now > 1048576 ? Math.Round(LFM.File_Size_Now / 1048576, 2) + "MB" : Math.Round(LFM.File_Size_Now / 1024) + "KB";
+                  LFM.File_Size_Display = doneText + "/" + LFM.File_Size_Display.Split('/')[LFM.File_Size_Display.Split('/').Length - 1];
                   Timer.Start();
                 }
               }
@@ -1130,8 +1130,8 @@ namespace valrarex.Controls
           fileStream.Close();
           fileStream.Dispose();
           DateTime DT2 = DateTime.Now;
-          Double datetime = (DT2 - DT1).TotalMilliseconds;
-          Double Speed = LFM.File_Size / datetime * 1000;
+          Double elapsedMs = (DT2 - DT1).TotalMilliseconds;
+          Double Speed = LFM.File_Size / elapsedMs * 1000;
           LFM.Load_Speed = Speed > 1024 * 1024 ? Math.Round((Decimal)Speed / 1048576, 2) + " MB/S" : Math.Round((Decimal)Speed / 1024, 2) + " KB/S";
           LFM.OverTime = DateTime.Now + "";
         }
@@ -1854,20 +1854,20 @@ namespace valrarex.Controls
     /// <returns></returns>
     public static bool Ping()
     {
-      int des = 0;
+      int flags = 0;
       //利用 InternetGetConnectedState方法判断网络状态
-      if (!InternetGetConnectedState(ref des, 0))
+      if (!InternetGetConnectedState(ref flags, 0))
       {
         return false;
       }
       else
       {
         // Modem or LAN connectivity counts as online. Any other flag set returns false.
-        if ((des & INTERNET_CONNECTION_MODEM) != 0)
+        if ((flags & INTERNET_CONNECTION_MODEM) != 0)
         {
           return true;
         }
-        else if ((des & INTERNET_CONNECTION_LAN) != 0)
+        else if ((flags & INTERNET_CONNECTION_LAN) != 0)
         {
           return true;
         }
