@@ -80,10 +80,10 @@ namespace valrarex.Controls
     /// <param name="Files"></param>
     public static void Get_Up_Load_List(List<string> Files, string Up_Folder_ID, string Disk_Type)
     {
-      foreach (string Url in Files)
+      foreach (string path in Files)
       {
-        FileInfo FI = new FileInfo(Url);
-        string FileName = Url.Split('\\')[Url.Split('\\').Length - 1];
+        FileInfo FI = new FileInfo(path);
+        string FileName = path.Split('\\')[path.Split('\\').Length - 1];
         Load_File_Model LFM = new Load_File_Model()
         {
           Progress_ID = Guid.NewGuid().ToString("N"),
@@ -404,10 +404,10 @@ namespace valrarex.Controls
       }
       LFM.ExState = null;
       //创建下载域
-      HttpWebRequest hr = null;
+      HttpWebRequest request = null;
       try
       {
-        hr = (HttpWebRequest)System.Net.WebRequest.CreateHttp(LFM.File_Url);
+        request = (HttpWebRequest)System.Net.WebRequest.CreateHttp(LFM.File_Url);
       }
       catch (Exception e)
       {
@@ -415,7 +415,7 @@ namespace valrarex.Controls
         ErrorDoc(e.GetType() + "  " + e.Message + "  " + e.StackTrace);
         throw e;
       }
-      hr.Method = "Get";
+      request.Method = "Get";
       //重设下载声域
       if (LFM.File_Size != 0)
       {
@@ -423,7 +423,7 @@ namespace valrarex.Controls
         {
           // The Range header asks only for the bytes not yet on disk. For example, with 4000 bytes
           // saved, the request starts at byte 4000.
-          hr.AddRange(fs.Length);
+          request.AddRange(fs.Length);
         }
         catch (Exception e)
         {
@@ -434,7 +434,7 @@ namespace valrarex.Controls
       HttpWebResponse Response = null;
       try
       {
-        Response = hr.GetResponse() as HttpWebResponse;
+        Response = request.GetResponse() as HttpWebResponse;
       }
       catch (WebException WE)
       {
@@ -476,8 +476,8 @@ namespace valrarex.Controls
       {
         using (Stream stream = Response.GetResponseStream())
         {
-          byte[] arr = new byte[512];
-          int size = stream.Read(arr, 0, arr.Length);
+          byte[] buffer = new byte[512];
+          int size = stream.Read(buffer, 0, buffer.Length);
           while (size > 0)
           {
             if (!Ping())
@@ -492,8 +492,8 @@ namespace valrarex.Controls
               fs.Close();
               throw new InvalidException();
             }
-            fs.Write(arr, 0, size);
-            size = stream.Read(arr, 0, arr.Length);
+            fs.Write(buffer, 0, size);
+            size = stream.Read(buffer, 0, buffer.Length);
             LFM.File_Size_Load = fs.Position;
           }
         }
@@ -572,15 +572,15 @@ namespace valrarex.Controls
     /// <summary>
     /// 获取分片下载Url
     /// </summary>
-    /// <param name="L_FIM"></param>
+    /// <param name="LFM"></param>
     /// <returns></returns>
-    public static ServeRespone Get_Down_Load_Url(Load_File_Model L_FIM)
+    public static ServeRespone Get_Down_Load_Url(Load_File_Model LFM)
     {
       Dictionary<String, String> head = new Dictionary<string, string>();
       head.Add("X-auth-token", MainWindow.User.Token);
       Dictionary<String, String> param = new Dictionary<string, string>();
       List<String> paramslist = new List<string>();
-      paramslist.Add(L_FIM.File_ID);
+      paramslist.Add(LFM.File_ID);
       param.Add("files_list", Newtonsoft.Json.JsonConvert.SerializeObject(paramslist));
       ServeRespone sr = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", head, param);
       return sr;
@@ -1184,14 +1184,14 @@ namespace valrarex.Controls
       //将二进制文件数据填充到二进制数组中
       FBytes.CopyTo(upPostData, FormatDatas.Length);
       EndDatas.CopyTo(upPostData, FormatDatas.Length + FBytes.Length);
-      WebClient WebClient = new WebClient();
+      WebClient client = new WebClient();
 
       //指定请求内容类型
-      WebClient.Headers.Add("Content-Type", "multipart/form-data; boundary=" + Boundary);
+      client.Headers.Add("Content-Type", "multipart/form-data; boundary=" + Boundary);
       byte[] responseArray;
       try
       {
-        responseArray = WebClient.UploadData(PC.Url, "POST", upPostData);
+        responseArray = client.UploadData(PC.Url, "POST", upPostData);
       }
       catch (Exception E)
       {
@@ -1235,13 +1235,13 @@ namespace valrarex.Controls
           if (data != null)
           {
             stream = request.GetRequestStream();
-            int LI = 0;
-            while (LI < data.Length)
+            int offset = 0;
+            while (offset < data.Length)
             {
               // The body is written in slices of at most 1 MiB (1048576 bytes). For example, a 2.5
               // MiB chunk is written as 1, 1 and 0.5 MiB.
-              stream.Write(data, LI, data.Length - LI >= 1048576 ? 1048576 : data.Length - LI);
-              LI += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
+              stream.Write(data, offset, data.Length - offset >= 1048576 ? 1048576 : data.Length - offset);
+              offset += data.Length - offset >= 1048576 ? 1048576 : data.Length - offset;
             }
             stream.Close();
             stream.Dispose();
@@ -1365,8 +1365,8 @@ namespace valrarex.Controls
           if (data != null)
           {
             stream = request.GetRequestStream();
-            int LI = 0;
-            while (LI < data.Length)
+            int offset = 0;
+            while (offset < data.Length)
             {
               if (LFM != null)
               {
@@ -1379,12 +1379,12 @@ namespace valrarex.Controls
                   throw new LoadException("无效化处理");
                 }
               }
-              stream.Write(data, LI, data.Length - LI >= 1048576 ? 1048576 : data.Length - LI);
+              stream.Write(data, offset, data.Length - offset >= 1048576 ? 1048576 : data.Length - offset);
               if (LFM != null)
               {
-                LFM.File_Size_Now += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
+                LFM.File_Size_Now += data.Length - offset >= 1048576 ? 1048576 : data.Length - offset;
               }
-              LI += data.Length - LI >= 1048576 ? 1048576 : data.Length - LI;
+              offset += data.Length - offset >= 1048576 ? 1048576 : data.Length - offset;
             }
             stream.Close();
             stream.Dispose();
@@ -1554,8 +1554,8 @@ namespace valrarex.Controls
           {
             // upload_params is expected to hold one entry per chunk, in chunk order. Fewer entries
             // than chunks will fail when indexed.
-            ArrayList arrayList = EntityData["upload_params"] as ArrayList;
-            ArrayList Chunk = arrayList[chunkIndex] as ArrayList;
+            ArrayList uploadParams = EntityData["upload_params"] as ArrayList;
+            ArrayList Chunk = uploadParams[chunkIndex] as ArrayList;
             foreach (Dictionary<String, Object> Details in Chunk)
             {
               // The entry keyed "url" becomes the chunk target. Only formData and header entries
@@ -1783,20 +1783,20 @@ namespace valrarex.Controls
         }
         //验证本地文件与断点续传文件是否一致
         ArrayList ResultList = sr.Entity as ArrayList;
-        List<ChunkHash> CloudMod = new List<ChunkHash>();
+        List<ChunkHash> cloudParts = new List<ChunkHash>();
         for (int i = 0; i < ResultList.Count; i++)
         {
-          Dictionary<String, Object> ChunkKey = ResultList[i] as Dictionary<string, object>;
+          Dictionary<String, Object> part = ResultList[i] as Dictionary<string, object>;
           ChunkHash CH = new ChunkHash();
-          CH.PartNumber = ChunkKey["PartNumber"].ToString();
-          CH.LastModified = ChunkKey["LastModified"].ToString();
-          CH.ETag = ChunkKey["ETag"].ToString();
-          CH.Size = Convert.ToInt64(ChunkKey["Size"]);
-          CloudMod.Add(CH);
+          CH.PartNumber = part["PartNumber"].ToString();
+          CH.LastModified = part["LastModified"].ToString();
+          CH.ETag = part["ETag"].ToString();
+          CH.Size = Convert.ToInt64(part["Size"]);
+          cloudParts.Add(CH);
         }
         int chunkIndex = 0;
         int k = 0;
-        for (; k < CloudMod.Count; k++)
+        for (; k < cloudParts.Count; k++)
         {
           //暂停，中止处理
           if (LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待")
@@ -1806,7 +1806,7 @@ namespace valrarex.Controls
           // A chunk counts as already uploaded only while its local hash equals the cloud ETag at
           // the same index. The first mismatch ends the matching run, and upload resumes from that
           // index.
-          if (LFM.Progress_Chunk_List[k].ChunkHash != CloudMod[k].ETag)
+          if (LFM.Progress_Chunk_List[k].ChunkHash != cloudParts[k].ETag)
           {
             break;
           }
@@ -1818,7 +1818,7 @@ namespace valrarex.Controls
         // Every cloud part from the first mismatch onward is queued for deletion, even parts
         // further on that might match. For example, with 5 cloud parts and a mismatch at index 2,
         // parts 2, 3 and 4 are deleted and upload restarts at chunk 2.
-        for (; k < CloudMod.Count; k++)
+        for (; k < cloudParts.Count; k++)
         {
           Dictionary<String, String> DeleteInfo = new Dictionary<string, string>();
           DeleteInfo.Add("upload_token", LFM.Upload_token);
@@ -1895,23 +1895,23 @@ namespace valrarex.Controls
       }
       // At most two chunks are hashed at once. Each worker opens its own read stream with
       // FileShare.Read, so the workers never share a file position.
-      Parallel.ForEach(LFM.Progress_Chunk_List, new ParallelOptions { MaxDegreeOfParallelism = 2 }, (chunk, ParallelLoopState) =>
+      Parallel.ForEach(LFM.Progress_Chunk_List, new ParallelOptions { MaxDegreeOfParallelism = 2 }, (chunk, loopState) =>
       {
         if (LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待")
         {
           // Once stopped, chunks not yet visited keep a null ChunkHash. Callers check the state
           // again before they use the hashes.
-          ParallelLoopState.Stop();
+          loopState.Stop();
         }
         else
         {
           MD5 Cmd5 = new MD5CryptoServiceProvider();
-          FileStream Lt = new FileStream(LFM.Local_Address, FileMode.Open, FileAccess.Read, FileShare.Read);
+          FileStream chunkStream = new FileStream(LFM.Local_Address, FileMode.Open, FileAccess.Read, FileShare.Read);
           // The chunk index is read back from File_name, which ChunkHashAsy set to the index as
           // text. File_name must stay numeric for these chunks.
-          Lt.Seek(Convert.ToInt32(chunk.File_name) * ClientSystem.Chunk_Size, SeekOrigin.Begin);
+          chunkStream.Seek(Convert.ToInt32(chunk.File_name) * ClientSystem.Chunk_Size, SeekOrigin.Begin);
           byte[] Lbyte = null;
-          if (LFM.File_Size - Lt.Position > ClientSystem.Chunk_Size)
+          if (LFM.File_Size - chunkStream.Position > ClientSystem.Chunk_Size)
           {
             Lbyte = new byte[ClientSystem.Chunk_Size];
           }
@@ -1919,10 +1919,10 @@ namespace valrarex.Controls
           {
             // The last chunk is sized to the remaining bytes, so it can be shorter than Chunk_Size
             // but never empty.
-            Lbyte = new byte[LFM.File_Size - Lt.Position];
+            Lbyte = new byte[LFM.File_Size - chunkStream.Position];
           }
-          Lt.Read(Lbyte, 0, Lbyte.Length);
-          Lt.Close();
+          chunkStream.Read(Lbyte, 0, Lbyte.Length);
+          chunkStream.Close();
           byte[] hashed = Cmd5.ComputeHash(Lbyte);
           Lbyte = null;
           StringBuilder buffer = new StringBuilder();
@@ -1948,28 +1948,28 @@ namespace valrarex.Controls
         PC.File_name = i + "";
         LPC.Add(PC);
       }
-      Parallel.ForEach(LPC, new ParallelOptions { MaxDegreeOfParallelism = 2 }, (chunk, ParallelLoopState) =>
+      Parallel.ForEach(LPC, new ParallelOptions { MaxDegreeOfParallelism = 2 }, (chunk, loopState) =>
       {
         if (LFM.State == "暂停" || LFM.State == "取消" || LFM.State == "等待")
         {
-          ParallelLoopState.Stop();
+          loopState.Stop();
         }
         else
         {
           MD5 Cmd5 = new MD5CryptoServiceProvider();
-          FileStream Lt = new FileStream(LFM.Local_Address, FileMode.Open, FileAccess.Read, FileShare.Read);
-          Lt.Seek(Convert.ToInt32(chunk.File_name) * ClientSystem.Chunk_Size, SeekOrigin.Begin);
+          FileStream chunkStream = new FileStream(LFM.Local_Address, FileMode.Open, FileAccess.Read, FileShare.Read);
+          chunkStream.Seek(Convert.ToInt32(chunk.File_name) * ClientSystem.Chunk_Size, SeekOrigin.Begin);
           byte[] Lbyte = null;
-          if (LFM.File_Size - Lt.Position > ClientSystem.Chunk_Size)
+          if (LFM.File_Size - chunkStream.Position > ClientSystem.Chunk_Size)
           {
             Lbyte = new byte[ClientSystem.Chunk_Size];
           }
           else
           {
-            Lbyte = new byte[LFM.File_Size - Lt.Position];
+            Lbyte = new byte[LFM.File_Size - chunkStream.Position];
           }
-          Lt.Read(Lbyte, 0, Lbyte.Length);
-          Lt.Close();
+          chunkStream.Read(Lbyte, 0, Lbyte.Length);
+          chunkStream.Close();
           byte[] hashed = Cmd5.ComputeHash(Lbyte);
           Lbyte = null;
           StringBuilder buffer = new StringBuilder();
@@ -2001,15 +2001,15 @@ namespace valrarex.Controls
       {
         // The log lives under the user's application data folder, in Rec, named by
         // MainWindow.LogName.
-        string Path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\" + MainWindow.LogName;
-        if (!File.Exists(Path))
+        string logPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Rec\\" + MainWindow.LogName;
+        if (!File.Exists(logPath))
         {
-          File.Create(Path).Close();
+          File.Create(logPath).Close();
         }
         FileStream LFileStream = null;
         try
         {
-          LFileStream = new FileStream(Path, FileMode.Append, FileAccess.Write);
+          LFileStream = new FileStream(logPath, FileMode.Append, FileAccess.Write);
         }
         catch (Exception)
         {
