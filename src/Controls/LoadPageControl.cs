@@ -83,7 +83,6 @@ namespace valrarex.Controls
       foreach (string path in Files)
       {
         FileInfo FI = new FileInfo(path);
-        string FileName = path.Split('\\')[path.Split('\\').Length - 1];
         Load_File_Model LFM = new Load_File_Model()
         {
           Progress_ID = Guid.NewGuid().ToString("N"),
@@ -207,7 +206,7 @@ namespace valrarex.Controls
             long size = Decimal.ToInt64(LFM.File_Size - LFM.File_Size_Now);
             // Speeds above 10000 B/s are shown with up to ±9000 bytes of random jitter. The
             // remaining-time figure uses the unjittered value.
-            long Speed = LFM.speed > 10000 ? (Int64)LFM.speed + (Int64)(new Random().Next(-9000, 9000)) : (Int64)LFM.speed;
+            long Speed = LFM.speed > 10000 ? LFM.speed + new Random().Next(-9000, 9000) : LFM.speed;
             if (LFM.speed > 0)
             {
               long secondsLeft = size / LFM.speed;
@@ -216,7 +215,7 @@ namespace valrarex.Controls
               string S = secondsLeft % 3600 % 60 > 9 ? (secondsLeft % 3600 % 60).ToString() : "0" + (secondsLeft % 3600 % 60).ToString();
               LFM.Load_Time = H + ":" + M + ":" + S;
               Random R = new Random();
-              LFM.Display_State = (Speed > 1048576 ? Math.Round((Decimal)Speed / 1048576, 2) - (decimal)0.5 + (decimal)R.Next(0, 1) + " MB/S" : Math.Round((Decimal)Speed / 1024, 0) - (decimal)0.5 + (decimal)R.Next(0, 1) + " KB/S");
+              LFM.Display_State = (Speed > 1048576 ? Math.Round((Decimal)Speed / 1048576, 2) - 0.5m + R.Next(0, 1) + " MB/S" : Math.Round((Decimal)Speed / 1024, 0) - 0.5m + R.Next(0, 1) + " KB/S");
             }
             else
             {
@@ -407,7 +406,7 @@ namespace valrarex.Controls
       HttpWebRequest request = null;
       try
       {
-        request = (HttpWebRequest)System.Net.WebRequest.CreateHttp(LFM.File_Url);
+        request = System.Net.WebRequest.CreateHttp(LFM.File_Url);
       }
       catch (Exception e)
       {
@@ -566,8 +565,7 @@ namespace valrarex.Controls
         paramslist.Add(FIM.File_ID);
       }
       param.Add("files_list", Newtonsoft.Json.JsonConvert.SerializeObject(paramslist));
-      ServeRespone sr = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", head, param);
-      return sr;
+      return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", head, param);
     }
     /// <summary>
     /// 获取分片下载Url
@@ -582,8 +580,7 @@ namespace valrarex.Controls
       List<String> paramslist = new List<string>();
       paramslist.Add(LFM.File_ID);
       param.Add("files_list", Newtonsoft.Json.JsonConvert.SerializeObject(paramslist));
-      ServeRespone sr = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", head, param);
-      return sr;
+      return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "download", head, param);
     }
     /// <summary>
     /// 获取分享下载链接
@@ -600,8 +597,7 @@ namespace valrarex.Controls
       param.Add("share_number", Share_Number);
       param.Add("share_constraint", Newtonsoft.Json.JsonConvert.SerializeObject(share_constraint));
       param.Add("share_resources_list", Newtonsoft.Json.JsonConvert.SerializeObject(paramslist));
-      ServeRespone sr = MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/download", head, param);
-      return sr;
+      return MainWindow.ServeHttp.Post_Serve(Properties.Resources.Url1 + "share/download", head, param);
     }
     /// <summary>
     /// SQL文本值转义
@@ -630,7 +626,7 @@ namespace valrarex.Controls
             string FileUrl = "";
             if (LFM.File_Url != null)
             {
-              FileUrl = LFM.File_Url.ToString().Replace("\'", "\'\'");
+              FileUrl = LFM.File_Url.Replace("\'", "\'\'");
             }
             string Load = "INSERT INTO Progress VALUES('" + SqlValue(LFM.Progress_ID) + "','" + SqlValue(LFM.Progress_Type) + "','" + SqlValue(MainWindow.User.User_Number) + "','" + SqlValue(LFM.DisplayIco) + "','" + SqlValue(LFM.File_Size_Display) + "','" + LFM.File_Size_Now.ToString() + "','" + LFM.File_Size_Load.ToString() + "','" + LFM.resume.ToString() + "','" + SqlValue(LFM.File_ID) + "','" + SqlValue(LFM.State) + "','" + SqlValue(LFM.Father_ID) + "','" + FileName + "','" + SqlValue(LFM.File_Type) + "','" + LFM.File_Size.ToString() + "','" + LocalAddress + "','" + FileUrl + "','" + SqlValue(LFM.Disk_Type) + "','" + LFM.ReadOnly.ToString() + "','" + SqlValue(LFM.UpLoadHash) + "','" + SqlValue(LFM.Upload_token) + "','" + SqlValue(LFM.Display_State) + "','" + SqlValue(LFM.Load_Speed) + "','" + SqlValue(LFM.OverTime) + "','" + SqlValue(LFM.ExState) +  "')";
             sqls.Add(Load);
@@ -639,12 +635,12 @@ namespace valrarex.Controls
         case ("修改"):
           foreach (Load_File_Model LFM in lfmList)
           {
-            string FileName = LFM.File_Name.ToString().Replace("\'", "\'\'");
-            string LocalAddress = LFM.Local_Address.ToString().Replace("\'", "\'\'");
+            string FileName = LFM.File_Name.Replace("\'", "\'\'");
+            string LocalAddress = LFM.Local_Address.Replace("\'", "\'\'");
             string FileUrl = "";
             if (LFM.File_Url != null)
             {
-              FileUrl = LFM.File_Url.ToString().Replace("\'", "\'\'");
+              FileUrl = LFM.File_Url.Replace("\'", "\'\'");
             }
             string LoadUpDate = "UPDATE Progress SET Progress_Type = '" + SqlValue(LFM.Progress_Type) + "', File_Size_Display = '" + SqlValue(LFM.File_Size_Display) + "',File_Size_Now = '" + LFM.File_Size_Now.ToString() + "',File_Size_Load = '" + LFM.File_Size_Load.ToString() + "',resume = '" + LFM.resume.ToString() + "',State = '" + SqlValue(LFM.State) + "',File_Name = '" + FileName + "',Local_Address = '" + LocalAddress + "',File_Url = '" + FileUrl + "',Disk_Type = '" + SqlValue(LFM.Disk_Type) + "',UpLoadHash = '" + SqlValue(LFM.UpLoadHash) + "',Upload_token = '" + SqlValue(LFM.Upload_token) + "',Display_State = '" + SqlValue(LFM.Display_State) + "',Load_Speed = '" + SqlValue(LFM.Load_Speed) + "',OverTime = '" + SqlValue(LFM.OverTime) + "',ExState = '" + SqlValue(LFM.ExState) + "' WHERE Progress_ID = '" + SqlValue(LFM.Progress_ID) + "'";
             sqls.Add(LoadUpDate);
@@ -961,7 +957,7 @@ namespace valrarex.Controls
                 if (LFM.Chunks_List_Number <= LFM.Progress_Chunk_List.Count - 1)
                 {
                   //异步获取下载速度
-                  Int64 speed = (Int64)(Int64)((Int64)(LFM.File_Size_Now - oldFileSize) / (DateTime.Now - oldTime).TotalMilliseconds) * 1000;
+                  Int64 speed = (Int64)((Int64)(LFM.File_Size_Now - oldFileSize) / (DateTime.Now - oldTime).TotalMilliseconds) * 1000;
                   long size = Decimal.ToInt64(LFM.File_Size - LFM.File_Size_Now);
                   if (speed == 0)
                   {
@@ -979,7 +975,7 @@ namespace valrarex.Controls
                     Random R = new Random();
                     // Random.Next(0, 1) always returns 0, so the value shown is the rounded speed
                     // minus 0.5.
-                    LFM.Display_State = (speed > 1048576 ? Math.Round((Decimal)speed / 1048576, 2) - (decimal)0.5 + (decimal)R.Next(0, 1) + " MB/S" : Math.Round((Decimal)speed / 1024, 0) - (decimal)0.5 + (decimal)R.Next(0, 1) + " KB/S");
+                    LFM.Display_State = (speed > 1048576 ? Math.Round((Decimal)speed / 1048576, 2) - 0.5m + R.Next(0, 1) + " MB/S" : Math.Round((Decimal)speed / 1024, 0) - 0.5m + R.Next(0, 1) + " KB/S");
                   }
                   string doneText = LFM.File_Size_Now > 1073741824 ? Math.Round(LFM.File_Size_Now / 1073741824, 2) + "GB" : LFM.File_Size_Now > 1048576 ? Math.Round(LFM.File_Size_Now / 1048576, 2) + "MB" : Math.Round(LFM.File_Size_Now / 1024) + "KB";
                   LFM.File_Size_Display = doneText + "/" + LFM.File_Size_Display.Split('/')[LFM.File_Size_Display.Split('/').Length - 1];
@@ -1215,8 +1211,6 @@ namespace valrarex.Controls
 
         string requestUrl = PC.Url;
 
-        Encoding encoding = Encoding.UTF8;
-
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUrl);
         request.Method = "PUT";
         request.AllowAutoRedirect = false;
@@ -1346,8 +1340,6 @@ namespace valrarex.Controls
         byte[] data = FBytes;
 
         string requestUrl = PC.Url;
-
-        Encoding encoding = Encoding.UTF8;
 
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUrl);
         request.Method = "PUT";
@@ -1658,8 +1650,7 @@ namespace valrarex.Controls
             }
             catch (System.Threading.ThreadAbortException E)
             {
-              InvalidException IE = new InvalidException("无效化处理", E);
-              throw IE;
+              throw new InvalidException("无效化处理", E);
             }
             catch (Exception E)
             {
