@@ -30,23 +30,23 @@ namespace valrarex.Controls
             if (SR.Status_Code != "200") return SR;
             var Files = SR.Entity as ArrayList;
 
-            foreach (Dictionary<string, object> FIM in Files)
+            foreach (Dictionary<string, object> entry in Files)
             {
                 File_Info_Model fim = new File_Info_Model();
 
-                fim.File_ID = FIM["number"].ToString();
-                fim.DisplayIco = ServeCloud.Get_Image(FIM["type"].ToString(), FIM["file_ext"].ToString());
-                fim.Type = FIM["type"].ToString() == "folder" ? "folder" : FIM["file_type"].ToString();
-                fim.File_Name = fim.Type == "folder" ? FIM["name"].ToString() : FIM["name"].ToString() + "." + FIM["file_ext"];
+                fim.File_ID = entry["number"].ToString();
+                fim.DisplayIco = ServeCloud.Get_Image(entry["type"].ToString(), entry["file_ext"].ToString());
+                fim.Type = entry["type"].ToString() == "folder" ? "folder" : entry["file_type"].ToString();
+                fim.File_Name = fim.Type == "folder" ? entry["name"].ToString() : entry["name"].ToString() + "." + entry["file_ext"];
                 if (fim.Type != "folder")
-                    fim.File_Size = Convert.ToInt64(FIM["bytes"]);
-                fim.IsLock = Convert.ToBoolean(FIM["is_lock"]);
+                    fim.File_Size = Convert.ToInt64(entry["bytes"]);
+                fim.IsLock = Convert.ToBoolean(entry["is_lock"]);
                 if (fim.IsLock)
-                    fim.Lock_Reason = FIM["lock_reason"] == null ? "" : FIM["lock_reason"].ToString();
+                    fim.Lock_Reason = entry["lock_reason"] == null ? "" : entry["lock_reason"].ToString();
 
-                fim.File_Ext = FIM["file_ext"].ToString();
+                fim.File_Ext = entry["file_ext"].ToString();
                 fim.Disk_Type = "history";
-                fim.Last_Alter_Time = FIM["last_update_date"].ToString();
+                fim.Last_Alter_Time = entry["last_update_date"].ToString();
                 // The extension is the text after the last dot, or the whole name if it has no
                 // dot. The result is split on '/' into the allowed actions.
                 fim.ReadOrEditOrPlay = ServeCloud.ReadOrEditOrPlay(fim.File_Name.Split('.')[fim.File_Name.Split('.').Length - 1]).Split('/');
@@ -64,7 +64,7 @@ namespace valrarex.Controls
                 fim.Transcode_Status = (fim.File_Ext.Equals("3gp", StringComparison.OrdinalIgnoreCase) ||
                                         fim.File_Ext.Equals("avi", StringComparison.OrdinalIgnoreCase) ||
                                         fim.File_Ext.Equals("mov", StringComparison.OrdinalIgnoreCase))
-                    ? FIM["transcode_status"].ToString()
+                    ? entry["transcode_status"].ToString()
                     : "none";
 
                 List.Add(fim);
@@ -290,13 +290,13 @@ namespace valrarex.Controls
         /// </summary>
         public static void UpLoad_Folder_Run(List<string> FileNames, string FatherID, string DiskType)
         {
-            int ulfr = 0;
+            int running = 0;
             try
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    ulfr = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) + 1;
-                    MainWindow.LP.UpLoadFolderRun.Tag = ulfr;
+                    running = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) + 1;
+                    MainWindow.LP.UpLoadFolderRun.Tag = running;
                 }));
             }
             catch (Exception)
@@ -305,29 +305,29 @@ namespace valrarex.Controls
                 return;
             }
 
-            List<DirectoryInfo> Dir = new List<DirectoryInfo>();
+            List<DirectoryInfo> dirs = new List<DirectoryInfo>();
             foreach (var name in FileNames)
             {
-                DirectoryInfo dic = new DirectoryInfo(name);
-                Dir.Add(dic);
+                DirectoryInfo dir = new DirectoryInfo(name);
+                dirs.Add(dir);
             }
-            foreach (var dic in Dir)
+            foreach (var dir in dirs)
             {
                 // Parent path without its trailing separator. "D:\pics\trip" gives "D:\pics".
-                string father = dic.FullName.Remove(dic.FullName.Length - dic.Name.Length, dic.Name.Length);
+                string father = dir.FullName.Remove(dir.FullName.Length - dir.Name.Length, dir.Name.Length);
                 father = father.Remove(father.Length - 1, 1);
                 List<File_Info_Model> FIM_List = new List<File_Info_Model>();
 
                 File_Info_Model FIM = new File_Info_Model();
                 FIM.DisplayIco = "pack://application:,,,/valrarex;component/Resources/Main文件夹.png";
-                FIM.File_Name = dic.Name;
+                FIM.File_Name = dir.Name;
                 // A null File_Ext marks a folder entry. FileInfo.Extension is "" for files with no
                 // extension, so those still count as files.
                 FIM.File_Ext = null;
-                FIM.Local_Address = dic.FullName;
+                FIM.Local_Address = dir.FullName;
                 FIM_List.Add(FIM);
 
-                foreach (var f in dic.GetFiles())
+                foreach (var f in dir.GetFiles())
                 {
                     File_Info_Model fim = new File_Info_Model();
                     fim.DisplayIco = ServeCloud.Get_Image("file", f.Extension);
@@ -338,7 +338,7 @@ namespace valrarex.Controls
                     FIM_List.Add(fim);
                 }
                 ScanFolder SF = new ScanFolder();
-                SF.Get_All_File_Info_Model(dic.GetDirectories().ToList(), ref FIM_List);
+                SF.Get_All_File_Info_Model(dir.GetDirectories().ToList(), ref FIM_List);
                 List<string> Folders = new List<string>();
                 foreach (File_Info_Model fim in FIM_List)
                 {
@@ -377,9 +377,9 @@ namespace valrarex.Controls
                     {
                         // A file's parent is the entry whose path equals its own path without
                         // "/name". "/trip/a.jpg" maps to "/trip". Folders get no Father_ID.
-                        foreach (File_Info_Model fims in FIM_List)
-                            if (fim.Local_Address.Remove(fim.Local_Address.Length - fim.File_Name.Length - 1) == fims.Local_Address)
-                                fim.Father_ID = fims.File_ID;
+                        foreach (File_Info_Model parent in FIM_List)
+                            if (fim.Local_Address.Remove(fim.Local_Address.Length - fim.File_Name.Length - 1) == parent.Local_Address)
+                                fim.Father_ID = parent.File_ID;
                     }
                 }
                 foreach (File_Info_Model fim in FIM_List)
@@ -398,9 +398,9 @@ namespace valrarex.Controls
                             Folder_List.Add(fim.Father_ID, new List<string> { fim.Local_Address });
                     }
 
-                foreach (KeyValuePair<string, List<string>> l in Folder_List)
+                foreach (KeyValuePair<string, List<string>> group in Folder_List)
                 {
-                    LoadPageControl.Get_Up_Load_List(l.Value, l.Key, DiskType);
+                    LoadPageControl.Get_Up_Load_List(group.Value, group.Key, DiskType);
                 }
             }
 
@@ -408,8 +408,8 @@ namespace valrarex.Controls
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    ulfr = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) - 1;
-                    MainWindow.LP.UpLoadFolderRun.Tag = ulfr;
+                    running = int.Parse(MainWindow.LP.UpLoadFolderRun.Tag.ToString()) - 1;
+                    MainWindow.LP.UpLoadFolderRun.Tag = running;
                 }));
             }
             catch (Exception)
