@@ -78,8 +78,7 @@ namespace valrarex.Controls
             File_Info_Model fim = new File_Info_Model();
             // Searches by category alone. Disk type and search text are passed as null.
             fim.File_ID = "0";
-            ServeRespone SR = ServeCloud.SearchResource(fim, null, Category, null, false, Offset, Limit);
-            return SR;
+            return ServeCloud.SearchResource(fim, null, Category, null, false, Offset, Limit);
         }
 
         public static void DownLoad(List<File_Info_Model> DownLoadList, string path, string DiskType)
@@ -141,7 +140,6 @@ namespace valrarex.Controls
         /// </summary>
         public static void Down_Load_Folder(ref List<File_Info_Model> Folder_Down_List, string path, string Disk_Type)
         {
-            ObservableCollection<File_Info_Model> temp = new ObservableCollection<File_Info_Model>();
             foreach (File_Info_Model f in Folder_Down_List)
             {
                 string local = path + @"\" + f.File_Name;
@@ -160,7 +158,6 @@ namespace valrarex.Controls
                 {
                     List<File_Info_Model> Infos = ((KeyValuePair<long, List<File_Info_Model>>)sr.Entity).Value;
                     List<File_Info_Model> NotEmptyfolder = new List<File_Info_Model>();
-                    List<File_Info_Model> EmptyFolder = new List<File_Info_Model>();
                     foreach (File_Info_Model a in Infos)
                     {
                         // Entries that resolve outside the folder just created are skipped.
@@ -173,7 +170,7 @@ namespace valrarex.Controls
                             Directory.CreateDirectory(a.Local_Address);
                         }
                         else
-                            NotEmptyfolder.Add(a); ;
+                            NotEmptyfolder.Add(a);
                     }
 
                     if (NotEmptyfolder.Count != 0)
@@ -418,9 +415,7 @@ namespace valrarex.Controls
 
         public static ServeRespone Search(File_Info_Model Open_fim, string Is_rec, string DiskType, string Category, string SearchStr, string Offset, string Limit)
         {
-            ServeRespone SR = ServeCloud.SearchResource(Open_fim, DiskType, Category, SearchStr, false, Offset, Limit);
-
-            return SR;
+            return ServeCloud.SearchResource(Open_fim, DiskType, Category, SearchStr, false, Offset, Limit);
         }
 
         public static ServeRespone DeleteShareList(List<ShareModel> LSM)
@@ -436,8 +431,7 @@ namespace valrarex.Controls
         public static ServeRespone FileDetails(File_Info_Model FIM)
         {
             // Any type other than "folder" is queried as a file.
-            ServeRespone SR = ServeCloud.GetResourceInfo(FIM.File_ID, FIM.Type == "folder" ? "folder" : "file", true);
-            return SR;
+            return ServeCloud.GetResourceInfo(FIM.File_ID, FIM.Type == "folder" ? "folder" : "file", true);
         }
     }
 }
