@@ -517,41 +517,41 @@ namespace valrarex.View
         private void Delete_Button_Click_All(object sender, RoutedEventArgs e)
         {
             Button bt = sender as Button;
-            ObservableCollection<Load_File_Model> lf = null;
-            Load_File_Model[] load_File_s = null;
-            // The Tag picks the queue: "0" uploads, "1" downloads. Any other tag leaves lf null
+            ObservableCollection<Load_File_Model> queue = null;
+            Load_File_Model[] runSlots = null;
+            // The Tag picks the queue: "0" uploads, "1" downloads. Any other tag leaves queue null
             // and the method returns.
             switch (bt.Tag.ToString())
             {
                 //清空等待上传的文件队列
                 case "0":
-                    lf = UpLoadList;
-                    load_File_s = UpLoadRun_List;
+                    queue = UpLoadList;
+                    runSlots = UpLoadRun_List;
                     break;
                 //清空等待下载的文件队列
                 case "1":
-                    lf = DownLoadList;
-                    load_File_s = DownLoadRun_List;
+                    queue = DownLoadList;
+                    runSlots = DownLoadRun_List;
                     break;
                 default:
                     break;
             }
-            if (lf == null || lf.Count == 0)
+            if (queue == null || queue.Count == 0)
             {
                 return;
             }
             //更新数据库中的文件记录表
-            Load_File_Model lfm0 = lf[0];
+            Load_File_Model lfm0 = queue[0];
             // Only the first item is passed with "清空". The whole queue is cleared from it.
             LoadPageControl.LoadDataBase("清空", new List<Load_File_Model>() { lfm0 });
-            lf.Clear();
+            queue.Clear();
 
             //通知「正在传输的文件」，修改传输状态为「取消」
-            for (int i = 0; i < load_File_s.Length; i++)
+            for (int i = 0; i < runSlots.Length; i++)
             {
-                if (load_File_s[i] != null)
+                if (runSlots[i] != null)
                 {
-                    Load_File_Model lf0 = load_File_s[i];
+                    Load_File_Model lf0 = runSlots[i];
                     lf0.State = "取消";
                 }
             }
@@ -753,18 +753,18 @@ namespace valrarex.View
         /// <summary>
         /// 事件触发方法-主动触发脚本1
         /// </summary>
-        public void WebDownLoadEH_Run(object obj, LoadEventArgs e)
+        public void WebDownLoadEH_Run(object sender, LoadEventArgs e)
         {
             // Raises the event directly on the caller's thread.
-            this.WebDownLoadEH(obj, e);
+            this.WebDownLoadEH(sender, e);
         }
 
         /// <summary>
         /// 事件触发方法-主动触发脚本2
         /// </summary>
-        public void ProgramUpLoadEH_Run(object obj, LoadEventArgs e)
+        public void ProgramUpLoadEH_Run(object sender, LoadEventArgs e)
         {
-            this.ProgramUpLoadEH(obj, e);
+            this.ProgramUpLoadEH(sender, e);
         }
     }
 
