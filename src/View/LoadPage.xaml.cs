@@ -222,8 +222,7 @@ namespace valrarex.View
                     {
                         // An ended thread is reported once through the state callback, then the
                         // slot is cleared so it can take a new task in the same pass.
-                        Load_File_Model lf = UpLoadRun_List[i];
-                        LoadPage_LoadQueEvent(lf);
+                        LoadPage_LoadQueEvent(UpLoadRun_List[i]);
                         UpLoadRun_List[i] = null;
                     }
 
@@ -321,7 +320,7 @@ namespace valrarex.View
             ListBoxItem lbi = sender as ListBoxItem;
             // Each Uid picks a tab by index. The numbers must follow the TabItem order in both
             // TabControls in the XAML.
-            switch (lbi.Uid.ToString())
+            switch (lbi.Uid)
             {
                 case "正在上传":
                     LoadTop.SelectedIndex = 0;
@@ -551,8 +550,7 @@ namespace valrarex.View
             {
                 if (runSlots[i] != null)
                 {
-                    Load_File_Model lf0 = runSlots[i];
-                    lf0.State = "取消";
+                    runSlots[i].State = "取消";
                 }
             }
 
