@@ -44,7 +44,7 @@ namespace valrarex.Controls
 
     /// <summary>
     /// 错误信息
-    /// Synchronized, since transfer threads and hashing workers enqueue while Ex dequeues.
+    /// Synchronized, since transfer threads and hashing workers enqueue while WriteErrorLog dequeues.
     /// </summary>
     public static Queue StrQue = Queue.Synchronized(new Queue());
     /// <summary>
@@ -1976,16 +1976,16 @@ namespace valrarex.Controls
     /// <summary>
     /// 记录错误原因
     /// </summary>
-    /// <param name="str"></param>
-    public static void ErrorDoc(string str)
+    /// <param name="message"></param>
+    public static void ErrorDoc(string message)
     {
-      // Errors are only queued here. Ex writes them to the log file, one entry per call.
-      StrQue.Enqueue(str);
+      // Errors are only queued here. WriteErrorLog writes them to the log file, one entry per call.
+      StrQue.Enqueue(message);
     }
     /// <summary>
     /// 记录功能
     /// </summary>
-    public static void Ex()
+    public static void WriteErrorLog()
     {
       //创建文件
       if (StrQue.Count > 0)

@@ -305,7 +305,7 @@ namespace valrarex.View
             }
 
             // 显示下载的速度
-            LoadPageControl.Ex();
+            LoadPageControl.WriteErrorLog();
 
             // The timer restarts only when the pass reaches this point.
             WorkTimer.Start();
