@@ -340,26 +340,26 @@ namespace valrarex.Controls
     public static void SetLocalPath(Load_File_Model LFM)
     {
       string[] FileArray = LFM.File_Name.Split('.');
-      string LPath = "";
-      string LEnd = "";
+      string stem = "";
+      string extension = "";
       if (FileArray.Length > 1)
       {
         // The extension is taken from File_Name but cut from Local_Address. This assumes both end
         // in the same extension.
-        LPath = LFM.Local_Address.Remove(LFM.Local_Address.Length - FileArray[FileArray.Length - 1].Length - 1);
-        LEnd = FileArray[FileArray.Length - 1];
+        stem = LFM.Local_Address.Remove(LFM.Local_Address.Length - FileArray[FileArray.Length - 1].Length - 1);
+        extension = FileArray[FileArray.Length - 1];
       }
       else
       {
-        LPath = LFM.Local_Address;
+        stem = LFM.Local_Address;
       }
-      string path = LPath + "." + LEnd;
+      string path = stem + "." + extension;
       int VersionNumber = 1;
       // Both the final name and its .REC partial are checked, so a running download is never
       // overwritten. If "a.txt" exists, the name tried next is "a(1).txt".
       while (System.IO.File.Exists(path) || System.IO.File.Exists(path + ".REC"))
       {
-        path = LPath + "(" + VersionNumber + ")." + LEnd;
+        path = stem + "(" + VersionNumber + ")." + extension;
         VersionNumber++;
       }
 
