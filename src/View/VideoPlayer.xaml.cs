@@ -22,7 +22,7 @@ namespace valrarex.View
     {
         /// <summary>
         /// Window bounds saved on entering full screen and put back on leaving it. They only hold
-        /// meaningful values while i is 1.
+        /// meaningful values while fullScreen is 1.
         /// </summary>
         double width;
         double hight;
@@ -30,9 +30,10 @@ namespace valrarex.View
         double top;
 
         /// <summary>
-        /// tim1 polls once a second until playback has started, then stops and hands over to timer.
+        /// startTimer polls once a second until playback has started, then stops and hands over to
+        /// progressTimer.
         /// </summary>
-        System.Windows.Threading.DispatcherTimer tim1 = new System.Windows.Threading.DispatcherTimer();
+        System.Windows.Threading.DispatcherTimer startTimer = new System.Windows.Threading.DispatcherTimer();
         string url = "";
         /// <summary>
         /// When no owner is passed, the application's main window becomes the owner, so CenterOwner
@@ -49,9 +50,9 @@ namespace valrarex.View
             this.url = url;
             InitializeComponent();
 
-            tim1.Interval = TimeSpan.FromSeconds(1);//间隔1秒
-            tim1.Tick += new EventHandler(Tim1_Tick);//绑定函数
-            tim1.Start();
+            startTimer.Interval = TimeSpan.FromSeconds(1);//间隔1秒
+            startTimer.Tick += new EventHandler(StartTimer_Tick);//绑定函数
+            startTimer.Start();
 
             // The directory handler is attached before EndInit, so the libVlc location is known
             // when the player is initialised.
@@ -69,23 +70,23 @@ namespace valrarex.View
 
         }
         /// <summary>
-        /// i is the full-screen flag: 0 for the normal window, 1 for full screen. volumValue keeps
-        /// the volume from before muting.
+        /// fullScreen is the full-screen flag: 0 for the normal window, 1 for full screen.
+        /// volumValue keeps the volume from before muting.
         /// </summary>
-        private int i = 0;
+        private int fullScreen = 0;
         private int volumValue = 0;
-        private DispatcherTimer timer = null;//播放进度时间控件
+        private DispatcherTimer progressTimer = null;//播放进度时间控件
 
         /// <summary>
-        /// One-time setup once IsPlaying turns true and the media length is known. tim1 is stopped
-        /// first, so this block runs only once. It sets the slider range, starts the progress
-        /// timer, writes the total duration and sets the volume to 50.
+        /// One-time setup once IsPlaying turns true and the media length is known. startTimer is
+        /// stopped first, so this block runs only once. It sets the slider range, starts the
+        /// progress timer, writes the total duration and sets the volume to 50.
         /// </summary>
-        private void Tim1_Tick(object sender, EventArgs e)
+        private void StartTimer_Tick(object sender, EventArgs e)
         {
             if (myControl.MediaPlayer.IsPlaying && myControl.MediaPlayer.Length > 0)
             {
-                tim1.Stop();
+                startTimer.Stop();
                 //播放进度条
                 try
                 {
@@ -97,10 +98,10 @@ namespace valrarex.View
                 {
                 }
 
-                timer = new DispatcherTimer();//播放进度时间控件
-                timer.Interval = TimeSpan.FromSeconds(1);//时间间隔为1s
-                timer.Tick += timer_tick;//委托调用
-                timer.Start();
+                progressTimer = new DispatcherTimer();//播放进度时间控件
+                progressTimer.Interval = TimeSpan.FromSeconds(1);//时间间隔为1s
+                progressTimer.Tick += ProgressTimer_Tick;//委托调用
+                progressTimer.Start();
 
                 //总时长
                 long time = 0;
@@ -126,8 +127,8 @@ namespace valrarex.View
 
                 try
                 {
-                    // The elapsed part starts at zero; timer_tick later replaces only the text
-                    // before '/'.
+                    // The elapsed part starts at zero; ProgressTimer_Tick later replaces only the
+                    // text before '/'.
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => TimeLab.Content = "00:00:00/" + hour + ":" + minute + ":" + secoud));
 
                     // The player volume is taken from the slider, so both start at 50 on the 0–100
@@ -142,7 +143,7 @@ namespace valrarex.View
             }
         }
 
-        private void timer_tick(object sender, EventArgs e)
+        private void ProgressTimer_Tick(object sender, EventArgs e)
         {
 
             PreView_V.Value = myControl.MediaPlayer.Time;
@@ -152,7 +153,7 @@ namespace valrarex.View
             string minute = (time % 3600 / 60) > 9 ? (time % 3600 / 60) + "" : "0" + (time % 3600 / 60);
             string secoud = (time % 3600 % 60) > 9 ? (time % 3600 % 60) + "" : "0" + (time % 3600 % 60);
 
-            // Keeps the total after '/' that Tim1_Tick wrote, which relies on TimeLab always
+            // Keeps the total after '/' that StartTimer_Tick wrote, which relies on TimeLab always
             // holding one '/'.
             TimeLab.Content = hour + ":" + minute + ":" + secoud + "/" + TimeLab.Content.ToString().Split('/')[1];
 
@@ -195,7 +196,7 @@ namespace valrarex.View
             // Full screen is done by sizing the window to the primary screen at 0,0, not through
             // WindowState. The rendered bounds are saved first so the else branch can restore
             // them. Border_MouseLeftButtonDown repeats this code, so keep both in step.
-            if (i == 0)
+            if (fullScreen == 0)
             {
                 //如果是正常窗口，则转为全屏
 
@@ -212,7 +213,7 @@ namespace valrarex.View
                 Top = 0;
                 this.Width = System.Windows.SystemParameters.PrimaryScreenWidth;
                 this.Height = System.Windows.SystemParameters.PrimaryScreenHeight;
-                i = 1;
+                fullScreen = 1;
             }
             else
             {
@@ -226,7 +227,7 @@ namespace valrarex.View
                 Top = top;
                 this.Width = width;
                 this.Height = hight;
-                i = 0;
+                fullScreen = 0;
             }
         }
         /// <summary>
@@ -278,7 +279,7 @@ namespace valrarex.View
             // A double click toggles full screen; a single click drags the window.
             if (e.ClickCount == 2)
             {//双击全屏还原
-                if (i == 0)
+                if (fullScreen == 0)
                 {
                     //如果是正常窗口，则转为全屏
 
@@ -295,7 +296,7 @@ namespace valrarex.View
                     Top = 0;
                     this.Width = System.Windows.SystemParameters.PrimaryScreenWidth;
                     this.Height = System.Windows.SystemParameters.PrimaryScreenHeight;
-                    i = 1;
+                    fullScreen = 1;
                 }
                 else
                 {
@@ -309,7 +310,7 @@ namespace valrarex.View
                     Top = top;
                     this.Width = width;
                     this.Height = hight;
-                    i = 0;
+                    fullScreen = 0;
                 }
 
 
@@ -410,8 +411,8 @@ namespace valrarex.View
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Both timers stop with the player, so neither ticks on the closed window.
-            tim1.Stop();
-            timer?.Stop();
+            startTimer.Stop();
+            progressTimer?.Stop();
             this.myControl.MediaPlayer.Stop();
         }
     }
