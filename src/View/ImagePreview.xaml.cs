@@ -64,7 +64,7 @@ namespace valrarex.View
 
         private int _index = 0;
 
-        private int i = 0;
+        private int fillsWorkArea = 0;
         private double width;
         private double hight;
         private double left;
@@ -120,9 +120,10 @@ namespace valrarex.View
         {
             if (e.ClickCount == 2)
             {
-                // i is 0 while the window has its own bounds and 1 while it fills the work area.
-                // The bounds are saved before filling so the second double-click can restore them.
-                if (i == 0)
+                // fillsWorkArea is 0 while the window has its own bounds and 1 while it fills the
+                // work area. The bounds are saved before filling so the second double-click can
+                // restore them.
+                if (fillsWorkArea == 0)
                 {
                     width = this.ActualWidth;
                     hight = this.ActualHeight;
@@ -134,7 +135,7 @@ namespace valrarex.View
                     this.Top = rect.Top;
                     this.Width = rect.Width;
                     this.Height = rect.Height;
-                    i = 1;
+                    fillsWorkArea = 1;
                 }
                 else
                 {
@@ -142,13 +143,13 @@ namespace valrarex.View
                     this.Top = top;
                     this.Width = width;
                     this.Height = hight;
-                    i = 0;
+                    fillsWorkArea = 0;
                 }
             }
             else
             {
                 // Dragging is allowed only while the window is not filling the work area.
-                if (i != 1)
+                if (fillsWorkArea != 1)
                 {
                     this.DragMove();
                 }
@@ -161,12 +162,12 @@ namespace valrarex.View
         }
 
         /// <summary>
-        /// This is the same toggle as the double-click, and it shares i and the saved bounds with
-        /// it. The two must stay in step.
+        /// This is the same toggle as the double-click, and it shares fillsWorkArea and the saved
+        /// bounds with it. The two must stay in step.
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            if (i == 0)
+            if (fillsWorkArea == 0)
             {
                 width = this.ActualWidth;
                 hight = this.ActualHeight;
@@ -177,7 +178,7 @@ namespace valrarex.View
                 this.Top = rect.Top;
                 this.Width = rect.Width;
                 this.Height = rect.Height;
-                i = 1;
+                fillsWorkArea = 1;
             }
             else
             {
@@ -185,7 +186,7 @@ namespace valrarex.View
                 this.Top = top;
                 this.Width = width;
                 this.Height = hight;
-                i = 0;
+                fillsWorkArea = 0;
             }
         }
 
