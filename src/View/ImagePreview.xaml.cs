@@ -71,7 +71,7 @@ namespace valrarex.View
         private double top;
 
         //分享按钮隐藏
-        private System.Timers.Timer T = new System.Timers.Timer(3000) { AutoReset = false };
+        private System.Timers.Timer hideSharesTimer = new System.Timers.Timer(3000) { AutoReset = false };
 
         //分享按钮是否在其中
         private bool sharesIn = false;
@@ -95,7 +95,7 @@ namespace valrarex.View
             this.index = index;
             this.DataContext = FIM;
             DetailsGrid.DataContext = IPD;
-            T.Elapsed += T_Elapsed;
+            hideSharesTimer.Elapsed += HideSharesTimer_Elapsed;
             // Each button's icon is a path geometry parsed from a resource string and bound by the
             // IconButton template through BtnImgPath.
             ImgDownLoad.DataContext = new BtnImage(System.Windows.Media.Geometry.Parse(Properties.Resources.ImagePre_下载));
@@ -320,11 +320,11 @@ namespace valrarex.View
         {
             if (sharesIn)
             {
-                T.Stop();
+                hideSharesTimer.Stop();
             }
             else
             {
-                T.Start();
+                hideSharesTimer.Start();
             }
         }
 
@@ -339,7 +339,7 @@ namespace valrarex.View
         }
 
         //计时中，计时结束关闭分享窗口
-        private void T_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void HideSharesTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Elapsed runs on a thread-pool thread, so the panel is collapsed through the
             // dispatcher. Exceptions from that call are ignored.
@@ -367,10 +367,10 @@ namespace valrarex.View
         //上一张
         private void Button_Click_7(object sender, RoutedEventArgs e)
         {
-            bool r = true;
+            bool indexUnchanged = true;
             if (index > 0)
             {
-                r = false;
+                indexUnchanged = false;
                 index--;
                 // CancelAsync only sets a flag. If the previous run is still busy, RunWorkerAsync
                 // throws and the catch returns with the index already moved;
@@ -388,9 +388,9 @@ namespace valrarex.View
                     return;
                 }
             }
-            // r stays true only when the index could not move, so the first-picture message
-            // appears only at the start of the list.
-            if (r)
+            // indexUnchanged stays true only when the index could not move, so the first-picture
+            // message appears only at the start of the list.
+            if (indexUnchanged)
             {
                 if (index == 0)
                 {
@@ -402,10 +402,10 @@ namespace valrarex.View
         //下一张
         private void Button_Click_8(object sender, RoutedEventArgs e)
         {
-            bool r = true;
+            bool indexUnchanged = true;
             if (index < FIMS.Count - 1)
             {
-                r = false;
+                indexUnchanged = false;
                 index++;
                 if (bgMeet.IsBusy)
                 {
@@ -421,7 +421,7 @@ namespace valrarex.View
                 }
             }
             // The last-picture message appears only when the index could not move forward.
-            if (r)
+            if (indexUnchanged)
             {
                 if (index == FIMS.Count - 1)
                 {
@@ -684,7 +684,7 @@ namespace valrarex.View
         {
             // Releases the share panel's hide timer and clears the main page's reference to this
             // viewer.
-            T.Dispose();
+            hideSharesTimer.Dispose();
             MainWindow.MP.imp = null;
         }
     }
