@@ -199,8 +199,8 @@ namespace valrarex.View
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
             //打开资源管理器获取路径
-            FolderBrowserDialog path = new FolderBrowserDialog();
-            DialogResult result = path.ShowDialog();
+            FolderBrowserDialog dialog = new FolderBrowserDialog();
+            DialogResult result = dialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                 if (!WindowAPIServe.PingIp())
@@ -208,19 +208,19 @@ namespace valrarex.View
                     System.Windows.MessageBox.Show("网络链接出错");
                     return;
                 }
-                string ss = path.SelectedPath;
+                string folder = dialog.SelectedPath;
                 List<File_Info_Model> li = new List<File_Info_Model>();
                 li.Add(FIM);
                 // Local_Address is set on FIM before the download is queued, using the chosen
                 // folder and the file name.
-                FIM.Local_Address = ss + "\\" + FIM.File_Name;
+                FIM.Local_Address = folder + "\\" + FIM.File_Name;
                 // For a share from another user, a share download URL is requested first. Only its
                 // status is checked here before the file is queued.
                 if (SM != null && SM.IsForMeShare)//他人加密分享的文件下载
                 {
-                    List<string> IDL = new List<string>();
-                    IDL.Add(li[0].File_ID);
-                    ServeRespone sr = LoadPageControl.Get_Share_Down_Load_Url(SM.Share_Number, SM.share_constraint, IDL);
+                    List<string> fileIds = new List<string>();
+                    fileIds.Add(li[0].File_ID);
+                    ServeRespone sr = LoadPageControl.Get_Share_Down_Load_Url(SM.Share_Number, SM.share_constraint, fileIds);
                     if (sr.Status_Code != "200")
                     {
                         valrarex.Serves.ServeCloud.ExceptionMessage(sr, this);
@@ -230,7 +230,7 @@ namespace valrarex.View
                 }
                 else
                 {
-                    valrarex.Controls.MainPageControl.DownLoad(li, ss, FIM.Disk_Type);
+                    valrarex.Controls.MainPageControl.DownLoad(li, folder, FIM.Disk_Type);
                 }
             }
         }
