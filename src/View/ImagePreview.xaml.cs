@@ -516,21 +516,19 @@ namespace valrarex.View
                 FIM.PreViewUrl = FIMS[index].PreViewUrl;
                 if (FIM.PreViewUrl == null)
                 {
-                    File_Info_Model fim = new File_Info_Model();
-                    // fimss holds FIM itself, not a copy. The URL request is made for the file
+                    // The list holds FIM itself, not a copy. The URL request is made for the file
                     // currently shown.
-                    fim = FIM;
-                    List<File_Info_Model> fimss = new List<File_Info_Model>();
-                    fimss.Add(fim);
-                    ServeRespone sss = ServeCloud.GetDownLoad_Url(fimss);
-                    if (sss.Status_Code != "200")
+                    List<File_Info_Model> urlFiles = new List<File_Info_Model>();
+                    urlFiles.Add(FIM);
+                    ServeRespone urlResponse = ServeCloud.GetDownLoad_Url(urlFiles);
+                    if (urlResponse.Status_Code != "200")
                     {
                         // Status 410 or 4104 drops the item from FIMS and runs the loop again. The
                         // next item has shifted into this index, or the index is pulled back to
                         // the new last item. Example: with 3 items at index 2, the list drops to 2
                         // items and index becomes 1. When no item is left, the viewer closes, as
                         // it does after deleting the only picture.
-                        if (sss.Status_Code == "410" || sss.Status_Code == "4104")
+                        if (urlResponse.Status_Code == "410" || urlResponse.Status_Code == "4104")
                         {
                             FIMS.RemoveAt(index);
                             if (FIMS.Count == 0)
@@ -544,12 +542,12 @@ namespace valrarex.View
                             }
                             continue;
                         }
-                        valrarex.Serves.ServeCloud.ExceptionMessage(sss, this);
+                        valrarex.Serves.ServeCloud.ExceptionMessage(urlResponse, this);
                         return;
                     }
                     // The entity is a dictionary keyed by File_ID, and its value for this file is
                     // the preview URL.
-                    FIM.PreViewUrl = ((Dictionary<string, object>)sss.Entity)[FIM.File_ID].ToString();
+                    FIM.PreViewUrl = ((Dictionary<string, object>)urlResponse.Entity)[FIM.File_ID].ToString();
                 }
 
                 ServeRespone sr = null;
@@ -579,14 +577,14 @@ namespace valrarex.View
                         // Example: "/a/b" gives "b". An empty or root path gives an empty last
                         // segment, so the disk's root label is used instead.
                         string[] path = dic["parent_path_name"].ToString().Split('/');
-                        string ss = path[path.Length - 1];
-                        if (ss == "")
+                        string folderName = path[path.Length - 1];
+                        if (folderName == "")
                         {
                             this.IPD.ParentFolder = dic["disk_type"].ToString() == "backup" ? "备份文件夹" : "我的云盘";
                         }
                         else
                         {
-                            this.IPD.ParentFolder = ss;
+                            this.IPD.ParentFolder = folderName;
                         }
                         // The full path is the root label followed by parent_path_name unchanged.
                         // Example: a normal disk with "/a/b" gives the root label plus "/a/b".
@@ -632,11 +630,11 @@ namespace valrarex.View
                     }
                     res.Close();
                 }
-                catch (Exception ss)
+                catch (Exception ex)
                 {
                     // A timeout is told apart from other failures by the WebException status, which
                     // does not depend on the system language.
-                    if ((ss as WebException)?.Status == WebExceptionStatus.Timeout)
+                    if ((ex as WebException)?.Status == WebExceptionStatus.Timeout)
                     {
                         this.Dispatcher.Invoke(new Action(() => loading.Visibility = Visibility.Collapsed));
                         this.Dispatcher.Invoke(new Action(() => new MyMessageBox(null, "访问超时！", this).Show()));
