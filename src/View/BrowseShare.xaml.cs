@@ -137,12 +137,12 @@ namespace valrarex.View
         }
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            bool state = true;
+            bool copyFailed = true;
             try
             {
                 Clipboard.SetText(Share_Url_1.Text);
-                state = Clipboard.GetText() != Share_Url_1.Text;
-                if (!state)
+                copyFailed = Clipboard.GetText() != Share_Url_1.Text;
+                if (!copyFailed)
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接成功";
@@ -159,7 +159,7 @@ namespace valrarex.View
             }
             catch (Exception)
             {
-                if (!state)
+                if (!copyFailed)
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接成功";
@@ -196,12 +196,12 @@ namespace valrarex.View
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
-            bool state = true;
+            bool copyFailed = true;
             try
             {
                 Clipboard.SetText(Password_1.Text);
-                state = Clipboard.GetText() != Password_1.Text;
-                if (!state)
+                copyFailed = Clipboard.GetText() != Password_1.Text;
+                if (!copyFailed)
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码成功";
@@ -218,7 +218,7 @@ namespace valrarex.View
             }
             catch (Exception)
             {
-                if (!state)
+                if (!copyFailed)
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码成功";
