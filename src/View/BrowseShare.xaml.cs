@@ -36,8 +36,8 @@ namespace valrarex.View
         List<ADModel> Number_List = new List<ADModel>() { new ADModel(null, "返回上一级", Visibility.Visible) };
         ShareModel SPM=null;
         List<File_Info_Model> Locks = new List<Models.File_Info_Model>();
-        Timer T = new Timer(1500);
-        Timer T2 = new Timer(1500);
+        Timer copyUrlTimer = new Timer(1500);
+        Timer copyPasswordTimer = new Timer(1500);
         public BrowseShare(ShareModel SPM)
         {
             this.SPM = SPM;
@@ -146,15 +146,15 @@ namespace valrarex.View
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接成功";
-                    T.Elapsed += T_Elapsed;
-                    T.Start();
+                    copyUrlTimer.Elapsed += CopyUrlTimer_Elapsed;
+                    copyUrlTimer.Start();
                 }
                 else
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接失败";
-                    T.Elapsed += T_Elapsed;
-                    T.Start();
+                    copyUrlTimer.Elapsed += CopyUrlTimer_Elapsed;
+                    copyUrlTimer.Start();
                 }
             }
             catch (Exception)
@@ -163,15 +163,15 @@ namespace valrarex.View
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接成功";
-                    T.Elapsed += T_Elapsed;
-                    T.Start();
+                    copyUrlTimer.Elapsed += CopyUrlTimer_Elapsed;
+                    copyUrlTimer.Start();
                 }
                 else
                 {
                     CopyUrl.IsOpen = true;
                     CopyUrlTB.Text = "复制链接失败";
-                    T.Elapsed += T_Elapsed;
-                    T.Start();
+                    copyUrlTimer.Elapsed += CopyUrlTimer_Elapsed;
+                    copyUrlTimer.Start();
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace valrarex.View
         /// the dispatcher. The timer is stopped so the tooltip closes once per copy, and the handler
         /// is unhooked because each copy hooks it again.
         /// </summary>
-        private void T_Elapsed(object sender, ElapsedEventArgs e)
+        private void CopyUrlTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
@@ -190,8 +190,8 @@ namespace valrarex.View
             catch (Exception)
             {
             }
-            T.Stop();
-            T.Elapsed -= T_Elapsed;
+            copyUrlTimer.Stop();
+            copyUrlTimer.Elapsed -= CopyUrlTimer_Elapsed;
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
@@ -205,15 +205,15 @@ namespace valrarex.View
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码成功";
-                    T2.Elapsed += T2_Elapsed;
-                    T2.Start();
+                    copyPasswordTimer.Elapsed += CopyPasswordTimer_Elapsed;
+                    copyPasswordTimer.Start();
                 }
                 else
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码失败";
-                    T2.Elapsed += T2_Elapsed;
-                    T2.Start();
+                    copyPasswordTimer.Elapsed += CopyPasswordTimer_Elapsed;
+                    copyPasswordTimer.Start();
                 }
             }
             catch (Exception)
@@ -222,19 +222,19 @@ namespace valrarex.View
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码成功";
-                    T2.Elapsed += T2_Elapsed;
-                    T2.Start();
+                    copyPasswordTimer.Elapsed += CopyPasswordTimer_Elapsed;
+                    copyPasswordTimer.Start();
                 }
                 else
                 {
                     CopyPassWord.IsOpen = true;
                     CPWTB.Text = "复制密码失败";
-                    T2.Elapsed += T2_Elapsed;
-                    T2.Start();
+                    copyPasswordTimer.Elapsed += CopyPasswordTimer_Elapsed;
+                    copyPasswordTimer.Start();
                 }
             }
         }
-        private void T2_Elapsed(object sender, ElapsedEventArgs e)
+        private void CopyPasswordTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
@@ -243,8 +243,8 @@ namespace valrarex.View
             catch (Exception)
             {
             }
-            T2.Stop();
-            T2.Elapsed -= T2_Elapsed;
+            copyPasswordTimer.Stop();
+            copyPasswordTimer.Elapsed -= CopyPasswordTimer_Elapsed;
         }
 
         /// <summary>
