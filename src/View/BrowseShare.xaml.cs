@@ -862,10 +862,9 @@ namespace valrarex.View
                 ServeRespone SR = ServeCloud.Get_SFI_FM(SPM.Share_Number, temp.File_ID, true, SPM.share_constraint, temp.Local_Address);
                 if (SR.Status_Code == "200")
                 {
-                    List<File_Info_Model> File_Down_List2 = SR.Entity as List<File_Info_Model>;
-                    List<File_Info_Model> File_Down_List1 = new List<File_Info_Model>();
-                    List<File_Info_Model> File_Down_List3 = new List<File_Info_Model>();
-                    foreach (var temp1 in File_Down_List2)
+                    List<File_Info_Model> children = SR.Entity as List<File_Info_Model>;
+                    List<File_Info_Model> childFiles = new List<File_Info_Model>();
+                    foreach (var temp1 in children)
                     {
                         // Child paths are checked against the possibly renamed folder, so no
                         // returned entry is written outside it.
@@ -881,13 +880,13 @@ namespace valrarex.View
                         }
                         else
                         {
-                            File_Down_List1.Add(temp1);
+                            childFiles.Add(temp1);
                         }
                     }
-                    if (File_Down_List1.Count != 0)
+                    if (childFiles.Count != 0)
                     {
                             List<string> temps = new List<string>();
-                            foreach (File_Info_Model tempFIM in File_Down_List1)
+                            foreach (File_Info_Model tempFIM in childFiles)
                             {
                                 temps.Add(tempFIM.File_ID);
                             }
@@ -897,7 +896,7 @@ namespace valrarex.View
                                 ServeCloud.ExceptionMessage(KVL, this);
                                 continue;
                             }
-                            LoadPageControl.Get_Down_Load_List(File_Down_List1, SPM);
+                            LoadPageControl.Get_Down_Load_List(childFiles, SPM);
                     }
                     else
                     {
@@ -913,16 +912,16 @@ namespace valrarex.View
                         LF.Local_Address = temp.Local_Address;
                         LF.State = "完成";
                         LF.Progress_Type = "Down_Load";
-                        string Temp = LF.Local_Address;
+                        string folderPath = LF.Local_Address;
                         i = 0;
                         // This suffix uses full-width parentheses, unlike the ASCII "(1)" used
                         // when the folder name was first chosen.
-                        while (Directory.Exists(Temp))
+                        while (Directory.Exists(folderPath))
                         {
                             i++;
-                            Temp = LF.Local_Address + "（" + i + "）";
+                            folderPath = LF.Local_Address + "（" + i + "）";
                         }
-                        LF.Local_Address = Temp;
+                        LF.Local_Address = folderPath;
                         Directory.CreateDirectory(LF.Local_Address);
 
                         LoadPageControl.LoadDataBase("添加", new List<Load_File_Model>() { LF });
