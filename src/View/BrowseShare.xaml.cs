@@ -605,11 +605,11 @@ namespace valrarex.View
                     }
                     try
                     {
-                        var swa = ServeCloud.GetSharePreview(sfi, SPM);
+                        var preview = ServeCloud.GetSharePreview(sfi, SPM);
 
-                        if (swa.IsPreView)
+                        if (preview.IsPreView)
                         {
-                            if (swa.Status_code == "200")
+                            if (preview.Status_code == "200")
                             {
                                 #region 图片 视频 音频 办公 其他
                                 if (sfi.Type == "image")
@@ -625,10 +625,10 @@ namespace valrarex.View
                                             IMGs.Add(temp);
                                         }
                                     }
-                                    var KVL = ServeCloud.GetShareDown(IMGs, SPM);
-                                    if (KVL.Status_Code != "200")
+                                    var urlResponse = ServeCloud.GetShareDown(IMGs, SPM);
+                                    if (urlResponse.Status_Code != "200")
                                     {
-                                        ServeCloud.ExceptionMessage(KVL, this);
+                                        ServeCloud.ExceptionMessage(urlResponse, this);
                                         return;
                                     }
                                     foreach (var img in IMGs)
@@ -636,7 +636,7 @@ namespace valrarex.View
                                         // The response must hold an entry for each image's
                                         // File_ID. A missing key throws and lands in the "file not
                                         // found" message.
-                                        img.PreViewUrl = (KVL.Entity as Dictionary<string, object>)[img.File_ID].ToString();
+                                        img.PreViewUrl = (urlResponse.Entity as Dictionary<string, object>)[img.File_ID].ToString();
                                     }
                                     imp = new ImagePreview(IMGs, sfi.ThisIndex(IMGs), this, SPM);
                                     imp.Show();
@@ -650,7 +650,7 @@ namespace valrarex.View
                                         switch (sfi.Transcode_Status)
                                         {
                                             case "none"://普通视频
-                                                vmp = new VideoPlayer(swa.Url, this);
+                                                vmp = new VideoPlayer(preview.Url, this);
                                                 vmp.Show();
                                                 break;
                                             case "wait":
@@ -671,14 +671,14 @@ namespace valrarex.View
                                                 MessageBox.Show("视频正在转码，请稍等");
                                                 break;
                                             case "success":
-                                                vmp = new VideoPlayer(swa.Url, this);
+                                                vmp = new VideoPlayer(preview.Url, this);
                                                 vmp.Show();
                                                 break;
                                             case "fail":
                                                 MessageBox.Show("转码失败，无法播放");
                                                 break;
                                             case "notran":
-                                                vmp = new VideoPlayer(swa.Url, this);
+                                                vmp = new VideoPlayer(preview.Url, this);
                                                 vmp.Show();
                                                 break;
 
@@ -688,21 +688,21 @@ namespace valrarex.View
                                     }
                                     else
                                     {
-                                        vmp = new VideoPlayer(swa.Url, this);
+                                        vmp = new VideoPlayer(preview.Url, this);
                                         vmp.Show();
                                     }
                                 }
                                 else if (sfi.Type == "document" || sfi.Type == "other")
                                 {
-                                    Process.Start(swa.Url);
+                                    Process.Start(preview.Url);
                                 }
                                 #endregion
                             }
                             else
                             {
                                 ServeRespone serve = new ServeRespone();
-                                serve.Status_Code = swa.Status_code;
-                                serve.Message = swa.Message;
+                                serve.Status_Code = preview.Status_code;
+                                serve.Message = preview.Message;
                                 ServeCloud.ExceptionMessage(serve, this);
                             }
                         }
@@ -827,10 +827,10 @@ namespace valrarex.View
             {
                 temps.Add(temp.File_ID);
             }
-            var KVL = LoadPageControl.Get_Share_Down_Load_Url(SPM.Share_Number, SPM.share_constraint, temps);
-            if (KVL.Status_Code != "200")
+            var urlResponse = LoadPageControl.Get_Share_Down_Load_Url(SPM.Share_Number, SPM.share_constraint, temps);
+            if (urlResponse.Status_Code != "200")
             {
-                ServeCloud.ExceptionMessage(KVL, this);
+                ServeCloud.ExceptionMessage(urlResponse, this);
                 return;
             }
             LoadPageControl.Get_Down_Load_List(File_Down_List, SPM);
@@ -890,10 +890,10 @@ namespace valrarex.View
                             {
                                 temps.Add(tempFIM.File_ID);
                             }
-                            var KVL = LoadPageControl.Get_Share_Down_Load_Url(SPM.Share_Number, SPM.share_constraint, temps);
-                            if (KVL.Status_Code != "200")
+                            var urlResponse = LoadPageControl.Get_Share_Down_Load_Url(SPM.Share_Number, SPM.share_constraint, temps);
+                            if (urlResponse.Status_Code != "200")
                             {
-                                ServeCloud.ExceptionMessage(KVL, this);
+                                ServeCloud.ExceptionMessage(urlResponse, this);
                                 continue;
                             }
                             LoadPageControl.Get_Down_Load_List(childFiles, SPM);
