@@ -93,38 +93,37 @@ namespace valrarex.View
         /// </summary>
         public void shareInfo()
         {
-            ServeRespone Sres = null;
-            Sres = ServeCloud.GetShareInfo(SPM.Share_Number);
+            ServeRespone Sres = ServeCloud.GetShareInfo(SPM.Share_Number);
             if (Sres.Status_Code != "200")
             {
                 ServeCloud.ExceptionMessage(Sres, this);
             }
             else
             {
-                Dictionary<string, Object> d = Sres.Entity as Dictionary<string, Object>;
+                Dictionary<string, Object> entity = Sres.Entity as Dictionary<string, Object>;
                 if (SPM.Share_Type == "user")
                 {
-                    ArrayList uls = d["share_sharers"] as ArrayList;
-                    foreach (Dictionary<string, Object> i in uls)
+                    ArrayList sharers = entity["share_sharers"] as ArrayList;
+                    foreach (Dictionary<string, Object> sharer in sharers)
                     {
-                        UserModel ss = new UserModel();
-                        ss.Name = i["sharer_name"].ToString();
-                        ss.User_Number = i["sharer_number"].ToString();
-                        if (i.ContainsKey("sharer_avatar"))
+                        UserModel user = new UserModel();
+                        user.Name = sharer["sharer_name"].ToString();
+                        user.User_Number = sharer["sharer_number"].ToString();
+                        if (sharer.ContainsKey("sharer_avatar"))
                         {
-                            ss.Avatar = i["sharer_avatar"].ToString();
+                            user.Avatar = sharer["sharer_avatar"].ToString();
                         }
-                        ShareUMList.Add(ss);
+                        ShareUMList.Add(user);
                     }
                 }
                 else if (SPM.Share_Type == "group")
                 {
-                    ArrayList gls = d["share_sharers"] as ArrayList;
-                    foreach (Dictionary<string, Object> i in gls)
+                    ArrayList sharers = entity["share_sharers"] as ArrayList;
+                    foreach (Dictionary<string, Object> sharer in sharers)
                     {
                         GroupModel gr = new GroupModel();
-                        gr.Group_Name = i["sharer_name"].ToString();
-                        gr.Group_Number = i["sharer_number"].ToString();
+                        gr.Group_Name = sharer["sharer_name"].ToString();
+                        gr.Group_Number = sharer["sharer_number"].ToString();
                         gr.IsChecked = true;
                         ShareFor.Add(gr);
                     }
@@ -132,11 +131,11 @@ namespace valrarex.View
                 SPM.share_constraint = new share_constraint();
                 try
                 {
-                    Dictionary<string, Object> sl = d["share_constraint"] as Dictionary<string, Object>;
-                    SPM.share_constraint.ip = sl.ContainsKey("ip") ? (sl["ip"] as ArrayList)?.OfType<string>().ToList() : null;
-                    SPM.share_constraint.host = sl.ContainsKey("host") ? (sl["host"] as ArrayList)?.OfType<string>().ToList() : null;
-                    SPM.Data = sl.ContainsKey("date") ? Convert.ToString(sl["date"]) : null;
-                    SPM.Password = sl.ContainsKey("password") ? sl["password"].ToString() : null;
+                    Dictionary<string, Object> constraint = entity["share_constraint"] as Dictionary<string, Object>;
+                    SPM.share_constraint.ip = constraint.ContainsKey("ip") ? (constraint["ip"] as ArrayList)?.OfType<string>().ToList() : null;
+                    SPM.share_constraint.host = constraint.ContainsKey("host") ? (constraint["host"] as ArrayList)?.OfType<string>().ToList() : null;
+                    SPM.Data = constraint.ContainsKey("date") ? Convert.ToString(constraint["date"]) : null;
+                    SPM.Password = constraint.ContainsKey("password") ? constraint["password"].ToString() : null;
                 }
                 catch(Exception)
                 {
