@@ -273,22 +273,22 @@ namespace valrarex.View
             ServeRespone Pres = ServeCloud.FindUserGroup(null);
             if (Pres.Status_Code == "200")
             {
-                List<GroupModel> u = Pres.Entity as List<GroupModel>;
-                foreach (GroupModel iu in u)
+                List<GroupModel> groups = Pres.Entity as List<GroupModel>;
+                foreach (GroupModel group in groups)
                 {
-                    ShareFor.Add(iu);
+                    ShareFor.Add(group);
                 }
                 if (SPM != null)
                 {
-                    List<GroupModel> sg = new List<GroupModel>();
+                    List<GroupModel> checkedGroups = new List<GroupModel>();
                     foreach (GroupModel i in ShareFor)
                     {
                         if (i.IsChecked)
                         {
-                            sg.Add(i);
+                            checkedGroups.Add(i);
                         }
                     }
-                    foreach (GroupModel i in sg)
+                    foreach (GroupModel i in checkedGroups)
                     {
                         foreach (GroupModel s in ShareFor)
                         {
@@ -321,8 +321,8 @@ namespace valrarex.View
             DependencyObject parent3 =
                 VisualTreeHelper.GetParent(parent2);
             ListBoxItem lti = parent3 as ListBoxItem;
-            UserModel ulsit = lti.DataContext as UserModel;
-            if (ulsit.User_Number == MainWindow.User.User_Number)
+            UserModel user = lti.DataContext as UserModel;
+            if (user.User_Number == MainWindow.User.User_Number)
             {
                 MessageBox.Show("不能给自己创建分享！");
                 return;
@@ -330,12 +330,12 @@ namespace valrarex.View
 
             foreach (var i in ShareUMList)
             {
-                if (i.User_Number == ulsit.User_Number)
+                if (i.User_Number == user.User_Number)
                 {
                     return;
                 }
             }
-            ShareUMList.Add(ulsit);
+            ShareUMList.Add(user);
             NameList.Visibility = Visibility.Collapsed;
         }
         /// <summary>
@@ -359,9 +359,9 @@ namespace valrarex.View
             DependencyObject parent6 =
                 VisualTreeHelper.GetParent(parent5);
             ListViewItem lti = parent6 as ListViewItem;
-            UserModel ulsit = lti.DataContext as UserModel;
+            UserModel user = lti.DataContext as UserModel;
 
-            ShareUMList.Remove(ulsit);
+            ShareUMList.Remove(user);
         }
         /// <summary>
         /// 群组多选框
@@ -476,10 +476,10 @@ namespace valrarex.View
                 {
                     UMList.RemoveAt(UMList.Count - 1);
                 }
-                List<UserModel> u = Pres.Entity as List<UserModel>;
-                if (u.Count != 0)
+                List<UserModel> users = Pres.Entity as List<UserModel>;
+                if (users.Count != 0)
                 {
-                    foreach (var i in u)
+                    foreach (var i in users)
                     {
                         foreach (var iu in ShareUMList)
                         {
@@ -493,10 +493,10 @@ namespace valrarex.View
                 }
                 else
                 {
-                    UserModel ss = new UserModel();
-                    ss.Email = "未搜索到相关结果";
-                    ss.UVis = Visibility.Collapsed;
-                    UMList.Add(ss);
+                    UserModel noResult = new UserModel();
+                    noResult.Email = "未搜索到相关结果";
+                    noResult.UVis = Visibility.Collapsed;
+                    UMList.Add(noResult);
                 }
             }
             else
