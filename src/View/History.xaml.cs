@@ -94,8 +94,8 @@ namespace valrarex.View
                 modelList.Add(model);
                 // The delete is sent to the "backup" store and the entry is removed locally only
                 // after the server returns "200".
-                ServeRespone ss = ServeCloud.Operation("delete", "", "backup", modelList);
-                if (ss.Status_Code == "200")
+                ServeRespone SR = ServeCloud.Operation("delete", "", "backup", modelList);
+                if (SR.Status_Code == "200")
                 {
                     foreach (File_Info_Model m1 in modelList)
                     {
@@ -106,7 +106,7 @@ namespace valrarex.View
                         }
                     }
                 }
-                else { ServeCloud.ExceptionMessage(ss, this); }
+                else { ServeCloud.ExceptionMessage(SR, this); }
             }
         }
 
@@ -168,10 +168,10 @@ namespace valrarex.View
                                         // transcode is done.
                                         if (System.Windows.MessageBox.Show("当前格式不支持播放，是否转码[106]", "提示", MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
                                         {
-                                            ServeRespone sss = ServeCloud.VideoTranstate(model.File_ID);
-                                            if (sss.Status_Code != "200")
+                                            ServeRespone SR = ServeCloud.VideoTranstate(model.File_ID);
+                                            if (SR.Status_Code != "200")
                                             {
-                                                ServeCloud.ExceptionMessage(sss, null);
+                                                ServeCloud.ExceptionMessage(SR, null);
                                             }
                                         }
                                         break;
@@ -222,10 +222,10 @@ namespace valrarex.View
                     {
                         // The preview failure is copied into a ServeRespone so that the shared
                         // error display can be reused.
-                        ServeRespone ss = new ServeRespone();
-                        ss.Status_Code = psm.Status_code;
-                        ss.Message = psm.Message;
-                        ServeCloud.ExceptionMessage(ss,this);
+                        ServeRespone failure = new ServeRespone();
+                        failure.Status_Code = psm.Status_code;
+                        failure.Message = psm.Message;
+                        ServeCloud.ExceptionMessage(failure,this);
                     }
                 }
                 else 
