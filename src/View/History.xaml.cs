@@ -249,39 +249,39 @@ namespace valrarex.View
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
             ContextMenu cm = sender as ContextMenu;
-            File_Info_Model m = HistoryListView.SelectedItem as File_Info_Model;
+            File_Info_Model selected = HistoryListView.SelectedItem as File_Info_Model;
             foreach (File_Info_Model model in HistoryListView.SelectedItems)
             {
                 if (model.IsLock)
                 {
-                    foreach (MenuItem mm in cm.Items)
+                    foreach (MenuItem item in cm.Items)
                     {
-                        if (mm.Name == "删除")
+                        if (item.Name == "删除")
                         {
-                            mm.IsEnabled = true;
+                            item.IsEnabled = true;
                         }
                         else
                         {
-                            mm.IsEnabled = false;
+                            item.IsEnabled = false;
                         }
                     }
                     return;
                 }
             }
-            foreach (MenuItem mm in cm.Items) mm.IsEnabled = true;
-            foreach (MenuItem mm in cm.Items)
+            foreach (MenuItem item in cm.Items) item.IsEnabled = true;
+            foreach (MenuItem item in cm.Items)
             {
-                if (mm.Name == "打开")
+                if (item.Name == "打开")
                 {
-                    mm.IsEnabled = false;
+                    item.IsEnabled = false;
                     // With no selection, open stays disabled.
-                    if (m == null) break;
+                    if (selected == null) break;
                     // Open is enabled only when the entry allows "read" or "play" access.
-                    foreach (string str in m.ReadOrEditOrPlay)
+                    foreach (string access in selected.ReadOrEditOrPlay)
                     {
-                        if (str == "read" || str == "play")
+                        if (access == "read" || access == "play")
                         {
-                            mm.IsEnabled = true;
+                            item.IsEnabled = true;
                             break;
                         }
                     }
