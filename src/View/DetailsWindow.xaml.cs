@@ -9,13 +9,13 @@ namespace valrarex.View
     /// </summary>
     public partial class DetailsWindow : Window
     {
-        public DetailsWindow(ViewModels.DetailsVM DW)
+        public DetailsWindow(ViewModels.DetailsVM detailsVM)
         {
             Owner = Application.Current.MainWindow;
 
             InitializeComponent();
 
-            DataContext = DW;//绑定数据
+            DataContext = detailsVM;//绑定数据
         }
 
         /// <summary>
