@@ -1282,24 +1282,27 @@ namespace valrarex.Controls
         catch (WebException WE)
         {
           HttpWebResponse Errorresponse = (HttpWebResponse)WE.Response;
-          using (Stream Errorstream = Errorresponse.GetResponseStream())
+          if (Errorresponse != null)
           {
-            using (System.IO.StreamReader Errorreader = new StreamReader(Errorstream))
+            using (Stream Errorstream = Errorresponse.GetResponseStream())
             {
-              string Data = Errorreader.ReadToEnd();
-              int StartIndex = Data.IndexOf("<Code>");
-              int EndIndex = Data.IndexOf("</Code>");
-              // The error code is cut from the text between <Code> and </Code> in the XML error
-              // body. An expired or forbidden URL reports AccessDenied.
-              string ErrorCode = Data.Substring(StartIndex + "<Code>".Length, EndIndex - StartIndex - "<Code>".Length);
-              if (ErrorCode == "AccessDenied")
+              using (System.IO.StreamReader Errorreader = new StreamReader(Errorstream))
               {
-                throw new LoadException("上载地址已失效，请重试");
+                string Data = Errorreader.ReadToEnd();
+                int StartIndex = Data.IndexOf("<Code>");
+                int EndIndex = Data.IndexOf("</Code>");
+                // The error code is cut from the text between <Code> and </Code> in the XML error
+                // body. An expired or forbidden URL reports AccessDenied.
+                string ErrorCode = Data.Substring(StartIndex + "<Code>".Length, EndIndex - StartIndex - "<Code>".Length);
+                if (ErrorCode == "AccessDenied")
+                {
+                  throw new LoadException("上载地址已失效，请重试");
+                }
               }
             }
           }
           // A stream closed before all bytes were written is taken to mean a user interruption.
-          if (WE.InnerException.Message == "在写入所有字节之前不能关闭流。")
+          if (WE.InnerException?.Message == "在写入所有字节之前不能关闭流。")
           {
             throw new LoadException("无效化处理");
           }
@@ -1421,21 +1424,24 @@ namespace valrarex.Controls
         catch (WebException WE)
         {
           HttpWebResponse Errorresponse = (HttpWebResponse)WE.Response;
-          using (Stream Errorstream = Errorresponse.GetResponseStream())
+          if (Errorresponse != null)
           {
-            using (System.IO.StreamReader Errorreader = new StreamReader(Errorstream))
+            using (Stream Errorstream = Errorresponse.GetResponseStream())
             {
-              string Data = Errorreader.ReadToEnd();
-              int StartIndex = Data.IndexOf("<Code>");
-              int EndIndex = Data.IndexOf("</Code>");
-              string ErrorCode = Data.Substring(StartIndex + "<Code>".Length, EndIndex - StartIndex - "<Code>".Length);
-              if (ErrorCode == "AccessDenied")
+              using (System.IO.StreamReader Errorreader = new StreamReader(Errorstream))
               {
-                throw new LoadException("上传地址已失效，请重试");
+                string Data = Errorreader.ReadToEnd();
+                int StartIndex = Data.IndexOf("<Code>");
+                int EndIndex = Data.IndexOf("</Code>");
+                string ErrorCode = Data.Substring(StartIndex + "<Code>".Length, EndIndex - StartIndex - "<Code>".Length);
+                if (ErrorCode == "AccessDenied")
+                {
+                  throw new LoadException("上传地址已失效，请重试");
+                }
               }
             }
           }
-          if (WE.InnerException.Message == "在写入所有字节之前不能关闭流。")
+          if (WE.InnerException?.Message == "在写入所有字节之前不能关闭流。")
           {
             throw new LoadException("无效化处理");
           }
