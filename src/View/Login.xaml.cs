@@ -65,13 +65,13 @@ namespace valrarex.View
             public ObservableCollection<LoginUserModel> User_Name_List;
             public bool RememberPassword;
             public bool AutoLogin;
-            public bool logintype;
+            public bool IsAccountLogin;
         }
         private void LoginWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             bgArgument bga = (bgArgument)e.Argument;
             Application.Current.Dispatcher.Invoke(() => { Login_Button2.IsEnabled = false; return false; });
-            e.Result = ServeCloud.Login(bga.UserName, bga.UserPassword, bga.User_Name_List, bga.RememberPassword, bga.AutoLogin, bga.logintype);
+            e.Result = ServeCloud.Login(bga.UserName, bga.UserPassword, bga.User_Name_List, bga.RememberPassword, bga.AutoLogin, bga.IsAccountLogin);
         }
 
         private void AutoLoginTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -97,7 +97,7 @@ namespace valrarex.View
                     User_Name_List = User_Name_List,
                     RememberPassword = LUM.LastPas,
                     AutoLogin = LUM.AutoLogin,
-                    logintype = true
+                    IsAccountLogin = true
                 });
             }
         }
@@ -132,7 +132,7 @@ namespace valrarex.View
                         User_Name_List = User_Name_List,
                         RememberPassword = (bool)CheckBox_1.IsChecked,
                         AutoLogin = (bool)CheckBox_2.IsChecked,
-                        logintype = true
+                        IsAccountLogin = true
                     });
                 }
                 else
@@ -144,7 +144,7 @@ namespace valrarex.View
                         User_Name_List = User_Name_List,
                         RememberPassword = (bool)CheckBox_1.IsChecked,
                         AutoLogin = (bool)CheckBox_2.IsChecked,
-                        logintype = false
+                        IsAccountLogin = false
                     });
                 }
             }
@@ -313,7 +313,7 @@ namespace valrarex.View
                             User_Name_List = User_Name_List,
                             RememberPassword = (bool)CheckBox_1.IsChecked,
                             AutoLogin = (bool)CheckBox_2.IsChecked,
-                            logintype = true
+                            IsAccountLogin = true
                         });
                     }
                     else
@@ -325,7 +325,7 @@ namespace valrarex.View
                             User_Name_List = User_Name_List,
                             RememberPassword = (bool)CheckBox_1.IsChecked,
                             AutoLogin = (bool)CheckBox_2.IsChecked,
-                            logintype = false
+                            IsAccountLogin = false
                         });
                     }
                 }
